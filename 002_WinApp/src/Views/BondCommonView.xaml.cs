@@ -1,0 +1,22 @@
+#region using directives
+
+using System.Windows.Controls;
+
+#endregion
+
+namespace WinApp.Views
+{
+	/// <summary>
+	///  Interaction logic for BondCommon.xaml
+	/// </summary>
+	public partial class BondCommonView : UserControl
+	{
+		/// <summary>
+		/// Holds only the trade date and maturity boxes, with no logic of its own.
+		/// </summary>
+		public BondCommonView()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+using TalriTia.Market.Quotes;
+
+namespace WinApp.Views
+{
+	public partial class ForwardFX : UserControl
+	{
+		public					ForwardFX()
+		{
+			// Sets no data context, so bindings use the one inherited from the parent.
+			this.InitializeComponent();
+		}
+	}
+}
