@@ -1,8 +1,6 @@
 namespace TalriTia
 {
     using Maths;
-    using Memory;
-    using Trades.FX;
 
     namespace Trades
     {

@@ -2,10 +2,7 @@ using System;
 
 namespace TalriTia
 {
-   using InstrumentCalculators;
    using Maths;
-   using Memory;
-   using Trades.Flows;
 
    namespace Trades
    {

@@ -1,7 +1,6 @@
 namespace TalriTia
 {
    using Maths;
-   using Memory;
 
    namespace Trades
    {

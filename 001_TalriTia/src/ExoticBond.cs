@@ -3,8 +3,6 @@ using System;
 namespace TalriTia
 {
    using Maths;
-   using Memory;
-   using Trades.FX;
    using Valuation;
 
    namespace Trades

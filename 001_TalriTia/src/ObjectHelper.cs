@@ -1,8 +1,6 @@
 using TalriTia.Trades;
 using TalriTia.Market;
-using TalriTia.Pricing;
 using TalriTia.Valuation;
-using TalriTia.Trades.Products;
 using TalriTia.Risk;
 using TalriTia.Market.Quotes;
 

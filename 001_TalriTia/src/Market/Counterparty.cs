@@ -1,4 +1,3 @@
-using TalriTia.Data;
 
 namespace TalriTia.Market
 {

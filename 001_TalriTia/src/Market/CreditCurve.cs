@@ -1,6 +1,5 @@
 using System;
 
-using TalriTia.Time;
 using TalriTia.Maths.Solvers;
 using TalriTia.Market.Quotes;
 

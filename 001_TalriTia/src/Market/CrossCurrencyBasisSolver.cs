@@ -1,6 +1,5 @@
 using TalriTia.Market.Quotes;
 using System;
-using TalriTia.Time;
 
 namespace TalriTia.Market
 {

@@ -1,5 +1,4 @@
 using System;
-using DayCount = TalriTia.Market.ModelDayCounter;
 
 namespace TalriTia.Market
 {

@@ -1,4 +1,3 @@
-using TalriTia.Time;
 using TalriTia.Market.Quotes;
 using System;
 namespace TalriTia.Market

@@ -1,5 +1,4 @@
 using System;
-using TalriTia.Time;
 
 namespace TalriTia.Market
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TalriTia.Data;
 using Quotes = TalriTia.Market.Quotes;
 
 namespace TalriTia.Market

@@ -1,5 +1,4 @@
 using System;
-using TalriTia.Data;
 
 namespace TalriTia.Market
 {

@@ -1,5 +1,4 @@
 using TalriTia.Market;
-using TalriTia.Utilities;
 using TalriTia.Valuation;
 using System;
 

@@ -1,6 +1,4 @@
 using TalriTia.Market.Quotes;
-using TalriTia.Utils;
-using TalriTia.Utils.XML;
 using System;
 
 namespace TalriTia.Trades

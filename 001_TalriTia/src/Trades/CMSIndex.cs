@@ -1,7 +1,6 @@
 using System;
 using TalriTia.Market.Quotes;
 using TalriTia.Market;
-using TalriTia.Utils;
 
 namespace TalriTia.Trades
 {

@@ -1,4 +1,3 @@
-using TalriTia.Utils;
 using System;
 
 namespace TalriTia.Trades

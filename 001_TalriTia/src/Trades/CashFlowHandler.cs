@@ -1,8 +1,6 @@
 using TalriTia.Valuation;
-using TalriTia.Utils;
 using TalriTia.Maths;
 using System;
-using TalriTia.Utils.XML;
 
 namespace TalriTia.Trades
 {

@@ -1,4 +1,3 @@
-using TalriTia.Utils;
 
 namespace TalriTia.Trades
 {

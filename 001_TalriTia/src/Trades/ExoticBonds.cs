@@ -1,4 +1,3 @@
-using TalriTia.Utils;
 using TalriTia.Maths;
 
 namespace TalriTia.Trades

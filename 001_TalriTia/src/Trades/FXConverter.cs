@@ -1,6 +1,5 @@
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
-using TalriTia.Utils;
 
 namespace TalriTia.Trades
 {

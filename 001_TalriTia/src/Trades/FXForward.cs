@@ -1,7 +1,6 @@
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
 using TalriTia.Maths;
-using TalriTia.Utils;
 
 namespace TalriTia.Trades
 {

@@ -1,5 +1,3 @@
-using TalriTia.Utils;
-using TalriTia.Utils.XML;
 using System.Windows.Forms;
 
 namespace TalriTia.Trades

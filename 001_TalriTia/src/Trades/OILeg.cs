@@ -1,5 +1,4 @@
 using TalriTia.Market.Quotes;
-using TalriTia.Utilities;
 using TalriTia.Valuation;
 using System;
 using System.Linq;

@@ -1,4 +1,3 @@
-using TalriTia.Utilities;
 
 namespace TalriTia.Trades
 {

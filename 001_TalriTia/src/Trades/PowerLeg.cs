@@ -1,4 +1,3 @@
-using TalriTia.Utilities;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

@@ -1,6 +1,5 @@
 using TalriTia.Market.Quotes;
 using System;
-using TalriTia.Utils.XML;
 
 namespace TalriTia.Trades
 {

@@ -1,7 +1,5 @@
 using TalriTia.Valuation;
-using TalriTia.Utils;
 using TalriTia.Maths;
-using TalriTia.Utils.XML;
 
 namespace TalriTia.Trades
 {

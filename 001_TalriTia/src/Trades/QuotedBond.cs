@@ -1,7 +1,5 @@
 using TalriTia.Market;
-using TalriTia.Utils;
 using TalriTia.Maths;
-using TalriTia.Utils.XML;
 using System;
 using TalriTia.Maths.Solvers;
 using TalriTia.Maths.Functions;

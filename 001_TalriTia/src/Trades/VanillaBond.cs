@@ -1,6 +1,5 @@
 using TalriTia.Market;
 using TalriTia.Maths;
-using TalriTia.Utils;
 
 namespace TalriTia.Trades
 {

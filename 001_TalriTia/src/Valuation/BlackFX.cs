@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using static TalriTia.CSConstant;
 
 namespace TalriTia.Valuation
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using TalriTia.Framework;
-using TalriTia.DataModel;
 using TalriTia.Maths;
 using TalriTia.Maths.BrownianPaths;
 using TalriTia.Maths.Functions;
@@ -9,7 +7,6 @@ using TalriTia.Maths.Integration;
 using TalriTia.Maths.Interpolations;
 using TalriTia.Maths.Optimization;
 using TalriTia.Maths.RandomSequences;
-using TalriTia.Maths.Statistics;
 using TalriTia.Processes;
 
 namespace TalriTia.Valuation

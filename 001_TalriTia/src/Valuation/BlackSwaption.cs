@@ -5,7 +5,6 @@ using TalriTia.ClosedForms;
 using TalriTia.Market;
 using TalriTia.Maths.Algebra;
 using TalriTia.Trades;
-using Calendar = TalriTia.Market.Calendar;
 
 namespace TalriTia.Valuation
 {

@@ -1,5 +1,3 @@
-using TalriTia.Maths.MonteCarlo.Pool;
-using TalriTia.Maths.PDE;
 using TalriTia.Market;
 using TalriTia.Trades;
 using TalriTia.Processes;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TalriTia.Market;
-using static TalriTia.CSConstant;
 
 namespace TalriTia.Valuation
 {

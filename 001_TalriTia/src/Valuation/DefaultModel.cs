@@ -1,9 +1,7 @@
 using System;
 using System.Text;
-using TalriTia.Indices;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
-using TalriTia.Interfaces;
 
 namespace TalriTia.Valuation
 {

@@ -1,6 +1,4 @@
 using System;
-using TalriTia.Indices;
-using TalriTia.Interfaces;
 using TalriTia.Trades;
 
 namespace TalriTia.Valuation

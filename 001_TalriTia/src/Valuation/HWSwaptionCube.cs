@@ -1,6 +1,5 @@
 namespace TalriTia.Valuation
 {
-	using BLParsing;
 	using Maths;
 	using static ArrayExtension;
 	using System.Linq.Expressions;

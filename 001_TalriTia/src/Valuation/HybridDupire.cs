@@ -1,12 +1,6 @@
 using System;
 using TalriTia.Market;
-using TalriTia.Maths.Revision;
-using TalriTia.Maths.FinIntegration;
-using TalriTia.Maths.Random.GeneratorStructure;
 using TalriTia.Maths.Optimization;
-using TalriTia.Maths.PDE;
-using TalriTia.Maths.DataInterpolation;
-using static TalriTia.CSConstant;
 
 namespace TalriTia.Valuation
 {

@@ -3,7 +3,6 @@ using TalriTia.Maths.Functions;
 using TalriTia.Maths.Integration;
 using TalriTia.Maths.Interpolations;
 using TalriTia.Maths.RandomSequences;
-using TalriTia.Maths.Statistics;
 using TalriTia.Maths;
 using TalriTia.Valuation;
 

@@ -1,4 +1,3 @@
-using TalriTia.DataModel;
 using TalriTia.Maths;
 using TalriTia.Maths.BrownianPaths;
 using TalriTia.Maths.RandomSequences;

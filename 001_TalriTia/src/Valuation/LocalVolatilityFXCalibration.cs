@@ -1,6 +1,5 @@
 using System;
 using static System.Math;
-using TalriTia.Maths.Revision;
 using TalriTia.Market;
 
 namespace TalriTia.Valuation

@@ -1,4 +1,3 @@
-using TalriTia.DataModel;
 
 namespace TalriTia.Valuation
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using TalriTia.Framework;
-using TalriTia.DataModel;
 using TalriTia.Maths.BrownianPaths;
 using TalriTia.Maths.RandomSequences;
 

@@ -1,12 +1,9 @@
 using System;
-using TalriTia.Framework;
-using TalriTia.DataModel;
 using TalriTia.Maths;
 using TalriTia.Maths.Functions;
 using TalriTia.Maths.Integration;
 using TalriTia.Maths.Interpolations;
 using TalriTia.Maths.Optimization;
-using TalriTia.Maths.Statistics;
 
 
 namespace TalriTia.Valuation

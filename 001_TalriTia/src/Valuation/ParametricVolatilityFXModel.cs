@@ -1,4 +1,3 @@
-using TalriTia.Maths.Random.GeneratorStructure;
 
 namespace TalriTia.Valuation
 {

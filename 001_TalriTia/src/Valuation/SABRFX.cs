@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using TalriTia.Maths.Random.GeneratorStructure;
 using TalriTia.Maths.BrownianPaths;
 using TalriTia.Market;
 using TalriTia.Processes;
-using TalriTia.Maths.Matrix;
 
 namespace TalriTia.Valuation
 {

@@ -1,7 +1,5 @@
 using System;
-using TalriTia.DataAccess;
 using TalriTia.Trades;
-using TalriTia.Utility;
 
 namespace TalriTia.Valuation
 {

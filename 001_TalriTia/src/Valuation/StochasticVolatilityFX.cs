@@ -1,4 +1,3 @@
-using TalriTia.Maths.Random.GeneratorStructure;
 using TalriTia.Maths.BrownianPaths;
 using TalriTia.Processes;
 

@@ -1,5 +1,4 @@
 using TalriTia.Trades;
-using TalriTia.Interfaces;
 using System;
 using System.Collections.Generic;
 

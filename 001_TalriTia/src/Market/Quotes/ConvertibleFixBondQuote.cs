@@ -1,4 +1,3 @@
-using TalriTia.Data;
 using TalriTia.Trades;
 
 namespace TalriTia.Market.Quotes

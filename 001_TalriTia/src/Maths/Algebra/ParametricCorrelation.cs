@@ -1,6 +1,5 @@
 using System;
 using TalriTia.Maths.Functions;
-using TalriTia.Maths.Utils;
 
 namespace TalriTia.Maths.Algebra
 {

@@ -1,5 +1,4 @@
 using System;
-using TalriTia.Maths.Utils;
 
 namespace TalriTia.Maths.Algebra
 {

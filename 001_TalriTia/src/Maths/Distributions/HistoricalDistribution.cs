@@ -1,6 +1,5 @@
 using System;
 using TalriTia.Maths.Interpolations;
-using TalriTia.Maths.Utils;
 
 namespace TalriTia.Maths.Distributions
 {

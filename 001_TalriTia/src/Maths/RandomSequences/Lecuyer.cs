@@ -1,4 +1,3 @@
-using TalriTia.Maths.Statistics;
 using System;
 
 namespace TalriTia.Maths.RandomSequences

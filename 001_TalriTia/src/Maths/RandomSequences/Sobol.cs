@@ -1,5 +1,4 @@
 using System;
-using TalriTia.XML.Utils;
 using TalriTia.Maths.Algebra;
 
 namespace TalriTia.Maths.RandomSequences
