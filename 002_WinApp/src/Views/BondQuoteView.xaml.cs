@@ -52,7 +52,7 @@ namespace WinApp.Views
         }
 
         /// <summary>
-        /// Maps the stored Type to display text. Any type other than CouponBondPrice throws, which
+        /// Maps the stored Type to display text. Any type other than the bond quote types throws, which
         /// aborts Save or Save As before anything is written.
         /// </summary>
         protected override void SetDisplayType() 
@@ -61,6 +61,14 @@ namespace WinApp.Views
             if (type == "CouponBondPrice")
             {
                 model.DisplayType = "Coupon Bond Price";
+            }
+            else if (type == "ZeroCouponBondPrice")
+            {
+                model.DisplayType = "Zero Coupon Bond Price";
+            }
+            else if (type == "ZeroCouponBondYield")
+            {
+                model.DisplayType = "Zero Coupon Bond Yield";
             }
             else
             {

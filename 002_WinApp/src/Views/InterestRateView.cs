@@ -249,6 +249,9 @@ namespace WinApp.Views
             case "SwapRate":
                 model.DisplayType = "SwapRate";
                 break;
+            case "SwapRateSpread":
+                model.DisplayType = "SwapRate Spread";
+                break;
             case "CrossCurrencySwapRate":
                 model.DisplayType = "XCcy Swap Rate";
                 break;

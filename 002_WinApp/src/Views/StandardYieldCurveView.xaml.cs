@@ -369,6 +369,9 @@ namespace WinApp.Views
                 case "Credit":
                     model.DisplayType = "Credit";
                     break;
+                case "Bond":
+                    model.DisplayType = "Bond";
+                    break;
                 default:
                     throw new Exception("Invalid " + modelType + " type: " + type);
             }

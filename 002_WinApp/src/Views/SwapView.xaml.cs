@@ -259,6 +259,8 @@ namespace WinApp.Views
             {
                 model.DisplayType = "OIS";
             }
+            else if (typ == "BermudanSwap")
+                model.DisplayType = "Bermudan";
             else if (typ == "PowerCMSSwap")
                 model.DisplayType = "Power CMS";
             else if (typ == "CMSChooserSwap")

@@ -175,7 +175,7 @@ namespace WinApp.Views
                 return "ConvertibleBond";
             if (type == "FixFloatSwap" || type == "TenorSwap" || type == "OISwap")
                 return "VanillaSwap";
-            if (type == "PowerLiborSwap" || type == "PowerCMSSwap" || type == "CMSChooserSwap" || 
+            if (type == "BermudanSwap" || type == "PowerLiborSwap" || type == "PowerCMSSwap" || type == "CMSChooserSwap" || 
                                             type == "PRDCSwap" || type == "DigitalFXSwap")
                 return "StructuredSwap";
 
