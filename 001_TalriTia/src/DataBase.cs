@@ -203,7 +203,7 @@ namespace TalriTia
             {
                 BiLateralCounterparty bcpty = (BiLateralCounterparty)cpty;
                 CSAMethod method = bcpty.Method();
-                if (method == CSAMethod.Collateral)
+                if (method == CSAMethod.Posted)
                 {
                     // A posting counterparty discounts on its posted CSA. Otherwise the fixed
                     // "Funding" CSA is used.

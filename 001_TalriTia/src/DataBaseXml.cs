@@ -144,7 +144,7 @@ namespace TalriTia
         public T SetFromXmlFile<T>(String file, bool set = true) where T : ObjectType
         {
             T res = GetFromXmlFile<T>(file);
-            if (set) res.Set(this);
+            if (set) res.Set(this, true);
             return res;
         }
 

@@ -125,6 +125,14 @@ namespace TalriTia
             }
             return ret;
         }
+
+        /// <summary>
+        /// a's items come first, followed by b's, in a new array.
+        /// </summary>
+        public static T[] MergeVectors<T>(this T[] a, T[] b)
+        {
+            return Maths.VectorAlgebra.MergeVectors(a, b);
+        }
     }
 
     public static class DoubleExtension

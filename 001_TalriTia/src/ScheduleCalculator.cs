@@ -147,7 +147,7 @@ namespace TalriTia
         }
 
         /// <summary>
-        /// Pay dates follow accrual ends for Forward payment and accrual starts otherwise. A
+        /// Pay dates follow accrual ends for Arrear payment and accrual starts otherwise. A
         /// nonzero delay advances them on the calendar with the given convention.
         /// </summary>
         public static Date[] PaymentSchedule
@@ -164,7 +164,7 @@ namespace TalriTia
             // adjustment already applied to the accrual dates.
             if (payDelay.length() == 0)
             {
-                if (paymentType == PaymentType.Forward)
+                if (paymentType == PaymentType.Arrear)
                 {
                     pay = accEnd.Copy();
                 }
@@ -180,7 +180,7 @@ namespace TalriTia
 
                 for (int i = 0; i < n; i++)
                 {
-                    if (paymentType == PaymentType.Forward)
+                    if (paymentType == PaymentType.Arrear)
                     {
                         pay[i] = cdr.Advance(accEnd[i], payDelay, bsd, false);
                     }

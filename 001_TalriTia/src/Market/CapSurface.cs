@@ -5,6 +5,7 @@ using TalriTia.Trades;
 using TalriTia.Market.Quotes;
 using TalriTia.Maths;
 using TalriTia.Maths.Functions;
+using Option = TalriTia.Market.Quotes.Option;
 
 namespace TalriTia.Market
 {

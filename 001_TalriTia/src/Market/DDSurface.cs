@@ -104,7 +104,7 @@ namespace TalriTia.Market {
 
             // Slice fits go through the calibrator's slice routine. Otherwise each expiry is
             // fitted on its own.
-            if (calibrationType == DDCalibrationType.Slice) {
+            if (calibrationType == DDCalibrationType.Optimization) {
                 parameters = SliceCalibration(calibrator, times, forwards, positiveStrikes, positiveQuotes);
             } else {
 

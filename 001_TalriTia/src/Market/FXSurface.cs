@@ -7,6 +7,7 @@ using TalriTia.Maths.Solvers;
 using TalriTia.Market.Quotes;
 using TalriTia.Trades;
 using FuncExt = TalriTia.Maths.Functions;
+using Option = TalriTia.Market.Quotes.Option;
 
 namespace TalriTia.Market
 {

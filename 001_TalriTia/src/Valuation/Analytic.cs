@@ -73,7 +73,7 @@ namespace TalriTia.Valuation
                     // Only notionals still to be fixed (fixing on or after pricingDate) are reset
                     // from the FX forward. Earlier fixings keep the stored notional.
                     if (includeReset && cf_.Fixing >= pricingDate)
-                        notional = resetNotional * resetFXConv.Forward(cf_.Fixing, outright: true);
+                        notional = resetNotional * resetFXConv.Forward(cf_.Fixing, shiftToSettlement: true);
                     else
                         notional = cf_.Notional;
                     // alpha is a rate, so a 3% coupon over accrual 0.5 on notional 1,000,000 gives
@@ -87,7 +87,7 @@ namespace TalriTia.Valuation
                         CashFlow nextCF = cashFlows[i + 1];
                         double nextNotional;
                         if (nextCF.Fixing >= pricingDate)
-                            nextNotional = resetNotional * resetFXConv.Forward(nextCF.Fixing, outright: true);
+                            nextNotional = resetNotional * resetFXConv.Forward(nextCF.Fixing, shiftToSettlement: true);
                         else
                             nextNotional = nextCF.Notional;
                         flow += beta * forward * sign * (notional - nextNotional);
@@ -105,7 +105,7 @@ namespace TalriTia.Valuation
                 cf[i] = flow;
                 leg_pv += flow;
             }
-            BondPricingReport pricingReport = new BondPricingReport(calculator: "Leg", pricingDate: pricingDate, settlDate: settlDate);
+            BondPricingReport pricingReport = new BondPricingReport(legName: "Leg", pricingDate: pricingDate, settlDate: settlDate);
             pricingReport.PV = leg_pv;
             if (calculateAll)
             {
@@ -121,7 +121,7 @@ namespace TalriTia.Valuation
                 pricingReport.ExoticTotals.Clean = pricingReport.UnderlyingTotals.Clean;
                 pricingReport.ExoticTotals.Accrued = pricingReport.UnderlyingTotals.Accrued;
                 pricingReport.ExoticTotals.Dirty = pricingReport.UnderlyingTotals.Dirty;
-                pricingReport.UnderlyingCashFlows = pricingReport.ReportFutureCashFlows(pricingDate, leg, cf, includePrincipal: true);
+                pricingReport.UnderlyingCashFlows = pricingReport.ReportFutureCashFlows(pricingDate, leg, cf, fromAll: true);
                 pricingReport.ExoticCashFlows = pricingReport.UnderlyingCashFlows;
                 Date maturity = cashFlows.Back().Pay;
                 pricingReport.Maturity = maturity;
@@ -156,7 +156,7 @@ namespace TalriTia.Valuation
             else if (double.TryParse(cf.Type, out flow))
                 flow /= 100.0;
             else if (cf is FixCashFlow)
-                flow = cf.Payoff();
+                flow = cf.Payoff(null);
             else if (cf.IsFixed())
                 flow = cf.FixingValue();
             else
@@ -263,7 +263,7 @@ namespace TalriTia.Valuation
             if (index is LiborIndex)
                 return ((LiborIndex)index).Forward(fixing);
             else if (index is SpotFXIndex)
-                return ((SpotFXIndex)index).Forward(fixing, outright: false);
+                return ((SpotFXIndex)index).Forward(fixing, settlShift: false);
             else
                 return ModelDependentForward(pricing, fixing, index);
         }

@@ -52,7 +52,7 @@ namespace TalriTia.Valuation
             modelVol = lv;
         }
 
-        public override void Calibrate(Market.Date mktDate)
+        public override void Calibrate(Date mktDate)
         {
             if (CalibrateModel && NeedsCalibration(mktDate))
             {

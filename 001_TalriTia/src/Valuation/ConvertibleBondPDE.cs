@@ -49,7 +49,7 @@ namespace TalriTia.Valuation
             // Only unpaid flows enter the grid and the payoff, so a coupon already paid adds
             // nothing.
             CashFlow[] cashFlows = cb.CashFlows().Where(c => !c.IsPaid()).ToArray();
-            double[] indexes = leg.Indexes();
+            Index[] indexes = leg.Indexes();
             Analytic calc = new Analytic();
             double[] expectedCoupons = calc.ExpectedCoupons(pricingDate, cashFlows, indexes, model);
 

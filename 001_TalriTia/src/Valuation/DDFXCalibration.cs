@@ -11,9 +11,9 @@ namespace TalriTia.Valuation
         /// <summary>
         /// One point per surface expiry, with T as the year fraction from mktDate.
         /// </summary>
-        public static void ImpliedBlack(Market.Date mktDate, VolatilitySurface surface, out double[] impliedT, out double[] impliedS)
+        public static void ImpliedBlack(Date mktDate, VolatilitySurface surface, out double[] impliedT, out double[] impliedS)
         {
-            Market.Date[] dates = surface.Expiries();
+            Date[] dates = surface.Expiries();
             int nDates = dates.Length;
             impliedT = new double[nDates];
             impliedS = new double[nDates];

@@ -25,7 +25,7 @@ namespace TalriTia.Valuation
             switch (ModelType)
             {
                 case "SABR":
-                    modelType = GenericModelType.SABR;
+                    modelType = GenericModelType.Diffusion;
                     break;
                 case "Jump":
                     modelType = GenericModelType.Jump;

@@ -35,7 +35,7 @@ namespace TalriTia.Valuation
             subType = this.TimeDependent ? "Heston++" : "Heston";
         }
 
-        public override void Calibrate(Market.Date mktDate)
+        public override void Calibrate(Date mktDate)
         {
             if (CalibrateModel && NeedsCalibration(mktDate))
             {

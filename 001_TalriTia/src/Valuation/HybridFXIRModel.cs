@@ -38,14 +38,14 @@ namespace TalriTia.Valuation
             foreignModel = ModelFactory.Get(ForeignModelID, db, unique);
         }
 
-        public override void SetMarketData(Market.Date date, DataBase db)
+        public override void SetMarketData(Date date, DataBase db)
         {
             base.SetMarketData(date, db);
             domesticModel.SetMarketData(date, db);
             foreignModel.SetMarketData(date, db);
         }
 
-        protected override bool NeedsCalibration(Market.Date date)
+        protected override bool NeedsCalibration(Date date)
         {
             // Evaluated first on purpose: with || short-circuiting, putting it second would skip
             // rate calibration and index updates whenever the surface changed.
@@ -53,12 +53,12 @@ namespace TalriTia.Valuation
             return SurfaceRecalibrated(date) || ratesRecalibrated;
         }
 
-        protected bool SurfaceRecalibrated(Market.Date date)
+        protected bool SurfaceRecalibrated(Date date)
         {
             return base.NeedsCalibration(date);
         }
 
-        protected bool RatesRecalibrated(Market.Date date)
+        protected bool RatesRecalibrated(Date date)
         {
             // The index is refreshed on every call, so one recalibration is reported only once.
             domesticModel.Calibrate(date);
@@ -72,7 +72,7 @@ namespace TalriTia.Valuation
             return domesticRecalibrated || foreignRecalibrated;
         }
 
-        public override void Calibrate(Market.Date date)
+        public override void Calibrate(Date date)
         {
             if (CalibrateModel && NeedsCalibration(date))
             {
@@ -82,7 +82,7 @@ namespace TalriTia.Valuation
             }
         }
 
-        public override ModelIndex FXIndex(FXConverter converter, TalriTia.Market.Date fixing, Market.Date valDate, out bool direct)
+        public override ModelIndex FXIndex(FXConverter converter, Date fixing, Date valDate, out bool direct)
         {
             SpotFXIndex index = converter.Index();
             // Always true; a converter without a spot index gives null.
@@ -98,7 +98,7 @@ namespace TalriTia.Valuation
             }
         }
 
-        public override ModelIndex[] FXIndex(FXConverter converter, TalriTia.Market.Date[] fixings, Market.Date valDate, out bool direct)
+        public override ModelIndex[] FXIndex(FXConverter converter, Date[] fixings, Date valDate, out bool direct)
         {
             SpotFXIndex index = converter.Index();
             direct = true;
@@ -130,7 +130,7 @@ namespace TalriTia.Valuation
         /// State rank 0 is the FX spot, 1 the domestic rate, 2 the foreign rate; a Libor in any
         /// other currency throws.
         /// </summary>
-        public override ModelIndex SetIndex(Trades.Index index, Market.Date fixing, Market.Date valDate, int stateRank = 0)
+        public override ModelIndex SetIndex(Trades.Index index, Date fixing, Date valDate, int stateRank = 0)
         {
             string type = index.Type;
             ModelIndex result = null;

@@ -13,9 +13,9 @@ namespace TalriTia.Valuation
         /// Starts at 0, then one year fraction per surface expiry. Two expiries give [0, t1, t2],
         /// so the length is always expiries + 1.
         /// </summary>
-        protected double[] TimeGrid(Market.Date mktDate)
+        protected double[] TimeGrid(Date mktDate)
         {
-            Market.Date[] dates = baseSurface.Expiries();
+            Date[] dates = baseSurface.Expiries();
             int nT = dates.Length + 1; //+1 due to an effective 0 expiry
             double[] tGrid = new double[nT];
             tGrid[0] = 0.0;

@@ -83,7 +83,7 @@ namespace TalriTia.Valuation
                 int dim = model.NumberFactors();
                 method.SetLSMC(dim, out regression, out regressionFunctions);
                 nFunctions = regressionFunctions.Length;
-                LSMCCoefficients = SetSize(new double[nCalls][], nFunctions);
+                LSMCCoefficients = new double[nCalls][].SetSize(nFunctions);
 
                 if (outputBoundaries)
                 {
@@ -160,9 +160,9 @@ namespace TalriTia.Valuation
         public void Regress(Model model, RandomSequence rng, ZeroCurve discCurve)
         {
             PayDateToCall(discCurve);
-            double[][] withinBarrier = SetSize(new double[nCalls][], nLSMC);
+            double[][] withinBarrier = new double[nCalls][].SetSize(nLSMC);
 
-            double[][] cashFlowAtCall = SetSize(new double[nCalls][], nLSMC);
+            double[][] cashFlowAtCall = new double[nCalls][].SetSize(nLSMC);
             double[][][] eVariables = model.SetExplanatoryVariables(nCalls, nLSMC);
 
             double[] discCallRedemption = new double[nCalls];
@@ -211,7 +211,7 @@ namespace TalriTia.Valuation
                     int nEVariables = model.NumberFactors();
                     boundary.Index = k;
                     boundary.MonitoringTime = callMonitorT[k];
-                    boundary.ExplanatoryVariable = SetSize(new double[nLSMC][], nEVariables);
+                    boundary.ExplanatoryVariable = new double[nLSMC][].SetSize(nEVariables);
                     boundary.CashFlows = new double[nLSMC];
                     boundary.RegressedValue = new double[nLSMC];
                     boundary.ExerciseValue = new double[nLSMC];

@@ -216,7 +216,6 @@ namespace TalriTia.Valuation
             int nCF = cashFlows.Length;
             ModelPayoff[] payoffs = new ModelPayoff[nCF];
             FXConverter fxConverter = leg.CashFlowFXConverter();
-            int nInd = indexes.Length;
             for (int j = 0; j < nCF; j++)
             {
                 CashFlow cf = cashFlows[j];
@@ -230,7 +229,9 @@ namespace TalriTia.Valuation
                     payoff = new ConstantPayoff(((FixCashFlow)cf).NumericalCoupon());
                 else
                 {
-                    // One model index per leg index, kept in the leg's order.
+                    // One model index per leg index, kept in the leg's order. A FixLeg has no
+                    // indexes (null), and its fixed flows never come here.
+                    int nInd = indexes.Length;
                     ModelIndex[] modelIndexes = new ModelIndex[nInd];
 
                     // cf.Indexes() must have at least nInd entries.

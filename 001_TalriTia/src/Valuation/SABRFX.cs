@@ -30,7 +30,7 @@ namespace TalriTia.Valuation
             }
         }
 
-        public override void Calibrate(Market.Date mktDate)
+        public override void Calibrate(Date mktDate)
         {
             if (CalibrateModel && NeedsCalibration(mktDate))
             {

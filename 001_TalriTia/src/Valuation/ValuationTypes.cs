@@ -12,7 +12,7 @@ namespace TalriTia.Valuation
 
     public enum GenericModelType
     {
-        SABR = 0,
+        Diffusion = 0,
         Jump = 1,
         JumpSABR = 2
     }
