@@ -152,6 +152,8 @@ namespace TalriTia
         public static bool operator >(Date d1, Date d2) { return d1.serial > d2.serial; }
         public static bool operator >=(Date d1, Date d2) { return d1.serial >= d2.serial; }
 
+        public static explicit operator DateTime(Date d) { return d.dateTime(); }
+
         public override bool Equals(object o)
         {
             return o is Date d && d.serial == serial;

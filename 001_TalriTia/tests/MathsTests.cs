@@ -1,14 +1,197 @@
-using TalriTia.Maths;
+using System;
+using System.Linq;
+using TalriTia.Maths.Algebra;
+using TalriTia.Maths.Distributions;
+using TalriTia.Maths.Functions;
+using TalriTia.Maths.Integration;
+using TalriTia.Maths.Interpolations;
+using TalriTia.Maths.Optimization;
+using TalriTia.Maths.RandomSequences;
+using TalriTia.Maths.Solvers;
 using Xunit;
 
 namespace TalriTia.Tests
 {
     public class MathsTests
     {
-        [Fact]
-        public void SignOfNegativeIsMinusOne()
+        private class Lambda : Function
         {
-            Assert.Equal(-1.0, MathTools.Sign(-3.0));
+            private readonly Func<double[], double> f;
+            public Lambda(Func<double[], double> f_) { f = f_; }
+            public override double Value(double x) { return f(new[] { x }); }
+            public override double Value(double[] x) { return f(x); }
+        }
+
+        private static Interpolation Interpolation(string type, double[] x, double[] y, string extrapolation = "Specific")
+        {
+            Interpolation interpolation = InterpolationFactory.Get(type, extrapolation);
+            interpolation.SetGrids(x, y);
+            return interpolation;
+        }
+
+        [Fact]
+        public void DistributionsFromFactory()
+        {
+            Distribution normal = DistributionFactory.Get("Normal", new[] { 0.0, 1.0 });
+            Assert.Equal(0.9750021048517796, normal.Cumulative(1.96), 9);
+            Assert.Equal(1.9599639845400536, normal.CumulativeInverse(0.975), 7);
+            Assert.Equal(0.3989422804014327, normal.Density(0.0), 12);
+            Assert.Equal(0.75, DistributionFactory.Get("Cauchy", new[] { 0.0, 1.0 }).Cumulative(1.0), 9);
+            Assert.Throws<Exception>(() => DistributionFactory.Get("Unknown", new double[0]));
+        }
+
+        [Fact]
+        public void CubicSplinesFromFactory()
+        {
+            // Natural spline through y = x^3 at 0..3: second derivatives 0, 4.8, 16.8, 0 at the nodes.
+            Interpolation natural = Interpolation("NaturalCubicSpline", new[] { 0.0, 1, 2, 3 }, new[] { 0.0, 1, 8, 27 });
+            Assert.Equal(0.2, natural.Interpolate(0.5), 12);
+            Assert.Equal(3.15, natural.Interpolate(1.5), 12);
+            Assert.Equal(27.0, natural.Interpolate(3.0), 12);
+            // FlatSpline: zero end slopes on the line y = 2x; node slopes 18/7, 12/7, 18/7 inside,
+            // constant beyond the ends.
+            Interpolation flat = Interpolation("FlatSpline", new[] { 0.0, 1, 2, 3, 4 }, new[] { 0.0, 2, 4, 6, 8 });
+            Assert.Equal(19.0 / 28.0, flat.Interpolate(0.5), 12);
+            Assert.Equal(8.0, flat.Interpolate(9.0), 12);
+        }
+
+        [Fact]
+        public void MonotonicSplineKeepsFlatDataFlat()
+        {
+            double[] x = { 0.0, 1, 2, 3 }, y = { 0.0, 0, 1, 1 };
+            // The plain natural spline dips below the data before rising; Hyman's filter stops it.
+            Assert.True(Interpolation("NaturalCubicSpline", x, y).Interpolate(0.5) < 0.0);
+            Interpolation monotonic = Interpolation("NaturalMonotonicCubicSpline", x, y);
+            Assert.Equal(0.0, monotonic.Interpolate(0.5), 15);
+            Assert.Equal(0.5, monotonic.Interpolate(1.5), 12);
+            Assert.Equal(1.0, monotonic.Interpolate(2.5), 15);
+        }
+
+        [Fact]
+        public void MonotoneConvexFromFactory()
+        {
+            // Averages 2, 4, 6, 8 of the line 1 + 2x over unit sections: the inner sections give the
+            // line back; the end values are 1.5 * 2 - 0.5 * 3 = 1.5 and 1.5 * 8 - 0.5 * 7 = 8.5, held
+            // to the right.
+            double[] x = { 0.0, 1, 2, 3, 4 }, y = { 0.0, 2, 4, 6, 8 };
+            Interpolation convex = Interpolation("MonotoneConvex", x, y);
+            Assert.Equal(4.0, convex.Interpolate(1.5), 12);
+            Assert.Equal(6.0, convex.Interpolate(2.5), 12);
+            Assert.Equal(1.5, convex.Interpolate(0.0), 12);
+            Assert.Equal(8.5, convex.Interpolate(6.0), 12);
+            Assert.Equal(8.0, Interpolation("FlatMonotoneConvex", x, y).Interpolate(6.0), 12);
+        }
+
+        [Fact]
+        public void MonotoneConvexKeepsSectionAverages()
+        {
+            double[] x = { 0.0, 1, 2, 3, 5 }, y = { 0.0, 0.02, 0.03, 0.028, 0.035 };
+            Interpolation convex = Interpolation("MonotoneConvex", x, y);
+            Function curve = new Lambda(t => convex.Interpolate(t[0]));
+            for (int i = 1; i < x.Length; i++)
+                Assert.Equal(y[i], new GaussLobatto(1e-12).Integrate(curve, x[i - 1], x[i]) / (x[i] - x[i - 1]), 9);
+            Assert.Equal(convex.Interpolate(2.0 - 1e-9), convex.Interpolate(2.0 + 1e-9), 7);
+        }
+
+        [Fact]
+        public void DifferentialEvolutionFromFactory()
+        {
+            Function objective = new Lambda(p => (p[0] - 1.0) * (p[0] - 1.0) + (p[1] + 2.0) * (p[1] + 2.0));
+            double[] low = { -5.0, -5.0 }, up = { 5.0, 5.0 };
+            Optimizer optimizer = OptimizerFactory.Get("DE", 200, 2);
+            optimizer.SetInitializationRange(low, up);
+            optimizer.SetInitialPopulation(new[] { new[] { 0.0, 0.0 } });
+            double[] best = optimizer.Minimize(new Fitness(objective, new RangeConstraint(low, up), false)).Coordinate;
+            Assert.Equal(1.0, best[0], 4);
+            Assert.Equal(-2.0, best[1], 4);
+        }
+
+        [Fact]
+        public void ZBrentFindsRoot()
+        {
+            ZBrent solver = new ZBrent(0.0, 2.0, 100, 1e-12);
+            Assert.Equal(Math.Pow(2.0, 1.0 / 3.0), solver.Solve(new Lambda(t => t[0] * t[0] * t[0]), 2.0), 10);
+        }
+
+        [Theory]
+        [InlineData("LU")]
+        [InlineData("QR")]
+        [InlineData("GMRES")]
+        [InlineData("SVD")]
+        public void LeastSquaresFitsQuadratic(string type)
+        {
+            double[][] X = Enumerable.Range(0, 6).Select(i => new[] { 0.5 * i }).ToArray();
+            double[] Y = X.Select(p => 1.0 + 2.0 * p[0] + 3.0 * p[0] * p[0]).ToArray();
+            LeastSquareFactory.Get(type).Regress(out double[] parameters, X, Y,
+                RegressionFunctionFactory.GetRegressionFunctions(1, 2));
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, parameters.Select(p => Math.Round(p, 6)));
+        }
+
+        [Fact]
+        public void SobolJoeKuoD5Points()
+        {
+            Sobol sobol = new Sobol(3);
+            double[][] expected = {
+                new[] { 0.5, 0.5, 0.5 }, new[] { 0.75, 0.25, 0.25 }, new[] { 0.25, 0.75, 0.75 },
+                new[] { 0.375, 0.375, 0.625 }, new[] { 0.875, 0.875, 0.125 }, new[] { 0.625, 0.125, 0.875 } };
+            foreach (double[] point in expected)
+            {
+                sobol.NextSequenceReal(out double[] u);
+                Assert.Equal(point, u);
+            }
+        }
+
+        [Fact]
+        public void SobolPointsFillEachAxisEvenly()
+        {
+            // With the origin, the first 2^12 - 1 points of every coordinate are the 4096 multiples
+            // of 1/4096: the table rows (and beyond them the random initial numbers) all qualify.
+            const int dimension = 2100, n = 4095;
+            Sobol sobol = new Sobol(dimension);
+            double[] sum = new double[dimension];
+            for (int k = 0; k < n; k++)
+            {
+                sobol.NextSequenceReal(out double[] u);
+                for (int i = 0; i < dimension; i++) sum[i] += u[i];
+            }
+            Assert.All(sum, s => Assert.Equal(n / 2.0, s, 9));
+        }
+
+        [Fact]
+        public void PrimitivePolynomialTableAgreesWithAltTable()
+        {
+            long[][] table = PrimitivePolyB2.PrimitivePolynomials;
+            Assert.Equal(PrimitivePolyB2.N_MAX_DEGREE, table.Length);
+            Assert.Equal(PrimitivePolyB2.PPMT_MAX_DIM, table.Sum(row => row.Length - 1));
+            Assert.All(table, row => Assert.Equal(-1L, row.Last()));
+            for (int d = 0; d < PrimitivePolyB2Alt.AltPrimitivePolynomials.Length; d++)
+                Assert.Equal(PrimitivePolyB2Alt.AltPrimitivePolynomials[d].OrderBy(p => p), table[d].OrderBy(p => p));
+        }
+
+        [Fact]
+        public void MersenneTwisterTenThousandthDraw()
+        {
+            // The 10000th draw of MT19937 seeded with 5489 is 4123659995.
+            Assert.Equal(4123659995u, new MersenneTwister(1, 5489, 9999).NextInt());
+        }
+
+        [Fact]
+        public void Integrators()
+        {
+            Function exp = new Lambda(t => Math.Exp(t[0]));
+            Assert.Equal(Math.E - 1.0, new GaussLegendre(10).Integrate(exp, 0.0, 1.0), 12);
+            Assert.Equal(1.0 - Math.E, new GaussLegendre(10).Integrate(exp, 1.0, 0.0), 12);
+            Assert.Equal(2.0, new GaussLobatto().Integrate(new Lambda(t => Math.Sin(t[0])), 0.0, Math.PI), 12);
+        }
+
+        [Fact]
+        public void SpecialFunctions()
+        {
+            Assert.Equal(0.5204998778130465, ErrorFunction.Get(0.5), 12);
+            Assert.Equal(Math.Log(24.0), GammaFunction.Log(5.0), 9);
+            Assert.Equal(1.0 / 12.0, BetaFunction.Function(2.0, 3.0), 9);
+            Assert.Equal(1.2660658777520084, BesselFunction.ModifiedBesselI(1.0, 0.0), 9);
+            Assert.Equal(1.9599639845400536, NormalFunction.CumulativeInverse(0.975), 7);
         }
     }
 }

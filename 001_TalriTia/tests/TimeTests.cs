@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace TalriTia.Tests
@@ -134,6 +136,63 @@ namespace TalriTia.Tests
             Assert.Equal(0.5, new Period("6M").YearFraction());
             var sorted = new[] { new Period("1W"), new Period("1M"), new Period("3M"), new Period("1Y") };
             Assert.Equal(2, sorted.UpperPeriod(new Period("2M")));
+        }
+
+        private static string NewRoot()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "talritia-time-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            return root;
+        }
+
+        [Fact]
+        public void LegScheduleFromASchedulerLoadedFromXml()
+        {
+            var root = NewRoot();
+            var dir = Path.Combine(root, "Schedulers");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "BRL6M.xml"),
+                "<StandardLegScheduler><ID>BRL6M</ID><Type>Standard</Type>" +
+                "<Tenor>6M</Tenor><EffShift>2D</EffShift><Roll>Backward</Roll>" +
+                "<BSD>ModifiedFollowing</BSD><DayCount>BRL:252</DayCount>" +
+                "<Calendars><string>BR</string></Calendars>" +
+                "<PayDelay>0D</PayDelay><FixingTerm>1D</FixingTerm><PaymentConvention>Arrear</PaymentConvention>" +
+                "</StandardLegScheduler>");
+            var db = new DataBaseXml(root);
+
+            var scheduler = (LegScheduler)SchedulerFactory.Get("BRL6M", db, false);
+            // Friday 28/09/2012 plus two Brazilian business days, then one year
+            var schedule = scheduler.Schedule(new Date("28/09/2012"), new Period("1Y"));
+
+            Assert.Equal(new[] { "02/10/2012", "02/04/2013" }, schedule.AccrualStart.Select(d => d.ToString()));
+            Assert.Equal(new[] { "02/04/2013", "02/10/2013" }, schedule.AccrualEnd.Select(d => d.ToString()));
+            Assert.Equal(new[] { "02/04/2013", "02/10/2013" }, schedule.Pay.Select(d => d.ToString()));
+            // One business day before each start
+            Assert.Equal(new[] { "01/10/2012", "01/04/2013" }, schedule.Fixing.Select(d => d.ToString()));
+            // Brazilian business days in each period over 252
+            Assert.Equal(122 / 252.0, schedule.Accrual[0], 12);
+            Assert.Equal(129 / 252.0, schedule.Accrual[1], 12);
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void QuoteHistoryIsStoredBySerialNumber()
+        {
+            var root = NewRoot();
+            var db = new DataBaseXml(root);
+            db.AddQuote("BRLCDI", new Date("28/09/2012"), 7.35);
+            db.AddQuote("BRLCDI", new Date("27/09/2012"), 7.40);
+            // The same date again replaces the value
+            db.AddQuote("BRLCDI", new Date("28/09/2012"), 7.36);
+
+            Assert.Equal(7.36, db.GetQuote("BRLCDI", new Date("28/09/2012")));
+            Assert.Equal(7.40, db.GetQuote("BRLCDI", new Date("27/09/2012")));
+            Assert.Contains("<Date>41180</Date>", File.ReadAllText(Path.Combine(root, "MarketData", "BRLCDI.xml")));
+            Assert.Equal("27/09/2012", db.QuoteDataQuery("BRLCDI", "FirstDate"));
+            Assert.Equal("28/09/2012", db.QuoteDataQuery("BRLCDI", "LastDate"));
+            Assert.Equal(7.36.ToString(), db.QuoteDataQuery("BRLCDI", "MinValue"));
+            Assert.Throws<IOException>(() => db.GetQuote("BRLCDI", new Date("26/09/2012")));
+            Directory.Delete(root, true);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace winApp
         {
             // One log file per start second; runs started in the same second append to the same
             // file.
-            string l_logPath = m_exePath + "\\tev_" + strTimestamp_start + ".txt";
+            string l_logPath = Path.Combine(m_exePath, "tev_" + strTimestamp_start + ".txt");
 
             File.AppendAllText(l_logPath, DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + "--" + i_info + Environment.NewLine);
 
