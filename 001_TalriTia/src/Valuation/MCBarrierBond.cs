@@ -23,6 +23,7 @@ namespace TalriTia.Valuation
 
         protected override void Reset()
         {
+            base.Reset();
             barrier.Reset();
         }
 

@@ -32,10 +32,11 @@ namespace TalriTia.Valuation
         }
 
         /// <summary>
-        /// Clears the barrier's state between paths.
+        /// Clears the call's and the barrier's state between paths.
         /// </summary>
         protected override void Reset()
         {
+            base.Reset();
             barrier.Reset();
         }
 

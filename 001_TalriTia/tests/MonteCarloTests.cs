@@ -1,0 +1,222 @@
+using System;
+using System.IO;
+using System.Linq;
+using TalriTia.Market;
+using TalriTia.Market.Quotes;
+using TalriTia.Trades;
+using TalriTia.Valuation;
+using Xunit;
+
+namespace TalriTia.Tests
+{
+    /// <summary>
+    /// A flat 3% USD market (zero-rate curve, 6M Libor), a Hull-White model, eight Monte Carlo
+    /// methods that differ only in their seed and a PDE method, written once into a temporary
+    /// DataBaseXml folder.
+    /// </summary>
+    public class MonteCarloMarket : IDisposable
+    {
+        public readonly Date Today = new Date("28/09/2012");
+        public readonly DataBaseXml Db = new DataBaseXml(Path.Combine(Path.GetTempPath(), "h4mc-" + Guid.NewGuid().ToString("N")));
+
+        public MonteCarloMarket()
+        {
+            var calendars = new Calendars { "AU" };
+            var bsd = new BusinessDayConvention("ModifiedFollowing");
+            foreach (var pillar in new[] { "H4Z1Y|28/09/2013", "H4Z10Y|28/09/2022" })
+            {
+                var p = pillar.Split('|');
+                QuoteFactory.Create(new ZeroRate { ID = p[0], Type = "ZeroRate", Currency = "USD", Maturity = new Date(p[1]) }, Db);
+                Db.AddQuote(p[0], Today, 3.0);
+            }
+            YieldCurveFactory.Create(new ZeroRateCurve
+            {
+                ID = "H4USD", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
+                MarketRateList = new[] { new MarketRate { ID = "H4Z1Y", Include = true }, new MarketRate { ID = "H4Z10Y", Include = true } }
+            }, Db);
+            Db.UploadCSAMap(new CSAMap
+            {
+                Map = new[] { new CurrencyCSACurveMap { Currency = "USD", Map = new[] { new CSACurveMap { CSA = "USDCSA", CurveID = "H4USD" } } } }
+            });
+            CounterpartyFactory.Create(new ClearingHouse { ID = "H4CCP", Type = "ClearingHouse", Currency = "USD" }, Db);
+
+            SchedulerFactory.Create(new IndexScheduler
+            {
+                ID = "H4IDX", Type = "Libor", EffShift = new Period("0D"), BSD = bsd, DayCount = new DayCounter("Act/360"), Calendars = calendars
+            }, Db);
+            QuoteFactory.Create(new CashRate { ID = "H4L6M", Type = "CashRate", Currency = "USD", Term = new Period("6M"), SchedulerID = "H4IDX" }, Db);
+            Db.AddQuote("H4L6M", Today, 3.0);
+            IndexFactory.Create(new LiborIndex { ID = "H4LIBOR", Type = "Libor", QuoteID = "H4L6M", ProjCurveID = "H4USD" }, Db);
+            SchedulerFactory.Create(new StandardLegScheduler
+            {
+                ID = "H4LEG", Type = "Standard", Tenor = new Period("6M"), EffShift = new Period("0D"), Roll = "Backward", BSD = bsd,
+                DayCount = new DayCounter("Act/360"), Calendars = calendars, PayDelay = new Period("0D"), FixingTerm = new Period("0D")
+            }, Db);
+
+            // Mean reversion 3% and volatility 1%, not calibrated.
+            ModelFactory.Create(new HullWhite
+            {
+                ID = "H4HW", Type = "HullWhite", CalibrateModel = false,
+                Parameters = new[] { new HWPillar { T = 0, A = 3, S = 1 }, new HWPillar { T = 30, A = 3, S = 1 } }
+            }, Db);
+            for (int seed = 1; seed <= 8; seed++)
+            {
+                MethodFactory.Create(new MCEngine
+                {
+                    ID = "H4MC" + seed, Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "MersenneTwister",
+                    PseudoRandomSeed = seed, BrownianPathType = "Incremental", LSMCSimulations = 2000, RegressionAlgorithm = "QR",
+                    PolynomialOrder = 2, TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
+                }, Db);
+            }
+            MethodFactory.Create(new PDE1F
+            {
+                ID = "H4PDE", Type = "PDE1F", SpotMesh = 200, SchemeType = "Crank-Nicholson", UpPercentile = 0.9999, DownPercentile = 0.0001,
+                TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 200 }
+            }, Db);
+        }
+
+        /// <summary>
+        /// Five-year swap receiving 3% fixed against paying 6M Libor, both semi-annual on 100 with
+        /// the same schedule. When callable, the receiver may cancel it at the start of each period
+        /// from the third on. Written to the database and loaded back with its market data.
+        /// </summary>
+        public Trade Swap(string id, string methodID, bool callable, Action<BermudanSwap> edit = null)
+        {
+            var schedule = ((LegScheduler)SchedulerFactory.Get("H4LEG", Db)).Schedule(Today, new Date("28/09/2017"));
+            var fix = new FixLeg { Currency = "USD", Notional = 100, Side = "Receive", SchedulerID = "H4LEG", Coupon = 3.0 };
+            fix.GenerateCashFlows(schedule);
+            var flt = new FundingLeg { Currency = "USD", Notional = 100, Side = "Pay", SchedulerID = "H4LEG", IndexIDs = new[] { "H4LIBOR" } };
+            flt.GenerateCashFlows(schedule);
+            var calls = fix.CashFlowList.Skip(2).Where(cf => callable)
+                .Select(cf => new BermudanMonitoring { Include = true, Monitoring = cf.Fixing, Redemption = cf.AccStart });
+            var swap = new BermudanSwap
+            {
+                ID = id, Type = "BermudanSwap", CounterParty = "H4CCP", Currency = "USD", Notional = 100, TradeDate = Today,
+                Maturity = new Date("28/09/2017"), ModelID = "H4HW", MethodID = methodID, StructuringLeg = fix, FundingLeg = flt,
+                BermudanCall = new BermudanClause { CallerSide = "Receiver", BermudanSchedule = calls.ToArray() },
+                TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
+                DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
+            };
+            edit?.Invoke(swap);
+            TradeFactory.Create(swap, Db);
+
+            Trade trade = TradeFactory.Get(id, Db);
+            trade.SetMarketData(Today, Db);
+            return trade;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Db.RootPath, true);
+        }
+    }
+
+    public class MonteCarloTests : IClassFixture<MonteCarloMarket>
+    {
+        readonly MonteCarloMarket m;
+
+        public MonteCarloTests(MonteCarloMarket market)
+        {
+            m = market;
+        }
+
+        [Fact]
+        public void BermudanSwapByMonteCarloAgreesWithPDE()
+        {
+            double pde = m.Swap("H4BERMPDE", "H4PDE", true).PV(m.Today);
+            double[] mc = Enumerable.Range(1, 8).Select(seed => m.Swap("H4BERMMC" + seed, "H4MC" + seed, true).PV(m.Today)).ToArray();
+
+            double mean = mc.Average();
+            double error = Math.Sqrt(mc.Sum(x => (x - mean) * (x - mean)) / (mc.Length - 1) / mc.Length);
+            // The option to cancel is worth about 1.6 on top of a swap near zero.
+            Assert.InRange(pde, 1.5, 1.8);
+            Assert.InRange(mean, pde - 3 * error, pde + 3 * error);
+        }
+
+        [Fact]
+        public void KnockedOutSwapStopsPayingAndRedeemsAtTheBarrier()
+        {
+            Date knock = null;
+            Trade trade = m.Swap("H4KNOCK", "H4MC1", false, s =>
+            {
+                // Up-and-out at -100% on Libor, so every path knocks out at two years.
+                knock = s.StructuringLeg.CashFlowList[4].Fixing;
+                s.DiscreteBarrier = new DiscreteBarrierClause
+                {
+                    IndexID = "H4LIBOR", DirectionType = "Up", KnockType = "KO",
+                    BarrierSchedule = new[] { new DiscreteBarrierMonitoring { Include = true, Monitoring = knock, Redemption = knock, Level = -1 } }
+                };
+                s.IncludeRedemptionPrincipal = true;
+                s.RedemptionPrincipalLeg1 = new PrincipalPayment { Amount = 100, Currency = "USD" };
+                s.RedemptionPrincipalLeg2 = new PrincipalPayment { Amount = 100, Currency = "USD" };
+            });
+            var report = Price(trade);
+
+            // Flows fixing up to the knock date (the first five) are paid; each leg's principal
+            // is paid with the flow due on the knock date (the fourth).
+            AssertPaidUpTo(report, 4, 3, 100 * trade.DiscountCurve().P(knock));
+        }
+
+        [Fact]
+        public void TargetOnFixedLegEndsBothLegs()
+        {
+            Trade trade = m.Swap("H4TARN", "H4MC1", false, s =>
+            {
+                // Fixed coupons of about 1.5 on 100 reach the 4% target with the third one.
+                s.TargetRedemption = new TARNClause
+                {
+                    TARNLimit = 4,
+                    TARNSchedule = s.StructuringLeg.CashFlowList.Skip(1).Select(cf => new TARNMonitoring { Include = true, Determination = cf.Fixing }).ToArray()
+                };
+            });
+
+            AssertPaidUpTo(Price(trade), 2, -1, 0.0);
+        }
+
+        [Fact]
+        public void CallableSwapWithABarrierThatNeverTriggersPricesAsWithout()
+        {
+            double plain = m.Swap("H4CALL", "H4MC1", true).PV(m.Today);
+            double barrier = m.Swap("H4CALLKO", "H4MC1", true, s =>
+            {
+                // Up-and-out at 100% on Libor: never reached, so the call alone decides.
+                var d = s.StructuringLeg.CashFlowList[4].Fixing;
+                s.DiscreteBarrier = new DiscreteBarrierClause
+                {
+                    IndexID = "H4LIBOR", DirectionType = "Up", KnockType = "KO",
+                    BarrierSchedule = new[] { new DiscreteBarrierMonitoring { Include = true, Monitoring = d, Redemption = d, Level = 1 } }
+                };
+            }).PV(m.Today);
+
+            Assert.Equal(plain, barrier, 1e-9);
+        }
+
+        private SwapPricingReport Price(Trade trade)
+        {
+            trade.SetCalculateAll(true);
+            trade.Calculate(m.Today, m.Today);
+            var report = (SwapPricingReport)trade.PricingReport();
+            Assert.Equal(100.0, (double)report.EarlyRedemptionProbability);
+            return report;
+        }
+
+        /// <summary>
+        /// Both legs share one schedule: flows up to index last keep their underlying value, later
+        /// ones are cancelled, and the flow at index redeemed also pays the principal (receiver +,
+        /// payer -).
+        /// </summary>
+        private static void AssertPaidUpTo(SwapPricingReport report, int last, int redeemed, double principal)
+        {
+            var legs = new[] { (report.UnderlyingLeg1CashFlows, report.ExoticLeg1CashFlows, 1.0), (report.UnderlyingLeg2CashFlows, report.ExoticLeg2CashFlows, -1.0) };
+            foreach (var (underlying, exotic, sign) in legs)
+            {
+                Assert.Equal(10, exotic.Length);
+                for (int i = 0; i < exotic.Length; i++)
+                {
+                    double expected = (i <= last ? (double)underlying[i].PV : 0.0) + (i == redeemed ? sign * principal : 0.0);
+                    Assert.Equal(expected, (double)exotic[i].PV, 0.05);
+                }
+            }
+        }
+    }
+}
