@@ -383,9 +383,11 @@ namespace WinApp
         {
             try
             {
-                ConfigView fView = new ConfigView();
-                var fTag = "Config";
-                AddTab(fView, fTag);
+                ConfigureDbView fView = new ConfigureDbView();
+                if (Prompt.OKCancel("Configure", fView))
+                {
+                    App.UpdateConfiguration(fView.Export());
+                }
             }
             catch (Exception ex)
             {

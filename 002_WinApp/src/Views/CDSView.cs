@@ -90,7 +90,7 @@ namespace WinApp.Views
             try
             {
                 // Configuration is applied before market data is set and the calculation runs.
-                model.Set(WinDb.ConfigDb);
+                model.Set(WinDb.ConfigDb, true);
                 Date pricingDate = pricingSchedule.PricingDate;
                 Date settlement = pricingSchedule.SettlDate;
                 thisModel.SetMarketData(pricingDate, WinDb.MarketDb);

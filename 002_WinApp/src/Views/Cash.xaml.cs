@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using TalriTia.Tools;
 using TalriTia.Market.Quotes;
 
 namespace WinApp.Views

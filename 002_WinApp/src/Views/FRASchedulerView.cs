@@ -1,5 +1,4 @@
 using TalriTia;
-using TalriTia.DataInfo;
 using System;
 using System.Windows;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using TalriTia.Tools;
 using TalriTia.Market.Quotes;
 
 namespace WinApp.Views

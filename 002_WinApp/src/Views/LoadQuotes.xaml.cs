@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 
 using TalriTia;
-using FirstFloor.ModernUI.Windows.Navigation;
 
 namespace WinApp.Views
 {

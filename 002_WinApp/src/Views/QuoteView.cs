@@ -1,5 +1,4 @@
 using TalriTia;
-using TalriTia.DataInfo;
 using TalriTia.Market.Quotes;
 using System.Collections.Generic;
 using System.Windows;

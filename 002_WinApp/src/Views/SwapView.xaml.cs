@@ -5,7 +5,6 @@ using System.Windows.Data;
 using Xceed.Wpf.AvalonDock.Layout;
 
 using TalriTia;
-using TalriTia.Base;
 using TalriTia.Trades;
 
 using CustomUI;
@@ -229,6 +228,8 @@ namespace WinApp.Views
                 discBarLayout.Children.Add(discBarView);
 
                 SwapRedemptionPaymentsView redPayView = new SwapRedemptionPaymentsView();
+                // The redemption tab is outside definitionLayout, so it does not inherit the swap.
+                redPayView.DataContext = thisExotic;
 
                 redPayLayout.Children.Clear();
                 redPayLayout.Children.Add(redPayView);

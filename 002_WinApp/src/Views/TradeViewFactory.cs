@@ -3,9 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using TalriTia;
-using TalriTia.Base;
 using TalriTia.Trades;
-using TalriTia.Market.Loaders;
 
 namespace WinApp.Views
 {

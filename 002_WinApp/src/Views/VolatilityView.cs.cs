@@ -26,7 +26,7 @@ namespace WinApp.Views
 
 		protected ObservableCollection<Record> quoteMatrix;
 
-		protected DataGrid quoteDataGrid;
+		protected CustomUI.DataGrid quoteDataGrid;
 
 		#region Abstract
 
@@ -261,7 +261,7 @@ namespace WinApp.Views
 		/// Column headers come from the first record, so records must be non-empty because First()
 		/// throws otherwise; all records are assumed to share that property layout.
 		/// </summary>
-		protected void BindRecordsToGrid(DataGrid dg, ObservableCollection<Record> records)
+		protected void BindRecordsToGrid(CustomUI.DataGrid dg, ObservableCollection<Record> records)
 		{
 			// Prepare columns
 			var Strikes = records.First().Properties

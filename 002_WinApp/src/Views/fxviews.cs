@@ -11,8 +11,6 @@ namespace WinApp.Views {
 
      using System.Windows.Controls;
 
-     using TalriTia.Structures;
-
      using CustomUI;
 
 
@@ -206,7 +204,7 @@ namespace WinApp.Views {
 
                     // Black models get a parameter grid but no definition or calibration panel;
                     // only BlackHW adds the hybrid panel.
-                    userParamLayout.Content = new BlackParamsView(model);
+                    userParamLayout.Content = new BlackParamsView((Model)model);
 
                     if (model is BlackHW) hybridLayout.Content = new HybridLVView();
 
@@ -220,7 +218,7 @@ namespace WinApp.Views {
                     // variants add the hybrid and calibration panels.
                     modelDefLayout.Content = new DDFXDefView();
 
-                    userParamLayout.Content = new DDParamsView(model);
+                    userParamLayout.Content = new DDParamsView((Model)model);
 
                     if (model is DDHW || model is CEVHW) {
 

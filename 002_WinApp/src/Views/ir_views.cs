@@ -12,8 +12,6 @@ using TalriTia.Valuation;
 
 using System.Windows.Controls;
 
-using TalriTia.Structures;
-
 using CustomUI;
 
 
