@@ -23,6 +23,7 @@ namespace TalriTia.Tests
 
         public CurveTests()
         {
+            FactoryManager.Empty();
             Copy(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "example", "data"), root);
             db = new DataBaseXml(root);
         }

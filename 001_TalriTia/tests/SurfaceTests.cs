@@ -26,6 +26,7 @@ namespace TalriTia.Tests
 
         DataBaseXml NewDataBase()
         {
+            FactoryManager.Empty();
             var db = new DataBaseXml(root);
             ZeroCurve(db, "USDZERO", "USD", 1.5);
             return db;

@@ -197,8 +197,8 @@ namespace TalriTia.Trades
                     /* Filter only paths whose rail is in the money */
                     for (int s = 0; s < nSimul; s++)
                     {
-                        // Only in-the-money paths enter the regression, but the exercise test
-                        // below runs on every path.
+                        // Only in-the-money paths enter the regression, and only they may
+                        // exercise below.
                         if (explVal[i][s] > lsThreshold)
                         {
                             explVariables.Add(explanatoryVariables[i][s]);
@@ -271,7 +271,7 @@ namespace TalriTia.Trades
 
                             // Exercise when the exercise value beats the regressed continuation.
                             // Either value is then rolled back to date i-1 by the deflator ratio.
-                            if (railValue > regressed)
+                            if (railValue > lsThreshold && railValue > regressed)
                                 cFlow[s] = railValue * disFactorSwap;
                             else
                                 cFlow[s] *= disFactorSwap;
@@ -345,8 +345,8 @@ namespace TalriTia.Trades
 
                 bool hasPaidOff = false;
 
-                // A path exercises at the first date where the exercise value exceeds the
-                // regressed continuation. Later dates are skipped on that path.
+                // A path exercises at the first date where the exercise value is in the money
+                // and exceeds the regressed continuation. Later dates are skipped on that path.
                 for (int i = 0; i < nOptions; i++)
                 {
                     if (!hasPaidOff)
@@ -366,7 +366,7 @@ namespace TalriTia.Trades
                         double discountCashFlow = model.ReducedBankAccount(timeToCashFlow[i]) / timeCFDF[i];
                         redempFV2 = redempFV2 / discountCashFlow * discountMonitor;
 
-                        if (redempFV2 > regressed)
+                        if (redempFV2 > lsThreshold && redempFV2 > regressed)
                         {
                             hasPaidOff = true;
                             nPaths += 1;

@@ -55,7 +55,7 @@ namespace TalriTia.Trades
                     Calendar myCalendar = quote.GetCalendar();
                     BusinessDayConvention myConvention = quote.BSD();
                     Period oneDay = new Period("1D");
-                    string indexID = index.ID;
+                    string indexID = index.QuoteID;
                     string quoteType = quote.Type;
 
                     double growthFactor = 1.0;

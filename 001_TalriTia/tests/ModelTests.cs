@@ -1,0 +1,599 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using TalriTia.ClosedForms;
+using TalriTia.Market;
+using TalriTia.Market.Quotes;
+using TalriTia.Trades;
+using TalriTia.Valuation;
+using Swaption = TalriTia.Trades.Swaption;
+using SpotFXQuote = TalriTia.Market.Quotes.SpotFX;
+using Xunit;
+
+namespace TalriTia.Tests
+{
+    /// <summary>
+    /// The sample database (AUD 3M curve on 01/03/2021) copied to a temporary folder, with an AUD
+    /// swaption cube whose lognormal vols depend only on expiry, and the models and methods the
+    /// tests share.
+    /// </summary>
+    public class ModelMarket : IDisposable
+    {
+        public readonly Date Today = new Date("01/03/2021");
+        public readonly DataBaseXml Db;
+        public static readonly string[] Expiries = { "1Y", "2Y", "3Y", "5Y" };
+        // Vol in percent for each expiry, flat in tenor and strike.
+        public static readonly double[] Vols = { 30, 28, 27, 25 };
+
+        public ModelMarket()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "t3model-" + Guid.NewGuid().ToString("N"));
+            Copy(SampleData(), root);
+            Db = new DataBaseXml(root);
+
+            var strikes = new[] {
+                new SwaptionStrike { ID = "M50", Type = "Relative", Value = -0.5 },
+                new SwaptionStrike { ID = "ATM", Type = "ATM" },
+                new SwaptionStrike { ID = "P50", Type = "Relative", Value = 0.5 } };
+            string[] tenors = { "1Y", "5Y" };
+            for (int e = 0; e < Expiries.Length; e++)
+                foreach (string t in tenors)
+                    foreach (var k in strikes)
+                        Db.AddQuote("AUDSWPN" + Expiries[e] + t + k.ID, Today, Vols[e]);
+            ImpliedVolatilityFactory.Create(new SwaptionCube
+            {
+                ID = "T3CUBE", Type = "Swaption", ZeroSurfaceType = "FlatLinear", Currency = "AUD", SchedulerID = "AUDIRS",
+                SwapDiscCurveID = "AUD3M", SwapProjCurveID = "AUD3M", ExpiryList = Expiries, TenorList = tenors, StrikeList = strikes
+            }, Db);
+
+            // 5Y swap rate index on the sample's 5Y swap quote, and the same rate as a one-leg
+            // CMS spread for the power legs.
+            IndexFactory.Create(new CMSIndex { ID = "T3CMS5Y", Type = "CMS", QuoteID = "AUDSWAP5Y", DiscCurveID = "AUD3M", ProjCurveID = "AUD3M" }, Db);
+            IndexFactory.Create(new CMSSpreadIndex { ID = "T3CMS5YONLY", Type = "CMSSpread", CMS1ID = "T3CMS5Y", CMS2ID = "T3CMS5Y", Coeff1 = 1, Coeff2 = 0 }, Db);
+            ModelFactory.Create(new BlackSwaption { ID = "T3BLACK", Type = "BlackSwaption", CalibrateModel = true, VolatilityCubeID = "T3CUBE" }, Db);
+            MethodFactory.Create(new PDE1F
+            {
+                ID = "T3PDE", Type = "PDE1F", SpotMesh = 300, SchemeType = "Crank-Nicholson", UpPercentile = 0.99999, DownPercentile = 0.00001,
+                TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 150 }
+            }, Db);
+
+            // USD/AUD at 1.30 AUD per USD, a flat 0.5% USD zero curve against the sample's AUD
+            // curve, and a smile quoted at 6M, 1Y and 2Y.
+            var following = new BusinessDayConvention("Following");
+            var au = new Calendars { "AU" };
+            foreach (string y in new[] { "1", "10" })
+            {
+                QuoteFactory.Create(new ZeroRate { ID = "T3USDZ" + y + "Y", Type = "ZeroRate", Currency = "USD", Maturity = new Date("01/03/" + (2021 + int.Parse(y))) }, Db);
+                Db.AddQuote("T3USDZ" + y + "Y", Today, 0.5);
+            }
+            YieldCurveFactory.Create(new ZeroRateCurve
+            {
+                ID = "T3USD", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
+                MarketRateList = new[] { new MarketRate { ID = "T3USDZ1Y", Include = true }, new MarketRate { ID = "T3USDZ10Y", Include = true } }
+            }, Db);
+            QuoteFactory.Create(new SpotFXQuote { ID = "T3USDAUDSPOT", Type = "SpotFX", Currency = "AUD", BaseCurrency = "USD", SettlementTime = new Period("2D"), BSD = following, Calendars = au }, Db);
+            Db.AddQuote("T3USDAUDSPOT", Today, 1.30);
+            IndexFactory.Create(new SpotFXIndex { ID = "T3USDAUD", Type = "SpotFX", QuoteID = "T3USDAUDSPOT", CurrencyCurveID = "AUD3M", BaseCurrencyCurveID = "T3USD" }, Db);
+            for (int e = 0; e < FXTerms.Length; e++)
+            {
+                Db.AddQuote("USDAUDVol" + FXTerms[e] + "ATM", Today, 10.0 + 0.5 * e);
+                Db.AddQuote("USDAUDVol" + FXTerms[e] + "RR25", Today, -1.0);
+                Db.AddQuote("USDAUDVol" + FXTerms[e] + "BF25", Today, 0.3);
+                Db.AddQuote("USDAUDVol" + FXTerms[e] + "RR10", Today, -1.8);
+                Db.AddQuote("USDAUDVol" + FXTerms[e] + "BF10", Today, 0.9);
+            }
+            ImpliedVolatilityFactory.Create(new FXSurface
+            {
+                ID = "T3FXVOL", Type = "FX", ZeroSurfaceType = "FlatSpline", QuoteList = FXTerms, CurrencyPair = "USD/AUD", SpotFXID = "T3USDAUD",
+                ATMSpotThreshold = new Period("1Y"), DeltaSpotThreshold = new Period("1Y"), BSD = following, SpotCalendars = au, ValueCalendars = au,
+                SpotShift = new Period("2D"), BackwardShift1 = new Period("0D"), BackwardShift2 = new Period("0D")
+            }, Db);
+            MethodFactory.Create(new MCEngine
+            {
+                ID = "T3MCHW", Type = "MonteCarlo", NumberSimulations = 20000, RandomNumberType = "MersenneTwister", PseudoRandomSeed = 7,
+                BrownianPathType = "Incremental", LSMCSimulations = 5000, RegressionAlgorithm = "QR", PolynomialOrder = 2,
+                TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 120 }
+            }, Db);
+            MethodFactory.Create(new MCEngine
+            {
+                ID = "T3MC", Type = "MonteCarlo", NumberSimulations = 1 << 15, RandomNumberType = "Sobol", SobolDirection = "JoeKuoD5",
+                BrownianPathType = "BrownianBridge", LSMCSimulations = 1000, RegressionAlgorithm = "QR", PolynomialOrder = 2,
+                TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
+            }, Db);
+        }
+
+        public static readonly string[] FXTerms = { "6M", "1Y", "2Y" };
+
+        static string SampleData([CallerFilePath] string file = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(file), "..", "example", "data");
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string f in Directory.GetFiles(from))
+                File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+            foreach (string d in Directory.GetDirectories(from))
+                Copy(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        /// <summary>
+        /// Co-terminal calibration: every cube expiry before 01/03/2027 gives an ATM payer
+        /// swaption ending on that date.
+        /// </summary>
+        public static T Target<T>(T config) where T : SRCalibrationConfiguration
+        {
+            config.CalibrationInstrumentType = "Swaptions";
+            config.SwaptionCalibrationType = "TargetDate";
+            config.TradeDate = "01/03/2027";
+            return config;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Db.RootPath, true);
+        }
+    }
+
+    [CollectionDefinition("T3Models", DisableParallelization = true)]
+    public class ModelCollection : ICollectionFixture<ModelMarket> { }
+
+    [Collection("T3Models")]
+    public class ModelTests
+    {
+        readonly ModelMarket m;
+
+        public ModelTests(ModelMarket market)
+        {
+            m = market;
+        }
+
+        // Job 14: each expiry's sigma is bootstrapped so that the Jamshidian price of its
+        // co-terminal swaption is the cube's Black price.
+        [Fact]
+        public void HullWhiteCalibratesToCoTerminalSwaptions()
+        {
+            ModelFactory.Create(new HullWhite
+            {
+                ID = "T3HWCAL", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
+            }, m.Db);
+            var hw = (HullWhite)ModelFactory.Get("T3HWCAL", m.Db, false);
+            hw.SetCalculateAll(true);
+            hw.SetMarketData(m.Today, m.Db);
+            hw.Calibrate(m.Today);
+
+            HWFittedExpiry[] fitted = hw.CalibrationReport().FittedExpiries;
+            Assert.Equal(4, fitted.Length);
+            for (int e = 0; e < fitted.Length; e++)
+            {
+                FittedOption option = fitted[e].FittedOptions.Single();
+                Assert.Equal(new Date("01/03/2027"), option.Maturity);
+                Assert.Equal(ModelMarket.Vols[e], option.MarketVolatility, 9);
+                Assert.Equal(3.0, fitted[e].MeanReversion, 12);
+                Assert.InRange((double)option.ModelPrice / option.MarketPrice - 1, -1e-3, 1e-3);
+                Assert.InRange((double)option.VolatilityDifference, -0.05, 0.05);
+            }
+        }
+
+        // Job 14: the four CIR++ parameters are fitted together by differential evolution, within
+        // the constraint 2 a theta > sigma^2 that keeps the rate positive; the fit is close but
+        // not exact.
+        [Fact]
+        public void CIRCalibratesToCoTerminalSwaptions()
+        {
+            ModelFactory.Create(new CIR
+            {
+                ID = "T3CIRCAL", Type = "CIR", CalibrateModel = true, SwaptionCubeID = "T3CUBE", DiscretizationMethod = "Euler",
+                Calibrator = ModelMarket.Target(new CIRCalibrationConfiguration { Optimizer = "DE", NumberIterations = 100, ChiSquareApproximation = true })
+            }, m.Db);
+            var cir = (CIR)ModelFactory.Get("T3CIRCAL", m.Db, false);
+            cir.SetCalculateAll(true);
+            cir.SetMarketData(m.Today, m.Db);
+            cir.Calibrate(m.Today);
+
+            CIRCalibrationReport report = cir.CalibrationReport();
+            CIRParameters p = report.OptimumParameters;
+            Assert.True(2 * p.A * p.Theta > p.Sigma * p.Sigma);
+            Assert.Equal(4, report.FittedExpiries.Length);
+            foreach (FittedExpiry expiry in report.FittedExpiries)
+            {
+                FittedOption option = expiry.FittedOptions.Single();
+                Assert.InRange((double)option.ModelPrice / option.MarketPrice - 1, -0.01, 0.01);
+                Assert.InRange((double)option.VolatilityDifference, -0.3, 0.3);
+            }
+        }
+
+        // Job 14: each FX model calibrated to the USD/AUD surface prices a coupon paying the
+        // one-year USD call above its forward (a PRDC coupon with Cf = Cd = 100%) by Monte Carlo
+        // at the surface's at-the-money Black price.
+        [Theory]
+        [InlineData("BlackFX", 0.002)]
+        [InlineData("DDFX", 0.01)]
+        [InlineData("CEVFX", 0.01)]
+        [InlineData("DupireFX", 0.01)]
+        [InlineData("SABRFX", 0.01)]
+        [InlineData("HestonFX", 0.01)]
+        [InlineData("MertonFX", 0.01)]
+        [InlineData("GenericFX", 0.02)]
+        public void FXModelRepricesTheAtTheMoneyOption(string type, double tolerance)
+        {
+            Model model = FXModel(type);
+            model.ID = "T3" + type;
+            model.Type = type;
+            model.CalibrateModel = true;
+            ((AssetModel)model).VolatilitySurfaceID = "T3FXVOL";
+            ModelFactory.Create(model, m.Db);
+
+            var surface = (FXSurface)ImpliedVolatilityFactory.Get("T3FXVOL", m.Db, false);
+            surface.SetMarketData(m.Today, m.Db);
+            surface.Calibrate(m.Today);
+            surface.RetrieveCalibrationTarget(out _, out Date[] dates, out _, out _, out _);
+            Date fixing = dates[1], pay = new Date("01/09/2022");
+            double t = new ModelDayCounter().YearFraction(m.Today, fixing);
+            double atm = BlackFormula.Price(1, 1, surface.Volatility(t, 1.0) * Math.Sqrt(t), true);
+
+            var index = (SpotFXIndex)IndexFactory.Get("T3USDAUD", m.Db, false);
+            index.SetMarketData(m.Today, m.Db);
+            index.Calibrate(m.Today);
+            var prdc = new PRDCLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "T3USDAUD" }, S0 = index.Forward(fixing), Cf = 100, Cd = 100, Floor = "0" };
+            prdc.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(new Date("01/03/2022"), pay));
+            PRDCCashFlow flow = prdc.CashFlowList.Single();
+            flow.Fixing = fixing;
+            var funding = new FundingLeg { Currency = "AUD", Notional = 0, Side = "Pay", SchedulerID = "AUDFLT3M", IndexIDs = new[] { "AUDBBSW3M" } };
+            funding.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFLT3M", m.Db)).Schedule(new Date("01/03/2022"), pay));
+            TradeFactory.Create(new PRDCSwap
+            {
+                ID = "T3PRDC" + type, Type = "PRDCSwap", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today, Maturity = pay,
+                ModelID = model.ID, MethodID = "T3MC", StructuringLeg = prdc, FundingLeg = funding,
+                BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] },
+                TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
+                DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
+            }, m.Db);
+            Trade swap = TradeFactory.Get("T3PRDC" + type, m.Db, false);
+            swap.SetMarketData(m.Today, m.Db);
+            double pv = swap.PV(m.Today);
+
+            double price = pv / (100 * flow.Acc * swap.DiscountCurve().P(flow.Pay));
+            Assert.InRange(price / atm - 1, -tolerance, tolerance);
+        }
+
+        static Model FXModel(string type)
+        {
+            var dupire = new DupireFXCalibrationConfiguration
+            {
+                ZeroSurfaceType = "SABR", NumberStrikes = 41, LowPercentile = 0.001, HighPercentile = 0.999,
+                TimeGrid = new TermStepGrid { WarmUpSteps = 10, ShortTermHorizon = 1, ShortTermSteps = 10, MidTermHorizon = 2, MidTermSteps = 10, LongTermSteps = 1 }
+            };
+            switch (type)
+            {
+                case "BlackFX": return new BlackFX { GivenParameterType = "Implied", DiscretizationScheme = "LogEuler" };
+                case "DDFX": return new DDFX { GivenParameterType = "Implied", DiscretizationScheme = "LogEuler" };
+                // The local vol is capped at Threshold times its lognormal level.
+                case "CEVFX": return new CEVFX { GivenParameterType = "Implied", DiscretizationScheme = "LogEuler", Threshold = 10 };
+                case "DupireFX": return new DupireFX { DiscretizationScheme = "LogEuler", Calibration = dupire };
+                case "SABRFX": return new SABRFX { SpotDiscretization = "Euler" };
+                case "HestonFX": return new HestonFX { SpotDiscretization = "Euler", VolatilityDiscretization = "QuadraticExponential" };
+                case "GenericFX":
+                    return new GenericFX
+                    {
+                        ModelType = "SABR", SpotDiscretization = "Euler", Calibration = new GenericFXCalibrationConfig
+                        {
+                            NumberSimulations = 4000, OptimizerIterations = 50, OptimizerTolerance = 1e-4, OptimizerDimension = "1D",
+                            TimeGrid = new TermStepGrid { WarmUpSteps = 10, ShortTermHorizon = 1, ShortTermSteps = 10, MidTermHorizon = 2, MidTermSteps = 10, LongTermSteps = 1 }
+                        }
+                    };
+                default: return new MertonFX { SpotDiscretization = "Euler" };
+            }
+        }
+
+        // Job 22: the premium of a European payer swaption is the Black price of the forward
+        // swap rate on the annuity, both read off the curve along the fixed leg's schedule.
+        [Fact]
+        public void EuropeanSwaptionPremiumIsBlackOnTheAnnuity()
+        {
+            Date expiry = new Date("01/03/2022");
+            TradeFactory.Create(new Swaption
+            {
+                ID = "T3SWPN", Type = "Swaption", CounterParty = "CCP", Currency = "AUD", Notional = 1e6, TradeDate = m.Today,
+                Maturity = expiry, Expiry = expiry, Side = "Buy", OptionType = "Payer", Strike = 2.5, IndexID = "T3CMS5Y",
+                SettlementType = "Physical", ModelID = "T3BLACK", MethodID = "ANALYTIC"
+            }, m.Db);
+            Trade swaption = TradeFactory.Get("T3SWPN", m.Db, false);
+            swaption.SetMarketData(m.Today, m.Db);
+            swaption.SetCalculateAll(true);
+            swaption.Calculate(m.Today, m.Today);
+            var report = (SwaptionPricingReport)swaption.PricingReport();
+
+            Annuity(expiry, out double annuity, out double forward);
+            // The index projects each floating period on its own dates, so its forward differs
+            // slightly from the one telescoped along the fixed leg.
+            Assert.InRange((double)report.ForwardRate / 100 - forward, -1e-6, 1e-6);
+            forward = (double)report.ForwardRate / 100;
+            double black = BlackFormula.Price(forward, 0.025, 0.30 * Math.Sqrt(new ModelDayCounter().YearFraction(m.Today, expiry)), true);
+            Assert.Equal(30.0, (double)report.ImpliedVolatility, 4);
+            Assert.Equal(annuity / swaption.DiscountCurve().P(expiry), report.ForwardAnnuity, 8);
+            Assert.Equal(annuity * black * 1e6, (double)report.PV, 4);
+            Assert.Equal(annuity * black * 100, report.Premium, 8);
+        }
+
+        // Job 22: a Bermudan receiver swaption into 5Y swaps, exercisable yearly for three years,
+        // by PDE on a Hull-White model calibrated to swaptions ending on 01/03/2027. Alone, its
+        // first exercise is a calibration target and prices at the cube's Black price; together
+        // the exercises are worth more than the best of them and less than their sum.
+        [Fact]
+        public void BermudanSwaptionIsWorthAtLeastItsBestExercise()
+        {
+            ModelFactory.Create(new HullWhite
+            {
+                ID = "T3HWBERM", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
+            }, m.Db);
+            Date[] exercises = { new Date("01/03/2022"), new Date("01/03/2023"), new Date("01/03/2024") };
+            Annuity(exercises[0], out double annuity, out double forward);
+
+            double[] european = exercises.Select((d, i) => Bermudan("T3EURO" + i, d)).ToArray();
+            double bermudan = Bermudan("T3BERM", exercises[2], exercises[0], exercises[1]);
+
+            double vol = 0.30 * Math.Sqrt(new ModelDayCounter().YearFraction(m.Today, exercises[0]));
+            Assert.InRange(european[0] / (100 * annuity * BlackFormula.Price(forward, forward, vol, false)) - 1, -1e-3, 1e-3);
+            // The rates curve rises, so each receiver is worth about 1.3 and the right to choose
+            // among them about 1.64.
+            Assert.InRange(bermudan - european.Max(), 0.25, 0.4);
+            Assert.True(bermudan < european.Sum());
+            // Least squares Monte Carlo exercises a little below the optimum.
+            double mc = Bermudan("T3BERMMC", exercises[2], "T3MCHW", exercises[0], exercises[1]);
+            Assert.InRange(mc / bermudan, 0.97, 1.01);
+        }
+
+        // Job 19: a power CMS coupon paying the 5Y swap rate above 1bp, fixed in a year and paid
+        // six months later, replicated with the cube's swaptions. The rate it implies is the
+        // forward swap rate plus the convexity of the linear swap rate model: with a flat
+        // lognormal vol s, a * F^2 * (exp(s^2 T) - 1) / (a * F + b).
+        [Fact]
+        public void PowerCMSCouponByReplicationPaysTheConvexityAdjustedRate()
+        {
+            m.Db.Create(new ReplicationMethod
+            {
+                ID = "T3REPL", Type = "Replication", NumberStrikes = 100, Confidence = 0.9999, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
+            }, ObjectCategory.Methods);
+            Trade swap = PowerCMS("T3PCMS", "T3BLACK", "T3REPL");
+            double pv = swap.PV(m.Today);
+
+            Date start = new Date("01/03/2022"), end = new Date("01/09/2022");
+            PowerCashFlow flow = ((PowerCMSSwap)swap).StructuringLeg.CashFlowList.Single();
+            YieldCurve curve = swap.DiscountCurve();
+            double cms = pv / (100 * flow.Acc * curve.P(flow.Pay)) + 0.0001;
+            var irs = (IRSScheduler)SchedulerFactory.Get("AUDIRS", m.Db);
+            LegSchedule swapFix = irs.Schedule(1, start, irs.Maturity(start, new Period("5Y")));
+            Annuity(start, out double annuity, out double forward);
+            var index = (CMSIndex)IndexFactory.Get("T3CMS5Y", m.Db, false);
+            index.SetMarketData(m.Today, m.Db);
+            index.Calibrate(m.Today);
+            forward = index.Forward(start);
+            double b = 1 / swapFix.Accrual.Sum();
+            double a = (curve.P(end) / annuity - b) / forward;
+            double t = new ModelDayCounter().YearFraction(m.Today, start);
+            double convexity = a * forward * forward * (Math.Exp(0.09 * t) - 1) / (a * forward + b);
+            Assert.InRange(cms - forward - convexity, -5e-7, 5e-7);
+        }
+
+        // Co-terminal instruments end on the last cube tenor before today + 4Y; an expiry whose
+        // shortest swap already ends more than six months past that date is left out.
+        [Fact]
+        public void CoTerminalCalibrationFitsTheLastTenorBeforeTheEnd()
+        {
+            var config = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 });
+            config.SwaptionCalibrationType = "CoTerminal";
+            config.CoTerminal = new Period("4Y");
+            HWFittedExpiry[] fitted = CalibratedHullWhite("T3HWCOTERM", config).CalibrationReport().FittedExpiries;
+
+            Assert.Equal(new[] { "01/03/2022", "01/03/2023", "01/03/2024" }.Select(d => new Date(d)), fitted.Select(f => f.Expiry));
+            Assert.Equal(new[] { "01/03/2023", "01/03/2024", "01/03/2025" }.Select(d => new Date(d)), fitted.Select(f => f.FittedOptions.Single().Maturity));
+        }
+
+        // A model calibrates again only when its cube does: a second call on the same data keeps
+        // it; a cube quote shifted in place, as scenarios do, refits it.
+        [Fact]
+        public void HullWhiteRecalibratesOnlyWhenItsCubeChanges()
+        {
+            ModelFactory.Create(new HullWhite
+            {
+                ID = "T3HWAGAIN", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
+            }, m.Db);
+            var hw = (HullWhite)ModelFactory.Get("T3HWAGAIN", m.Db);
+            hw.SetCalculateAll(true);
+            hw.SetMarketData(m.Today, m.Db);
+            hw.Calibrate(m.Today);
+            int idx = hw.CalibrationIdx();
+            HWCalibrationReport first = hw.CalibrationReport();
+
+            hw.Calibrate(m.Today);
+            Assert.False(hw.IsRecalibrated(idx));
+            Assert.Same(first, hw.CalibrationReport());
+
+            // The registered cube is the model's own; its 1Y x 5Y ATM quote is the first target.
+            Market.Quotes.Swaption quote = ((VolatilityCube)ImpliedVolatilityFactory.Get("T3CUBE", m.Db)).Quotes()[1][0][1];
+            try
+            {
+                quote.Update(0.35);
+                hw.Calibrate(m.Today);
+                Assert.True(hw.IsRecalibrated(idx));
+                HWFittedExpiry refit = hw.CalibrationReport().FittedExpiries[0];
+                Assert.Equal(35.0, refit.FittedOptions[0].MarketVolatility, 9);
+                Assert.InRange(refit.Volatility / first.FittedExpiries[0].Volatility, 35 / 30.0 - 0.02, 35 / 30.0 + 0.02);
+            }
+            finally
+            {
+                quote.Revert();
+            }
+        }
+
+        // Given "Original" SABR parameters, BlackSwaption divides alpha by F^(1 - beta) at each
+        // expiry, so alpha = 0.3 * sqrt(F) with beta 0.5 and no vol of vol quotes about 30% at
+        // the money: 0.3 * (1 + 0.25 / 24 * 0.09 * t) in Hagan's expansion.
+        [Fact]
+        public void BlackSwaptionRescalesOriginalSABRAlphaByTheForward()
+        {
+            var index = (CMSIndex)IndexFactory.Get("T3CMS5Y", m.Db, false);
+            index.SetMarketData(m.Today, m.Db);
+            index.Calibrate(m.Today);
+            var cdr = new Calendar(new[] { "AU" }.ToList());
+            var bsd = new BusinessDayConvention("ModifiedFollowing");
+            ModelFactory.Create(new BlackSwaption
+            {
+                ID = "T3SABRORIG", Type = "BlackSwaption", CalibrateModel = false, GivenParameterType = "Original",
+                SchedulerID = "AUDIRS", SwapDiscCurveID = "AUD3M", SwapProjCurveID = "AUD3M", Calendars = new Calendars { "AU" }, BSD = bsd,
+                Parameters = new[] { "1Y", "2Y" }.Select(e => new CubeParameter
+                {
+                    Expiry = new Period(e), Tenor = new Period("5Y"), P1 = 0.3 * Math.Sqrt(index.Forward(cdr.Advance(m.Today, new Period(e), bsd, false))), P2 = 0.5, P3 = 0, P4 = 0
+                }).ToArray()
+            }, m.Db);
+            var model = (BlackSwaption)ModelFactory.Get("T3SABRORIG", m.Db, false);
+            model.SetMarketData(m.Today, m.Db);
+            model.Calibrate(m.Today);
+
+            Date expiry = new Date("01/03/2022");
+            double t = new ModelDayCounter().YearFraction(m.Today, expiry);
+            Assert.Equal(0.3 * (1 + 0.25 / 24 * 0.09 * t), model.BlackVolatility(index, m.Today, expiry, index.Maturity(expiry), index.Forward(expiry)), 6);
+        }
+
+        // Paths the models refuse: no Heston IR calibration, no Dupire or generic FX model
+        // without one, no Hull-White fit other than a fixed mean reversion, no curve positivity
+        // check in CIR, and no replication on a model without swaption prices.
+        [Theory]
+        [InlineData("HestonIR", "Calibration not implemented for Heston IR")]
+        [InlineData("DupireFX", "Dupire model cannot be used without calibration")]
+        [InlineData("GenericFX", "Generic FX model must be calibrated")]
+        [InlineData("HullWhite", "Calibration not supported for parameter type: FreeAS")]
+        [InlineData("CIR", "Enforcement of positivity of curve not supported")]
+        [InlineData("Replication", "Invalid model for CMS replication")]
+        public void UnsupportedModelUseThrows(string type, string message)
+        {
+            string id = "T3NO" + type;
+            Exception e = Assert.ThrowsAny<Exception>(() =>
+            {
+                switch (type)
+                {
+                    case "HestonIR":
+                        ModelFactory.Create(new HestonIR { ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE" }, m.Db);
+                        break;
+                    case "DupireFX":
+                        ModelFactory.Create(new DupireFX { ID = id, Type = type, DiscretizationScheme = "LogEuler" }, m.Db);
+                        break;
+                    case "GenericFX":
+                        ModelFactory.Create(new GenericFX { ID = id, Type = type, ModelType = "SABR", SpotDiscretization = "Euler" }, m.Db);
+                        break;
+                    case "HullWhite":
+                        ModelFactory.Create(new HullWhite
+                        {
+                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                            Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FreeAS" })
+                        }, m.Db);
+                        break;
+                    case "CIR":
+                        ModelFactory.Create(new CIR
+                        {
+                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE", DiscretizationMethod = "Euler",
+                            Calibrator = ModelMarket.Target(new CIRCalibrationConfiguration { Optimizer = "DE", NumberIterations = 1, CheckPositivity = true })
+                        }, m.Db);
+                        break;
+                    default:
+                        // Hull-White is listed for power CMS replication, but replication needs
+                        // swaption prices from the model.
+                        m.Db.Create(new ReplicationMethod
+                        {
+                            ID = "T3REPLHW", Type = "Replication", NumberStrikes = 10, Confidence = 0.99, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
+                        }, ObjectCategory.Methods);
+                        ModelFactory.Create(new HullWhite
+                        {
+                            ID = id, Type = "HullWhite", CalibrateModel = false, Parameters = new[] { new HWPillar { T = 0, A = 3, S = 1 } }
+                        }, m.Db);
+                        Trade swap = PowerCMS("T3PCMSHW", id, "T3REPLHW");
+                        swap.PV(m.Today);
+                        return;
+                }
+                Model model = ModelFactory.Get(id, m.Db, false);
+                model.SetMarketData(m.Today, m.Db);
+                model.Calibrate(m.Today);
+            });
+            Assert.Equal(message, e.Message);
+        }
+
+        HullWhite CalibratedHullWhite(string id, HWCalibrationConfiguration config)
+        {
+            ModelFactory.Create(new HullWhite { ID = id, Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE", Calibrator = config }, m.Db);
+            var hw = (HullWhite)ModelFactory.Get(id, m.Db, false);
+            hw.SetCalculateAll(true);
+            hw.SetMarketData(m.Today, m.Db);
+            hw.Calibrate(m.Today);
+            return hw;
+        }
+
+        /// <summary>
+        /// Power CMS swap on 100 receiving the 5Y swap rate less 1bp, floored at zero, for the
+        /// six months from 01/03/2022; its floating leg has no notional.
+        /// </summary>
+        Trade PowerCMS(string id, string modelID, string methodID)
+        {
+            Date start = new Date("01/03/2022"), end = new Date("01/09/2022");
+            var power = new PowerLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "T3CMS5YONLY" }, Gearing = 1, Strike = -0.01, Floor = "0" };
+            power.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(start, end));
+            var funding = new FundingLeg { Currency = "AUD", Notional = 0, Side = "Pay", SchedulerID = "AUDFLT3M", IndexIDs = new[] { "AUDBBSW3M" } };
+            funding.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFLT3M", m.Db)).Schedule(start, end));
+            TradeFactory.Create(new PowerCMSSwap
+            {
+                ID = id, Type = "PowerCMSSwap", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today, Maturity = end,
+                ModelID = modelID, MethodID = methodID, StructuringLeg = power, FundingLeg = funding,
+                BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] },
+                TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
+                DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
+            }, m.Db);
+            Trade swap = TradeFactory.Get(id, m.Db, false);
+            swap.SetMarketData(m.Today, m.Db);
+            return swap;
+        }
+
+        /// <summary>
+        /// Receiver Bermudan swaption on 100 into 5Y swaps at the 1Y x 5Y forward, priced by PDE on
+        /// the calibrated Hull-White model; with no dates it is the European at expiry.
+        /// </summary>
+        double Bermudan(string id, Date expiry, params Date[] earlier)
+        {
+            return Bermudan(id, expiry, "T3PDE", earlier);
+        }
+
+        double Bermudan(string id, Date expiry, string methodID, params Date[] earlier)
+        {
+            Annuity(new Date("01/03/2022"), out double annuity, out double forward);
+            TradeFactory.Create(new BermudanSwaption
+            {
+                ID = id, Type = "BermudanSwaption", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today,
+                Maturity = expiry, Expiry = expiry, Side = "Buy", OptionType = "Receiver", Strike = forward * 100, TradeDiscCurveID = "AUD3M",
+                IndexID = "T3CMS5Y", SettlementType = "Physical", ModelID = "T3HWBERM", MethodID = methodID,
+                BermudanSchedule = earlier.Select(d => new BermudanMonitoring { Include = true, Monitoring = d, Redemption = d }).ToArray()
+            }, m.Db);
+            Trade trade = TradeFactory.Get(id, m.Db, false);
+            trade.SetMarketData(m.Today, m.Db);
+            return trade.PV(m.Today);
+        }
+
+        /// <summary>
+        /// Annuity of the 5Y fixed leg starting on a date, and its forward swap rate on the
+        /// single AUD3M curve.
+        /// </summary>
+        void Annuity(Date start, out double annuity, out double forward)
+        {
+            var irs = (IRSScheduler)SchedulerFactory.Get("AUDIRS", m.Db);
+            YieldCurve curve = YieldCurveFactory.Get("AUD3M", m.Db);
+            curve.SetMarketData(m.Today, m.Db);
+            curve.Calibrate(m.Today);
+            LegSchedule fix = irs.Schedule(1, start, irs.Maturity(start, new Period("5Y")));
+            annuity = fix.Accrual.Select((acc, i) => acc * curve.P(fix.Pay[i])).Sum();
+            forward = (curve.P(fix.AccrualStart[0]) - curve.P(fix.Pay.Last())) / annuity;
+        }
+    }
+}
