@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
@@ -10,6 +11,7 @@ namespace TalriTia
     /// Date(0) is 30/12/1899. Its text form is "dd/MM/yyyy"; in XML it is stored as the serial
     /// number, which is what DataBaseXml.GetQuote matches against.
     /// </summary>
+    [TypeConverter(typeof(DateConverter))]
     public class Date : IXmlSerializable, IComparable, IComparable<Date>
     {
         private static readonly DateTime origin = new DateTime(1899, 12, 30);
@@ -186,5 +188,21 @@ namespace TalriTia
         }
 
         public System.Xml.Schema.XmlSchema GetSchema() { return null; }
+    }
+
+    /// <summary>
+    /// Reads a Date from its text form ("28/09/2012"), so a bound text box or grid cell can set one.
+    /// </summary>
+    public class DateConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            return value is string s ? new Date(s) : base.ConvertFrom(context, culture, value);
+        }
     }
 }

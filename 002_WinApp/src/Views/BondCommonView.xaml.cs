@@ -17,6 +17,9 @@ namespace WinApp.Views
 		public BondCommonView()
 		{
 			this.InitializeComponent();
+			// The DataContext is the bond, so the boxes show its dates.
+			tradeDateBox.Path = "TradeDate";
+			maturityBox.Path = "Maturity";
 		}
 	}
 }

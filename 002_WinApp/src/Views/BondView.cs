@@ -132,6 +132,11 @@ namespace WinApp.Views
             else if (model is FixBond) model.DisplayType = "Fixed-Coupon Bond";
             else if (model is FloatBond) model.DisplayType = "Floating-Rate Note";
             else if (model is PRDCBond) model.DisplayType = "PRDC Note";
+            else if (model is BermudanBond) model.DisplayType = "Bermudan Note";
+            else if (model is PowerLiborBond) model.DisplayType = "Power Libor Note";
+            else if (model is PowerCMSBond) model.DisplayType = "Power CMS Note";
+            else if (model is CMSChooserBond) model.DisplayType = "CMS Chooser Note";
+            else if (model is DigitalFXBond) model.DisplayType = "Digital FX Note";
             else if (model is ConvertibleBond) model.DisplayType = "Convertible Bond";
             else throw new Exception("Invalid " + modelType + " type: " + model.Type);
         }

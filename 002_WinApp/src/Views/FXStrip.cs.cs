@@ -12,12 +12,12 @@ namespace WinApp.Views
 		#region Interface
 
 		/// <summary>
-		/// Sets the quote: Put5D, Put10D, Put25D, ATM, Call25D, Call10D, Call5D in order;
+		/// Sets the quote: Put5, Put10, Put25, ATM, Call25, Call10, Call5 in order;
 		/// the 5D quotes are optional.
 		/// </summary>
 		public void SetStrip(double[] values, bool areVols)
 		{
-			// Five values omit the 5-delta wings; in that case Put5D and Call5D keep whatever they
+			// Five values omit the 5-delta wings; in that case Put5 and Call5 keep whatever they
 			// held before.
 			bool has5D;
 			if (values.Length == 5)
@@ -33,17 +33,17 @@ namespace WinApp.Views
 
 			if (has5D)
 			{
-				this.Put5D = values[0] * VolScaler;
-				this.Call5D = values[6] * VolScaler;
+				this.Put5 = values[0] * VolScaler;
+				this.Call5 = values[6] * VolScaler;
 			}
 
-			// Skips the Put5D slot so Put10D reads values[1] when seven values are given.
+			// Skips the Put5 slot so Put10 reads values[1] when seven values are given.
 			int i = (has5D ? 1 : 0);
-			this.Put10D = values[i + 0] * VolScaler;
-			this.Put25D = values[i + 1] * VolScaler;
+			this.Put10 = values[i + 0] * VolScaler;
+			this.Put25 = values[i + 1] * VolScaler;
 			this.ATM = values[i + 2] * VolScaler;
-			this.Call25D = values[i + 3] * VolScaler;
-			this.Call10D = values[i + 4] * VolScaler;
+			this.Call25 = values[i + 3] * VolScaler;
+			this.Call10 = values[i + 4] * VolScaler;
 		}
 
 		#endregion // Interface
@@ -53,13 +53,13 @@ namespace WinApp.Views
 		public string Term { get; set; }
 		public Date Expiry { get; set; }
 		public double Forward { get; set; }
-		public double Put5D { get; set; }
-		public double Put10D { get; set; }
-		public double Put25D { get; set; }
+		public double Put5 { get; set; }
+		public double Put10 { get; set; }
+		public double Put25 { get; set; }
 		public double ATM { get; set; }
-		public double Call25D { get; set; }
-		public double Call10D { get; set; }
-		public double Call5D { get; set; }
+		public double Call25 { get; set; }
+		public double Call10 { get; set; }
+		public double Call5 { get; set; }
 
 		#endregion // Properties
 		#endregion // Public

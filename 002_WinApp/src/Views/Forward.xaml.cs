@@ -21,6 +21,8 @@ namespace WinApp.Views
 		public ForwardView(string tag_)
 		{
 			this.InitializeComponent();
+			tradeDateBox.Path = "TradeDate";
+			maturityBox.Path = "Maturity";
 			tag = tag_;
 			title = tag;
 			displayType = "FX Forward";

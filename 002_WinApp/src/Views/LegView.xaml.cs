@@ -45,7 +45,8 @@ namespace WinApp.Views
         public void Schedule()
         {
             CashFlow[] cfs = wrapper.Model.ScheduleCashFlows(trade.TradeDate, trade.Maturity);
-            gridView.RefreshSchedule(cfs);
+            wrapper.CashFlowList = cfs;
+            gridView.RefreshSchedule(wrapper.CashFlowList);
         }
     }
 }

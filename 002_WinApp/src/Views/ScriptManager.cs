@@ -90,6 +90,8 @@ namespace WinApp.Views
 		public OptionView(string tag_)
 		{
 			InitializeComponent();
+			tradeDateBox.Path = "TradeDate";
+			maturityBox.Path = "Maturity";
 			tag = tag_;
 			title = tag;
 

@@ -10,8 +10,10 @@ namespace WinApp.Views
         public SwapCommonView()
         {
             // InitializeComponent creates tradeDateBox and maturityBox; both fields are null until
-            // it runs.
+            // it runs. They show the trade's dates (the DataContext is the trade).
             InitializeComponent();
+            tradeDateBox.Path = "TradeDate";
+            maturityBox.Path = "Maturity";
         }
     }
 }

@@ -98,6 +98,8 @@ namespace WinApp.Views
             strikeList = new ObservableCollection<SwaptionStrike>(thisModel.StrikeList);
             strikeGrid.ItemsSource = strikeList;
 
+            // The quote grid shows one tenor of the cube: the first until another is typed.
+            tenorBox.Text = thisModel.TenorList[0];
             DownloadData();
         }
 

@@ -267,7 +267,8 @@ namespace WinApp.Views
 			var Strikes = records.First().Properties
 				.Select((Property x, int i) => new { Name = x.Name, Index = i }).ToArray();
 
-			// Clear columns
+			// Clear columns; only the columns built here are shown
+			dg.AutoGenerateColumns = false;
 			dg.Columns.Clear();
 
 			// Set increasing index on editable fields
