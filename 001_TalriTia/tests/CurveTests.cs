@@ -133,7 +133,7 @@ namespace TalriTia.Tests
         }
 
         // ---------------------------------------------------------------------------------------
-        // Job 8: OIS, Libor (single and dual) and tenor-basis curves
+        // OIS, Libor (single and dual) and tenor-basis curves
 
         // The 3M cash pillar is 1 / (1 + 1.5% x 92/365), and every swap quote is the par rate of
         // its own schedule on the curve, whatever the interpolation between pillars.
@@ -237,7 +237,7 @@ namespace TalriTia.Tests
         }
 
         // ---------------------------------------------------------------------------------------
-        // Job 9: cross-currency, bond, credit and zero-rate curves
+        // Cross-currency, bond, credit and zero-rate curves
 
         // USD curve under AUD collateral: AUD/USD forwards at 6M and 1Y, and AUD 3M flat against
         // USD 3M + basis (bp) at 2Y and 5Y, notionals exchanged at spot and at maturity.
@@ -361,7 +361,7 @@ namespace TalriTia.Tests
         }
 
         // ---------------------------------------------------------------------------------------
-        // Job 10: derived discount curves (DataBase.DiscountCurve through the CSA map is in
+        // Derived discount curves (DataBase.DiscountCurve through the CSA map is in
         // DatabaseTests.DiscountCurveFollowsTheCounterpartyType)
 
         // AUD flows under USD collateral: the AUD curve of the AUD/USD index times the USD

@@ -80,13 +80,11 @@ namespace TalriTia.Tests
             Assert.Equal(1.5, convex.Interpolate(0.0), 12);
             Assert.Equal(8.5, convex.Interpolate(6.0), 12);
             Assert.Equal(8.0, Interpolation("FlatMonotoneConvex", x, y).Interpolate(6.0), 12);
-        }
 
-        [Fact]
-        public void MonotoneConvexKeepsSectionAverages()
-        {
-            double[] x = { 0.0, 1, 2, 3, 5 }, y = { 0.0, 0.02, 0.03, 0.028, 0.035 };
-            Interpolation convex = Interpolation("MonotoneConvex", x, y);
+            // On uneven sections each keeps its average, and the curve is continuous at a knot.
+            x = new[] { 0.0, 1, 2, 3, 5 };
+            y = new[] { 0.0, 0.02, 0.03, 0.028, 0.035 };
+            convex = Interpolation("MonotoneConvex", x, y);
             Function curve = new Lambda(t => convex.Interpolate(t[0]));
             for (int i = 1; i < x.Length; i++)
                 Assert.Equal(y[i], new GaussLobatto(1e-12).Integrate(curve, x[i - 1], x[i]) / (x[i] - x[i - 1]), 9);
@@ -130,28 +128,19 @@ namespace TalriTia.Tests
         [Fact]
         public void SobolJoeKuoD5Points()
         {
-            Sobol sobol = new Sobol(3);
+            // The first points of the first three coordinates; with the origin, the first 2^12 - 1
+            // points of every coordinate are the 4096 multiples of 1/4096: the table rows (and
+            // beyond them the random initial numbers) all qualify.
             double[][] expected = {
                 new[] { 0.5, 0.5, 0.5 }, new[] { 0.75, 0.25, 0.25 }, new[] { 0.25, 0.75, 0.75 },
                 new[] { 0.375, 0.375, 0.625 }, new[] { 0.875, 0.875, 0.125 }, new[] { 0.625, 0.125, 0.875 } };
-            foreach (double[] point in expected)
-            {
-                sobol.NextSequenceReal(out double[] u);
-                Assert.Equal(point, u);
-            }
-        }
-
-        [Fact]
-        public void SobolPointsFillEachAxisEvenly()
-        {
-            // With the origin, the first 2^12 - 1 points of every coordinate are the 4096 multiples
-            // of 1/4096: the table rows (and beyond them the random initial numbers) all qualify.
             const int dimension = 2100, n = 4095;
             Sobol sobol = new Sobol(dimension);
             double[] sum = new double[dimension];
             for (int k = 0; k < n; k++)
             {
                 sobol.NextSequenceReal(out double[] u);
+                if (k < expected.Length) Assert.Equal(expected[k], u.Take(3));
                 for (int i = 0; i < dimension; i++) sum[i] += u[i];
             }
             Assert.All(sum, s => Assert.Equal(n / 2.0, s, 9));

@@ -150,7 +150,7 @@ namespace TalriTia.Tests
             m = market;
         }
 
-        // Job 14: each expiry's sigma is bootstrapped so that the Jamshidian price of its
+        // Each expiry's sigma is bootstrapped so that the Jamshidian price of its
         // co-terminal swaption is the cube's Black price.
         [Fact]
         public void HullWhiteCalibratesToCoTerminalSwaptions()
@@ -178,7 +178,7 @@ namespace TalriTia.Tests
             }
         }
 
-        // Job 14: the four CIR++ parameters are fitted together by differential evolution, within
+        // The four CIR++ parameters are fitted together by differential evolution, within
         // the constraint 2 a theta > sigma^2 that keeps the rate positive; the fit is close but
         // not exact.
         [Fact]
@@ -206,7 +206,7 @@ namespace TalriTia.Tests
             }
         }
 
-        // Job 14: each FX model calibrated to the USD/AUD surface prices a coupon paying the
+        // Each FX model calibrated to the USD/AUD surface prices a coupon paying the
         // one-year USD call above its forward (a PRDC coupon with Cf = Cd = 100%) by Monte Carlo
         // at the surface's at-the-money Black price.
         [Theory]
@@ -289,7 +289,7 @@ namespace TalriTia.Tests
             }
         }
 
-        // Job 22: the premium of a European payer swaption is the Black price of the forward
+        // The premium of a European payer swaption is the Black price of the forward
         // swap rate on the annuity, both read off the curve along the fixed leg's schedule.
         [Fact]
         public void EuropeanSwaptionPremiumIsBlackOnTheAnnuity()
@@ -319,7 +319,7 @@ namespace TalriTia.Tests
             Assert.Equal(annuity * black * 100, report.Premium, 8);
         }
 
-        // Job 22: a Bermudan receiver swaption into 5Y swaps, exercisable yearly for three years,
+        // A Bermudan receiver swaption into 5Y swaps, exercisable yearly for three years,
         // by PDE on a Hull-White model calibrated to swaptions ending on 01/03/2027. Alone, its
         // first exercise is a calibration target and prices at the cube's Black price; together
         // the exercises are worth more than the best of them and less than their sum.
@@ -348,7 +348,7 @@ namespace TalriTia.Tests
             Assert.InRange(mc / bermudan, 0.97, 1.01);
         }
 
-        // Job 19: a power CMS coupon paying the 5Y swap rate above 1bp, fixed in a year and paid
+        // A power CMS coupon paying the 5Y swap rate above 1bp, fixed in a year and paid
         // six months later, replicated with the cube's swaptions. The rate it implies is the
         // forward swap rate plus the convexity of the linear swap rate model: with a flat
         // lognormal vol s, a * F^2 * (exp(s^2 T) - 1) / (a * F + b).

@@ -141,7 +141,7 @@ namespace TalriTia.Tests
             return leg;
         }
 
-        // Job 15: the sample 5Y payer swap at its market rate is worth nothing; paying 1% more
+        // The sample 5Y payer swap at its market rate is worth nothing; paying 1% more
         // costs the notional times 1% times the fixed-leg annuity.
         [Fact]
         public void FixFloatSwapAtMarketIsWorthZeroAndOffMarketCostsTheAnnuity()
@@ -163,7 +163,7 @@ namespace TalriTia.Tests
             Assert.Equal((double)report.PV - 1e7 * 0.01 * annuity, off.PV(today), 4);
         }
 
-        // Job 15, the other vanilla swaps: a 10bp basis on 3M BBSW is worth 10bp on the leg's
+        // The other vanilla swaps: a 10bp basis on 3M BBSW is worth 10bp on the leg's
         // annuity; an OIS float leg telescopes to P(start) - P(end); an NZD fixed leg with principal
         // is worth spot times its flows on the NZD curve, and an AUD float leg with principal whose
         // notional resets to the NZD one at the forward is worth its first notional, spot x 1m.
@@ -199,7 +199,7 @@ namespace TalriTia.Tests
             Assert.Equal((double)report.PV, (double)report.UnderlyingTotals[1].Dirty + (double)report.UnderlyingTotals[2].Dirty, 6);
         }
 
-        // Job 16: a running 4% bond: dirty is its discounted flows, accrued is 90 days of coupon,
+        // A running 4% bond: dirty is its discounted flows, accrued is 90 days of coupon,
         // clean is dirty less accrued.
         [Fact]
         public void FixBondDirtyIsDiscountedFlowsAndCleanLessAccrued()
@@ -219,7 +219,7 @@ namespace TalriTia.Tests
             Assert.Equal(dirty - 4.0 * 90 / 365, (double)report.UnderlyingTotals.Clean, 8);
         }
 
-        // Job 16: a 2% cap on 3M BBSW starting in three months, with a flat 20% caplet surface, is
+        // A 2% cap on 3M BBSW starting in three months, with a flat 20% caplet surface, is
         // the sum of its Black caplets.
         [Fact]
         public void CapIsTheSumOfBlackCaplets()
@@ -250,7 +250,7 @@ namespace TalriTia.Tests
             Assert.Equal(expected, pv, 6);
         }
 
-        // Job 20: a convertible priced Analytic with Null is its straight bond; on the PDE with the
+        // A convertible priced Analytic with Null is its straight bond; on the PDE with the
         // Default model and no conversion window it is the same bond per 100; with a conversion
         // ratio deep in the money it is worth at least the shares.
         [Fact]
@@ -295,7 +295,7 @@ namespace TalriTia.Tests
             Assert.InRange(withShares, 200.0, 200.0 + straight);
         }
 
-        // Job 21: an NZD/AUD forward is the spot carried by the NZD and AUD discount factors; the
+        // An NZD/AUD forward is the spot carried by the NZD and AUD discount factors; the
         // buyer of 1m NZD against 1.1m AUD gains 1m less 1.1m AUD at that forward, discounted in NZD.
         [Fact]
         public void FXForwardUsesSpotTimesDiscountFactorRatio()
@@ -311,7 +311,7 @@ namespace TalriTia.Tests
             Assert.Equal(pv, ((FXForwardPricingReport)fwd.PricingReport()).TradeCurrencyLegPV + ((FXForwardPricingReport)fwd.PricingReport()).StrikeCurrencyLegPV, 6);
         }
 
-        // Job 21: an FX call on a flat 10% surface is the Black price on the forward, in NZD per
+        // An FX call on a flat 10% surface is the Black price on the forward, in NZD per
         // NZD of notional.
         [Fact]
         public void FXOptionIsTheBlackFormulaOnTheForward()
@@ -340,7 +340,7 @@ namespace TalriTia.Tests
             Assert.Equal(10.0, (double)((FXOptionPricingReport)option.PricingReport()).ImpliedVolatility, 8);
         }
 
-        // Job 23: a 5Y CDS paying the 100bp spread its credit curve was bootstrapped on is worth
+        // A 5Y CDS paying the 100bp spread its credit curve was bootstrapped on is worth
         // nothing clean; dirty adds the premium accrued since the last IMM date, 71 days on Act/360.
         [Fact]
         public void CDSAtTheParSpreadIsWorthItsAccrued()

@@ -23,7 +23,7 @@ namespace TalriTia.Tests
             today = market.Today;
         }
 
-        // Job 26: an AUD portfolio of the sample 5Y swap and a 1Y NZD/AUD forward, under a 1bp bump
+        // An AUD portfolio of the sample 5Y swap and a 1Y NZD/AUD forward, under a 1bp bump
         // of the 5Y swap quote, a 1bp shift of the NZD curve and a 0.01 rise of the spot. Each
         // scenario moves only the trade that depends on it, by its hand value, and every quote is
         // back to its market value afterwards.
@@ -74,7 +74,7 @@ namespace TalriTia.Tests
             Assert.Equal(reports[0].TotalPV, portfolio.PricingReport().TotalPV, 6);
         }
 
-        // Job 27: ten equally weighted P&Ls at 80%: VaR is the third worst, ES the mean of the two
+        // Ten equally weighted P&Ls at 80%: VaR is the third worst, ES the mean of the two
         // below it; mirrored, the same from the top.
         [Fact]
         public void HistoricalVaRAndESOnTenEqualWeights()
@@ -92,7 +92,7 @@ namespace TalriTia.Tests
             Assert.Equal(7.0, es);
         }
 
-        // Job 27: with decay 0.5 the oldest of four results weighs 1/15, under the 10% tail, so VaR
+        // With decay 0.5 the oldest of four results weighs 1/15, under the 10% tail, so VaR
         // moves past it to the next worst; equally weighted, the worst is already a quarter. The
         // credit variant gives the same figures.
         [Fact]
@@ -127,7 +127,7 @@ namespace TalriTia.Tests
             Assert.Equal("Invalid time decay parameter", ex.Message);
         }
 
-        // Job 27: a rate moving by absolute changes and a price by relative ones; the VCV matrix is
+        // A rate moving by absolute changes and a price by relative ones; the VCV matrix is
         // the population covariance of those returns and VaR is the multiplier times the standard
         // deviation of the sensitivities, the relative one taken on the last price.
         [Fact]
@@ -150,7 +150,7 @@ namespace TalriTia.Tests
             Assert.Equal("Invalid return type in time series", ex.Message);
         }
 
-        // Job 28: squared returns 1, 4, 9 (newest last) with decay 0.5 weigh 0.25, 0.5, 1 before the
+        // Squared returns 1, 4, 9 (newest last) with decay 0.5 weigh 0.25, 0.5, 1 before the
         // (1 - lambda) scaling; normalised the weights sum to one. The simple average is their mean.
         [Fact]
         public void EWMAAndSMAVolatilities()
@@ -163,7 +163,7 @@ namespace TalriTia.Tests
             Assert.Equal(Math.Sqrt(14.0 / 3), SMA.Average(1.0, new[] { 2.0, -1.0, 4.0 }), 12);
         }
 
-        // Job 28: GARCH with long-run vol 2%, weight 0.1 and persistence 0.8 on three returns: the
+        // GARCH with long-run vol 2%, weight 0.1 and persistence 0.8 on three returns: the
         // variance runs 0.0004, 0.000394, 0.0003952, 0.00039266. The predicted vol, the likelihood
         // objective and the residuals follow that recursion; the autocorrelation decays by
         // 0.1 x 0.2 + 0.8 per lag.

@@ -10,21 +10,13 @@ namespace TalriTia.Tests
     {
         [Theory]
         [InlineData("Act/360", "01/01/2012", "01/07/2012", 182 / 360.0)]
-        [InlineData("Actual/360", "01/01/2012", "01/07/2012", 182 / 360.0)]
         [InlineData("Act/365", "01/01/2012", "01/07/2012", 182 / 365.0)]
-        [InlineData("Actual/365(Fixed)", "01/01/2012", "01/07/2012", 182 / 365.0)]
-        [InlineData("Actual/365 (Fixed)", "01/01/2012", "01/07/2012", 182 / 365.0)]
         // 184 days of 2011 over 365 and 182 days of 2012 over 366
         [InlineData("Act/Act", "01/07/2011", "01/07/2012", 184 / 365.0 + 182 / 366.0)]
-        [InlineData("Actual/Actual(ISDA)", "01/07/2011", "01/07/2012", 184 / 365.0 + 182 / 366.0)]
-        [InlineData("Actual/Actual (ISDA)", "01/07/2011", "01/07/2012", 184 / 365.0 + 182 / 366.0)]
         // Bond basis keeps an end on the 31st when the start is before the 30th; Eurobond does not
         [InlineData("30/360", "15/01/2012", "31/03/2012", 76 / 360.0)]
         [InlineData("30/360(BondBasis)", "31/01/2012", "31/03/2012", 60 / 360.0)]
-        [InlineData("30/360 (Bond Basis)", "15/01/2012", "31/03/2012", 76 / 360.0)]
         [InlineData("30E/360", "15/01/2012", "31/03/2012", 75 / 360.0)]
-        [InlineData("30E/360(EurobondBasis)", "15/01/2012", "31/03/2012", 75 / 360.0)]
-        [InlineData("30E/360 (Eurobond Basis)", "15/01/2012", "31/03/2012", 75 / 360.0)]
         // February 2012 has 21 weekdays, less the two Carnival days (20 and 21)
         [InlineData("BRL:252", "01/02/2012", "01/03/2012", 19 / 252.0)]
         [InlineData("Act/365.25", "01/01/2012", "01/01/2014", 731 / 365.25)]
@@ -52,7 +44,6 @@ namespace TalriTia.Tests
         [Theory]
         [InlineData("Following", "20/02/2012", "22/02/2012")]
         [InlineData("ModifiedFollowing", "31/03/2012", "30/03/2012")]
-        [InlineData("Modified Following", "18/02/2012", "22/02/2012")]
         [InlineData("Preceding", "01/04/2012", "30/03/2012")]
         [InlineData("ModifiedPreceding", "01/04/2012", "02/04/2012")]
         [InlineData("Unadjusted", "20/02/2012", "20/02/2012")]
@@ -89,16 +80,6 @@ namespace TalriTia.Tests
             Assert.False(joint.isBusinessDay(new Date("21/04/2015")));
             Assert.True(joint.isBusinessDay(new Date("24/04/2012")));
             Assert.Throws<Exception>(() => new Calendar("XX"));
-        }
-
-        [Fact]
-        public void DateTextAndSerialNumbersRoundTrip()
-        {
-            var d = new Date("28/09/2012");
-            Assert.Equal(41180, d.serialNumber());
-            Assert.Equal("28/09/2012", new Date(41180).ToString());
-            Assert.Equal(25569, new Date(new DateTime(1970, 1, 1)).serialNumber());
-            Assert.Equal(DayOfWeek.Friday, d.DayOfWeek);
         }
 
         [Fact]

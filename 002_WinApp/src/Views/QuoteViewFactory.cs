@@ -28,7 +28,7 @@ namespace WinApp.Views
         }
 
         /// <summary>
-        /// Maps a tag to its editor. Unknown tags throw
+        /// Maps a tag to its editor. Convertible reuses the bond quote view. Unknown tags throw
         /// before Open is called.
         /// </summary>
         public ObjectView OpenView(string tag, string id)
@@ -44,6 +44,9 @@ namespace WinApp.Views
                 break;
             case "FX":
                 view = new FXQuoteView();
+                break;
+            case "Convertible":
+                view = new BondQuoteView();
                 break;
             default:
                 throw new Exception("Unknown " + categoryName + ": " + tag);
@@ -82,6 +85,9 @@ namespace WinApp.Views
             else if (tag == "FX") {
                 types.Add("SpotFX");
             }
+            else if (tag == "Convertible") {
+                types.Add("ConvertibleFixBond");
+            }
             else 
             {
                 throw new Exception("Unknown " + categoryName + ": " + tag);
@@ -110,6 +116,10 @@ namespace WinApp.Views
             else if (type == "SpotFX")
             {
                 return "FX";
+            }
+            else if (type == "ConvertibleFixBond")
+            {
+                return "Convertible";
             }
             else
             {

@@ -38,14 +38,12 @@ namespace FirstFloor.ModernUI.Windows.Controls
 
             OkButton = NewButton("OK", MessageBoxResult.OK, true);
             OkButton.IsDefault = true;
-            CancelButton = NewButton("Cancel", MessageBoxResult.Cancel, false);
-            CancelButton.IsCancel = true;
-            Buttons = new Button[] { OkButton, CancelButton };
+            Button cancelButton = NewButton("Cancel", MessageBoxResult.Cancel, false);
+            cancelButton.IsCancel = true;
+            Buttons = new Button[] { OkButton, cancelButton };
         }
 
         public Button OkButton { get; private set; }
-
-        public Button CancelButton { get; private set; }
 
         /// <summary>
         /// The buttons shown under the content, in this order.
