@@ -23,7 +23,8 @@ namespace WinApp.Views
 
         protected override void DisplayPricingResult()
         {
-            thisModel.PricingReport();
+            pricingLayout.DataContext = thisModel.PricingReport();
+            netLayout.Visibility = Visibility.Visible;
             this.runtimeGrid.ItemsSource = Timer.Records();
             // The runtime section stays collapsed until the first successful pricing.
             runtimeLayout.Visibility = Visibility.Visible;
