@@ -525,6 +525,38 @@ namespace TalriTia.Tests
             Assert.Equal("Invalid quote type in OIS bootstrap.", Assert.Throws<Exception>(() => Curve("AUDOISZERO")).Message);
         }
 
+        // The 5Y CDS ends on 20/03/2026, past the last pillar (5Y) of its AUDOIS discount curve:
+        // the survival curve still calibrates and each quote's CDS reprices it.
+        [Fact]
+        public void CreditCurveCalibratesPastTheLastDiscountPillar()
+        {
+            OIS();
+            SchedulerFactory.Create(new IMMLegScheduler { ID = "AUDCDS", Type = "IMM", Tenor = new Period("3M"), EffShift = new Period("1D"),
+                Roll = "Backward", BSD = new BusinessDayConvention("Following"), DayCount = new DayCounter("Act/360"), Calendars = AU(),
+                IMMDayOfMonth = 20, AccruedOnMaturity = true, Mode = "OnDefaultDate" }, db);
+            Quote(new CreditSpread { ID = "ACME1Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("1Y"), SchedulerID = "AUDCDS",
+                RecoveryRate = 40 }, 60);
+            Quote(new CreditSpread { ID = "ACME3Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("3Y"), SchedulerID = "AUDCDS",
+                RecoveryRate = 40 }, 90);
+            Quote(new Upfront { ID = "ACME5Y", Type = "Upfront", Currency = "AUD", Term = new Period("5Y"), SchedulerID = "AUDCDS",
+                RecoveryRate = 40, CreditSpread = 100 }, 1.5);
+            YieldCurveFactory.Create(new CreditCurve { ID = "ACME", Type = "Credit", Currency = "AUD", InterpolationType = "LinearZeroRate",
+                MarketRateList = Rates("ACME1Y", "ACME3Y", "ACME5Y"), MaxIter = 100, Accuracy = 1e-12, DiscCurveID = "AUDOIS" }, db);
+
+            YieldCurve disc = Curve("AUDOIS");
+            var curve = (CreditCurve)Curve("ACME");
+
+            curve.Pillars(out Date[] dates, out double[] survival);
+            disc.Pillars(out Date[] discDates, out double[] _);
+            Assert.True(dates[2] > discDates.Max());
+            InterestRateQuote[] quotes = curve.GetQuotes();
+            for (int i = 0; i < quotes.Length; i++)
+            {
+                var cds = new CDSFunction((CreditQuote)quotes[i], quotes[i].GetCurrentValue(), today, disc, curve);
+                Assert.Equal(cds.GetQuotePV(), cds.Value(survival[i]), 9);
+            }
+        }
+
         static double FloatLeg(LegSchedule leg, CashRate index, YieldCurve disc, YieldCurve proj)
         {
             double pv = 0;

@@ -125,8 +125,8 @@ namespace TalriTia.Valuation.CDS
 
         /// <summary>
         /// Splits [start, end] at grid dates so each piece uses one rate pair. Only the piece
-        /// ending at end carries bLastCf. end must be after valDate and before the last grid date,
-        /// or the date lookups run past the array.
+        /// ending at end carries bLastCf. end must be after valDate; past the last grid date the
+        /// last interval's rates carry on.
         /// </summary>
         private double Integrate(Date valDate, Date settleDate, Date start, Date end, int dType, bool bLastCf = false)
         {
@@ -138,7 +138,7 @@ namespace TalriTia.Valuation.CDS
 
             bool bLastIntegral = false;
             double integralValue = 0;
-            if (dates[i_tS + 1] <= end)
+            if (i_tS + 1 < dates.Length && dates[i_tS + 1] <= end)
             {
                 bLastIntegral = bLastCf && dates[i_tS + 1] == end;
                 integralValue = IntegratePiece(valDate, settleDate, start, dates[i_tS + 1], i_tS, start, dType, bLastIntegral);
@@ -151,14 +151,14 @@ namespace TalriTia.Valuation.CDS
 
             int i;
             // Whole grid intervals lying inside the period.
-            for (i = i_tS + 1; dates[i + 1] <= end; i++)
+            for (i = i_tS + 1; i + 1 < dates.Length && dates[i + 1] <= end; i++)
             {
                 bLastIntegral = bLastCf && dates[i + 1] == end;
                 integralValue = integralValue + IntegratePiece(valDate, settleDate, dates[i], dates[i + 1], i, start, dType, bLastIntegral);
             }
 
             // Leftover stub from the last grid date inside the period up to end.
-            if (dates[i] < end)
+            if (i < dates.Length && dates[i] < end)
             {
                 bLastIntegral = bLastCf;
                 integralValue = integralValue + IntegratePiece(valDate, settleDate, dates[i], end, i, start, dType, bLastIntegral);
