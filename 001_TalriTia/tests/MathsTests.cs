@@ -193,5 +193,18 @@ namespace TalriTia.Tests
             Assert.Equal(1.2660658777520084, BesselFunction.ModifiedBesselI(1.0, 0.0), 9);
             Assert.Equal(1.9599639845400536, NormalFunction.CumulativeInverse(0.975), 7);
         }
+
+        // Gauss-Hermite sums f at its nodes, the weight exp(-x^2) left out: tabled (3) and computed
+        // (9, 12, 30) orders integrate (1 + x^2) exp(-x^2) and cos(x) exp(-x^2) over the real line.
+        [Fact]
+        public void GaussHermiteIntegratesAgainstExpMinusXSquared()
+        {
+            foreach (int n in new[] { 3, 9, 12, 30 })
+            {
+                var rule = new GaussHermite(n);
+                Assert.Equal(1.5 * Math.Sqrt(Math.PI), rule.Integrate(new Lambda(t => 1.0 + t[0] * t[0]), -1.0, 1.0), 12);
+                if (n > 3) Assert.Equal(Math.Sqrt(Math.PI) * Math.Exp(-0.25), rule.Integrate(new Lambda(t => Math.Cos(t[0])), -1.0, 1.0), 12);
+            }
+        }
     }
 }

@@ -96,7 +96,7 @@ namespace TalriTia.Maths.Integration
 
                 int its;
 
-                for (its = 0; its < 1; its++)
+                for (its = 0; its < 20; its++)
                 {
                     p1 = pimach;
                     p2 = 0.0;
@@ -118,11 +118,11 @@ namespace TalriTia.Maths.Integration
                     double temp = z;
                     z = temp - p1 / pp;
 
-                    if (Math.Abs(z - temp) / temp < tol || DoubleExtension.EqualTo(tol, Math.Abs(z - temp) / temp, 1.0e-13))
+                    if (Math.Abs(z - temp) < tol || DoubleExtension.EqualTo(tol, Math.Abs(z - temp), 1.0e-13))
                         break;
                 }
 
-                if (its >= 1)
+                if (its >= 20)
                 {
                     throw new Exception("Too many iterations in Gauher");
                 }
@@ -157,8 +157,8 @@ namespace TalriTia.Maths.Integration
                 abscissas[0] = 1.224744871391589;
                 weights[0] = 0.29540897515091946;
 
-                abscissas[1] = -0.02765104784514444;
-                weights[1] = 1.586054793899878;
+                abscissas[1] = 0.0;
+                weights[1] = 1.1816359006036772;
 
                 abscissas[2] = -1.224744871391589;
                 weights[2] = 0.29540897515091946;
