@@ -194,12 +194,13 @@ namespace TalriTia.Tests
             Assert.Equal(1.9599639845400536, NormalFunction.CumulativeInverse(0.975), 7);
         }
 
-        // Gauss-Hermite sums f at its nodes, the weight exp(-x^2) left out: tabled (3) and computed
-        // (9, 12, 30) orders integrate (1 + x^2) exp(-x^2) and cos(x) exp(-x^2) over the real line.
+        // Gauss-Hermite sums f at its nodes, the weight exp(-x^2) left out: tabled (3) and
+        // computed (9, 12, 16, 30) orders integrate (1 + x^2) exp(-x^2) and cos(x) exp(-x^2) over
+        // the real line.
         [Fact]
         public void GaussHermiteIntegratesAgainstExpMinusXSquared()
         {
-            foreach (int n in new[] { 3, 9, 12, 30 })
+            foreach (int n in new[] { 3, 9, 12, 16, 30 })
             {
                 var rule = new GaussHermite(n);
                 Assert.Equal(1.5 * Math.Sqrt(Math.PI), rule.Integrate(new Lambda(t => 1.0 + t[0] * t[0]), -1.0, 1.0), 12);

@@ -142,8 +142,7 @@ namespace TalriTia.Maths.Integration
             abscissas = new double[n];
             weights = new double[n];
 
-            // Counts 2, 3, 4 and 8 use the tables below. Counts other than 16, 32 and 64 go to
-            // Generate.
+            // Counts 2, 3, 4 and 8 use the tables below. Other counts go to Generate.
             if (n == 2)
             {
                 abscissas[0] = 0.7071067811865475;
@@ -203,7 +202,7 @@ namespace TalriTia.Maths.Integration
                 abscissas[7] = -2.930637420257244;
                 weights[7] = 0.00019960407221136764;
             }
-            else if (n != 16 && n != 32 && n != 64)
+            else
             {
                 Generate(out abscissas, out weights, n);
             }
