@@ -191,6 +191,22 @@ namespace TalriTia.Tests
             Assert.Equal(plain, barrier, 1e-9);
         }
 
+        // A method drawing L'Ecuyer numbers after skipping the first thousand prices the callable
+        // swap as the PDE does.
+        [Fact]
+        public void LecuyerWithASkipPricesTheCallableSwap()
+        {
+            MethodFactory.Create(new MCEngine
+            {
+                ID = "H4MCLEC", Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "Lecuyer", PseudoRandomSeed = 1,
+                PseudoRandomSkip = 1000, BrownianPathType = "Incremental", LSMCSimulations = 2000, RegressionAlgorithm = "QR",
+                PolynomialOrder = 2, TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
+            }, m.Db);
+
+            double pde = m.Swap("H4LECPDE", "H4PDE", true).PV(m.Today);
+            Assert.Equal(pde, m.Swap("H4LECMC", "H4MCLEC", true).PV(m.Today), 0.1);
+        }
+
         private SwapPricingReport Price(Trade trade)
         {
             trade.SetCalculateAll(true);

@@ -40,7 +40,7 @@ namespace TalriTia.Maths.RandomSequences
         /// </summary>
         public override void Skip(int m)
         {
-            for (int j = 0; j < m; j++) NextInt();
+            for (int j = 0; j < m; j++) NextReal();
         }
         /// <summary>
         /// A sequence takes dimension successive draws from the one stream.
