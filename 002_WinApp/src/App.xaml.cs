@@ -13,6 +13,13 @@ namespace WinApp
     /// </summary>
     public partial class App : Application
     {
+        public App()
+        {
+            // Upload quotes writes its boxes as they are typed: the boxes keep the text typed so
+            // far ("0.", "1/9/2") instead of showing back the value it was read as.
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
+        }
+
         public static string AppName
         {
             get { return Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyProductAttribute>().Product; }
