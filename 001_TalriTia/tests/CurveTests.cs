@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
 using TalriTia.Trades;
@@ -18,29 +17,15 @@ namespace TalriTia.Tests
     public class CurveTests : IDisposable
     {
         static readonly Date today = new Date("01/03/2021");
-        readonly string root = Path.Combine(Path.GetTempPath(), "t2-curve-" + Guid.NewGuid().ToString("N"));
+        readonly DatabaseTests.SampleCopy sample = new DatabaseTests.SampleCopy();
         readonly DataBaseXml db;
 
         public CurveTests()
         {
-            FactoryManager.Empty();
-            Copy(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "example", "data"), root);
-            db = new DataBaseXml(root);
+            db = sample.Db;
         }
 
-        public void Dispose()
-        {
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-        }
-
-        static string SourceFile([CallerFilePath] string path = "") { return path; }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            foreach (string d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
-        }
+        public void Dispose() { sample.Dispose(); }
 
         static Calendars AU() { return new Calendars { "AU" }; }
         static BusinessDayConvention MF() { return new BusinessDayConvention("ModifiedFollowing"); }
@@ -457,8 +442,8 @@ namespace TalriTia.Tests
         {
             SchedulerFactory.Create(new FuturesScheduler { ID = "AUDIR", Type = "Futures", Tenor = new Period("3M"), EffShift = new Period("0D"),
                 DayCount = Act365(), WeekOfMonth = 3, DayOfWeek = "Wednesday", BSD = MF(), Calendars = AU() }, db);
-            Directory.CreateDirectory(Path.Combine(root, "Futures"));
-            File.WriteAllText(Path.Combine(root, "Futures", "AUDFUT3M.xml"), "<FuturesList>"
+            Directory.CreateDirectory(Path.Combine(sample.Root, "Futures"));
+            File.WriteAllText(Path.Combine(sample.Root, "Futures", "AUDFUT3M.xml"), "<FuturesList>"
                 + "<FuturesContract><Maturity>" + new Date("16/06/2021").serialNumber() + "</Maturity><ID>AUDIRJUN2021</ID></FuturesContract>"
                 + "<FuturesContract><Maturity>" + new Date("15/09/2021").serialNumber() + "</Maturity><ID>AUDIRSEP2021</ID></FuturesContract>"
                 + "</FuturesList>");

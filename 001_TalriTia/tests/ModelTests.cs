@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using TalriTia.ClosedForms;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
@@ -22,15 +20,14 @@ namespace TalriTia.Tests
     {
         public readonly Date Today = new Date("01/03/2021");
         public readonly DataBaseXml Db;
+        readonly DatabaseTests.SampleCopy sample = new DatabaseTests.SampleCopy();
         public static readonly string[] Expiries = { "1Y", "2Y", "3Y", "5Y" };
         // Vol in percent for each expiry, flat in tenor and strike.
         public static readonly double[] Vols = { 30, 28, 27, 25 };
 
         public ModelMarket()
         {
-            string root = Path.Combine(Path.GetTempPath(), "t3model-" + Guid.NewGuid().ToString("N"));
-            Copy(SampleData(), root);
-            Db = new DataBaseXml(root);
+            Db = sample.Db;
 
             var strikes = new[] {
                 new SwaptionStrike { ID = "M50", Type = "Relative", Value = -0.5 },
@@ -105,20 +102,6 @@ namespace TalriTia.Tests
 
         public static readonly string[] FXTerms = { "6M", "1Y", "2Y" };
 
-        static string SampleData([CallerFilePath] string file = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(file), "..", "example", "data");
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from))
-                File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            foreach (string d in Directory.GetDirectories(from))
-                Copy(d, Path.Combine(to, Path.GetFileName(d)));
-        }
-
         /// <summary>
         /// Co-terminal calibration: every cube expiry before 01/03/2027 gives an ATM payer
         /// swaption ending on that date.
@@ -131,10 +114,7 @@ namespace TalriTia.Tests
             return config;
         }
 
-        public void Dispose()
-        {
-            Directory.Delete(Db.RootPath, true);
-        }
+        public void Dispose() { sample.Dispose(); }
     }
 
     [CollectionDefinition("T3Models", DisableParallelization = true)]

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
 using TalriTia.Trades;
@@ -23,19 +21,12 @@ namespace TalriTia.Tests
     {
         public readonly Date Today = new Date("01/03/2021");
         public readonly DataBaseXml Db;
+        readonly DatabaseTests.SampleCopy sample = new DatabaseTests.SampleCopy();
         public const double Spot = 1.08;
 
         public PricingMarket()
         {
-            string sample = SampleFolder(), root = Path.Combine(Path.GetTempPath(), "t4-pricing-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*.xml", SearchOption.AllDirectories))
-            {
-                string copy = root + file.Substring(sample.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            Db = new DataBaseXml(root);
-            FactoryManager.Empty();
+            Db = sample.Db;
 
             foreach (var pillar in new[] { "NZD1Y|01/03/2022", "NZD30Y|01/03/2051" })
             {
@@ -57,11 +48,6 @@ namespace TalriTia.Tests
             Db.AddQuote("NZDAUDSPOT", Today, Spot);
             IndexFactory.Create(new SpotFXIndex { ID = "NZDAUDSPOT", Type = "SpotFX", QuoteID = "NZDAUDSPOT",
                 CurrencyCurveID = "AUD3M", BaseCurrencyCurveID = "NZDZERO" }, Db);
-        }
-
-        static string SampleFolder([CallerFilePath] string here = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "example", "data"));
         }
 
         public LegSchedule Schedule(string schedulerID, Date start, Date end)
@@ -89,11 +75,7 @@ namespace TalriTia.Tests
             return trade;
         }
 
-        public void Dispose()
-        {
-            FactoryManager.Empty();
-            Directory.Delete(Db.RootPath, true);
-        }
+        public void Dispose() { sample.Dispose(); }
     }
 
     [Collection("Pricing market")]
