@@ -11,7 +11,7 @@ namespace TalriTia
     /// Date(0) is 30/12/1899. Its text form is "dd/MM/yyyy"; in XML it is stored as the serial
     /// number, which is what DataBaseXml.GetQuote matches against.
     /// </summary>
-    [TypeConverter(typeof(DateConverter))]
+    [TypeConverter(typeof(TextConverter<Date>))]
     public class Date : IXmlSerializable, IComparable, IComparable<Date>
     {
         private static readonly DateTime origin = new DateTime(1899, 12, 30);
@@ -191,9 +191,10 @@ namespace TalriTia
     }
 
     /// <summary>
-    /// Reads a Date from its text form ("28/09/2012"), so a bound text box or grid cell can set one.
+    /// Reads a T from its text form ("28/09/2012" for a Date, "3M" for a Period) through T's
+    /// constructor from a string, so a bound text box or grid cell can set one.
     /// </summary>
-    public class DateConverter : TypeConverter
+    public class TextConverter<T> : TypeConverter
     {
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
@@ -202,7 +203,7 @@ namespace TalriTia
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            return value is string s ? new Date(s) : base.ConvertFrom(context, culture, value);
+            return value is string s ? Activator.CreateInstance(typeof(T), s) : base.ConvertFrom(context, culture, value);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace TalriTia
     /// A length of time such as "3M" or "-1D": a signed count of days, weeks, months or years.
     /// In XML it is stored as that text.
     /// </summary>
-    [TypeConverter(typeof(PeriodConverter))]
+    [TypeConverter(typeof(TextConverter<Period>))]
     public class Period : IXmlSerializable
     {
         private int length_;
@@ -143,22 +143,6 @@ namespace TalriTia
         }
 
         public System.Xml.Schema.XmlSchema GetSchema() { return null; }
-    }
-
-    /// <summary>
-    /// Reads a Period from its text form ("3M"), so a bound text box or grid cell can set one.
-    /// </summary>
-    public class PeriodConverter : TypeConverter
-    {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-        {
-            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-        }
-
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-        {
-            return value is string s ? new Period(s) : base.ConvertFrom(context, culture, value);
-        }
     }
 
     public static class PeriodExtension
