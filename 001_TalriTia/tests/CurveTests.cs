@@ -298,24 +298,36 @@ namespace TalriTia.Tests
         }
 
         // Survival curve from 1Y and 3Y spreads (bp) and a 5Y upfront (2% with 100bp running),
-        // 40% recovery, discounted on AUD3M: each quote's CDS is worth 0 (spread) or -upfront at the
-        // calibrated pillar, and the 1Y survival is close to the credit triangle exp(-s/(1-R) t).
+        // 40% recovery, discounted on AUD3M: each quote's CDS reprices it at the calibrated pillar,
+        // and the 1Y survival is close to the credit triangle exp(-s/(1-R) t).
         [Fact]
         public void CreditCurveRepricesSpreadAndUpfrontQuotes()
+        {
+            CreditCurve curve = CreditCurveRepricingItsQuotes("AUD3M", 80, 100, 2.0);
+
+            curve.Pillars(out Date[] dates, out double[] survival);
+            double t = new ModelDayCounter().YearFraction(today, dates[0]);
+            Assert.Equal(Math.Exp(-0.008 / 0.6 * t), survival[0], 3);
+        }
+
+        // The ACME survival curve from 1Y and 3Y spreads (bp) and a 5Y upfront (% with 100bp
+        // running), 40% recovery, discounted on discCurveID; each quote's CDS is worth 0 (spread)
+        // or -upfront at the calibrated pillar.
+        CreditCurve CreditCurveRepricingItsQuotes(string discCurveID, double spread1Y, double spread3Y, double upfront5Y)
         {
             SchedulerFactory.Create(new IMMLegScheduler { ID = "AUDCDS", Type = "IMM", Tenor = new Period("3M"), EffShift = new Period("1D"),
                 Roll = "Backward", BSD = new BusinessDayConvention("Following"), DayCount = new DayCounter("Act/360"), Calendars = AU(),
                 IMMDayOfMonth = 20, AccruedOnMaturity = true, Mode = "OnDefaultDate" }, db);
             Quote(new CreditSpread { ID = "ACME1Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("1Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40 }, 80);
+                RecoveryRate = 40 }, spread1Y);
             Quote(new CreditSpread { ID = "ACME3Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("3Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40 }, 100);
+                RecoveryRate = 40 }, spread3Y);
             Quote(new Upfront { ID = "ACME5Y", Type = "Upfront", Currency = "AUD", Term = new Period("5Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40, CreditSpread = 100 }, 2.0);
+                RecoveryRate = 40, CreditSpread = 100 }, upfront5Y);
             YieldCurveFactory.Create(new CreditCurve { ID = "ACME", Type = "Credit", Currency = "AUD", InterpolationType = "LinearZeroRate",
-                MarketRateList = Rates("ACME1Y", "ACME3Y", "ACME5Y"), MaxIter = 100, Accuracy = 1e-12, DiscCurveID = "AUD3M" }, db);
+                MarketRateList = Rates("ACME1Y", "ACME3Y", "ACME5Y"), MaxIter = 100, Accuracy = 1e-12, DiscCurveID = discCurveID }, db);
 
-            YieldCurve disc = Curve("AUD3M");
+            YieldCurve disc = Curve(discCurveID);
             var curve = (CreditCurve)Curve("ACME");
 
             curve.Pillars(out Date[] dates, out double[] survival);
@@ -325,8 +337,7 @@ namespace TalriTia.Tests
                 var cds = new CDSFunction((CreditQuote)quotes[i], quotes[i].GetCurrentValue(), today, disc, curve);
                 Assert.Equal(cds.GetQuotePV(), cds.Value(survival[i]), 9);
             }
-            double t = new ModelDayCounter().YearFraction(today, dates[0]);
-            Assert.Equal(Math.Exp(-0.008 / 0.6 * t), survival[0], 3);
+            return curve;
         }
 
         // Pillars at exp(-r t) with t in the model day count; zero rates linear in t between them.
@@ -516,30 +527,11 @@ namespace TalriTia.Tests
         public void CreditCurveCalibratesPastTheLastDiscountPillar()
         {
             OIS();
-            SchedulerFactory.Create(new IMMLegScheduler { ID = "AUDCDS", Type = "IMM", Tenor = new Period("3M"), EffShift = new Period("1D"),
-                Roll = "Backward", BSD = new BusinessDayConvention("Following"), DayCount = new DayCounter("Act/360"), Calendars = AU(),
-                IMMDayOfMonth = 20, AccruedOnMaturity = true, Mode = "OnDefaultDate" }, db);
-            Quote(new CreditSpread { ID = "ACME1Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("1Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40 }, 60);
-            Quote(new CreditSpread { ID = "ACME3Y", Type = "CreditSpread", Currency = "AUD", Term = new Period("3Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40 }, 90);
-            Quote(new Upfront { ID = "ACME5Y", Type = "Upfront", Currency = "AUD", Term = new Period("5Y"), SchedulerID = "AUDCDS",
-                RecoveryRate = 40, CreditSpread = 100 }, 1.5);
-            YieldCurveFactory.Create(new CreditCurve { ID = "ACME", Type = "Credit", Currency = "AUD", InterpolationType = "LinearZeroRate",
-                MarketRateList = Rates("ACME1Y", "ACME3Y", "ACME5Y"), MaxIter = 100, Accuracy = 1e-12, DiscCurveID = "AUDOIS" }, db);
+            CreditCurve curve = CreditCurveRepricingItsQuotes("AUDOIS", 60, 90, 1.5);
 
-            YieldCurve disc = Curve("AUDOIS");
-            var curve = (CreditCurve)Curve("ACME");
-
-            curve.Pillars(out Date[] dates, out double[] survival);
-            disc.Pillars(out Date[] discDates, out double[] _);
+            curve.Pillars(out Date[] dates, out double[] _);
+            Curve("AUDOIS").Pillars(out Date[] discDates, out double[] _);
             Assert.True(dates[2] > discDates.Max());
-            InterestRateQuote[] quotes = curve.GetQuotes();
-            for (int i = 0; i < quotes.Length; i++)
-            {
-                var cds = new CDSFunction((CreditQuote)quotes[i], quotes[i].GetCurrentValue(), today, disc, curve);
-                Assert.Equal(cds.GetQuotePV(), cds.Value(survival[i]), 9);
-            }
         }
 
         static double FloatLeg(LegSchedule leg, CashRate index, YieldCurve disc, YieldCurve proj)
