@@ -209,6 +209,15 @@ namespace TalriTia.ClosedForms
                     upward = x / sigmaSqrt + mu;
                     ncumd2 = pow * phi * (n.Cumulative(d2) - n.Cumulative(upward)) + n.Cumulative(phi * downward);
                 }
+                else if ((isCall && K < B) || (!isCall && K > B))
+                {
+                    // Down calls and up puts with the strike beyond the barrier pay only
+                    // through the barrier-level terms.
+                    downward = -x / sigmaSqrt + mu;
+                    upward = x / sigmaSqrt + mu;
+                    ncumd1 = n.Cumulative(phi * downward);
+                    ncumd2 = pow * n.Cumulative(phi * upward);
+                }
                 else
                 {
                     ncumd2 = pow * n.Cumulative(phi * d2);
@@ -251,6 +260,13 @@ namespace TalriTia.ClosedForms
 
                     ncumd2 = pow * phi * (n.Cumulative(d2) - n.Cumulative(upward)) + n.Cumulative(phi * downward);
 
+                }
+                else if ((isCall && K < B) || (!isCall && K > B))
+                {
+                    downward += sigmaSqrt;
+                    upward += sigmaSqrt;
+                    ncumd2B = n.Cumulative(phi * downward);
+                    ncumd2 = pow * n.Cumulative(phi * upward);
                 }
                 else
                 {
