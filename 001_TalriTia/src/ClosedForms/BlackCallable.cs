@@ -98,6 +98,7 @@ namespace TalriTia.ClosedForms
             {
                 if (e.Message == "Invalid probability")
                     return -1e20;
+                throw;
             }
 
 
