@@ -261,7 +261,7 @@ namespace TalriTia.ClosedForms
                     }
                     else
                     {
-                        optionCapPayoff = DoubleExtension.EqualTo(cap - margin, 0.0, eps) ? 0.0 : (cap - margin);
+                        optionCapPayoff = DoubleExtension.EqualTo(cap - margin, 0.0, eps) ? 0.0 : -(cap - margin);
                     }
 
                     optionPayoff = optionFloorPayoff - optionCapPayoff;
