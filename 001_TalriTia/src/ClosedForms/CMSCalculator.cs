@@ -280,7 +280,6 @@ namespace TalriTia.ClosedForms
                     Date[] accStarts = floatLeg.AccrualStart;
                     Date[] pays = floatLeg.Pay;
                     LegSchedule fixLeg = generator.Schedule(2, fixing, maturity);
-                    Date[] payments = fixLeg.Pay;
                     double a = MeanReversion;
 
                     double pvbp = 0.0;
@@ -296,12 +295,12 @@ namespace TalriTia.ClosedForms
                     // Determines the correct spread on the underlying float leg
                     double[] fltSpread = FloatLegDecomposer.AdjustmentToFlt(
                         swapDiscCurve, swapProjCurve, fixLeg);
-                    Date[] paysFix = fixLeg.AccrualStart;
+                    Date[] startsFix = fixLeg.AccrualStart;
                     double spdTerm = 0.0;
-                    // paysFix and payments are indexed by position in fltSpread, so both must be
-                    // at least as long as fltSpread.
+                    // A coupon with spread s is worth (1 + s) P(start) - P(pay), so s is
+                    // discounted, and weighted by B, at its accrual start.
                     for (int i = 0; i < fltSpread.Length; i++)
-                        spdTerm += swapDiscCurve.P(paysFix[i]) * fltSpread[i] * B(a, fixing, payments[i]);
+                        spdTerm += swapDiscCurve.P(startsFix[i]) * fltSpread[i] * B(a, fixing, startsFix[i]);
                     // A den of zero, when z equals B(a, fixing, pay), makes aLSR zero; a num of
                     // zero gives an infinite or NaN aLSR.
                     double den = discToPay * (z - B(a, fixing, pay));
