@@ -63,15 +63,15 @@ namespace TalriTia.ClosedForms
                 if (isZero2) // pure index 1 cms
                 {
                     // max(w*S - K, 0) equals |w| times a call on S struck at K/w when w is
-                    // positive. A negative weight switches to the CMS put at K/w, and either
+                    // positive. A negative weight swaps call and put at K/w, and either
                     // result is scaled by |w|.
                     double strikeCopy = strike / weight1;
                     if (weight1 > tol)
                         optionValue = cmsCalculator.Option(model, pricingDate,
-                            fixing, pay, index1, strikeCopy, true);
+                            fixing, pay, index1, strikeCopy, isCall);
                     else
                         optionValue = cmsCalculator.Option(model, pricingDate,
-                            fixing, pay, index1, strikeCopy, false);
+                            fixing, pay, index1, strikeCopy, !isCall);
                     optionValue *= Math.Abs(weight1);
                 }
                 else if (isZero1) // pure index 2 cms
@@ -80,10 +80,10 @@ namespace TalriTia.ClosedForms
                     double strikeCopy = strike / weight2;
                     if (weight2 > tol)
                         optionValue = cmsCalculator.Option(model, pricingDate,
-                            fixing, pay, index2, strikeCopy, true);
+                            fixing, pay, index2, strikeCopy, isCall);
                     else
                         optionValue = cmsCalculator.Option(model, pricingDate,
-                            fixing, pay, index2, strikeCopy, false);
+                            fixing, pay, index2, strikeCopy, !isCall);
                     optionValue *= Math.Abs(weight2);
                 }
                 else // true spread required
