@@ -29,7 +29,7 @@ namespace TalriTia.ClosedForms
 			{
 				double B10 = B(t0, t1, a);
 				// Requires t1 > t0. The adjustment is subtracted from the futures rate.
-				adjustment = 0.25 * B10 / (t1 - t0) * sigma * sigma / a * (2.0 * B10 * (1.0 - Math.Exp(-2.0 * a * t0)) + 2.0 * a * Math.Pow(B(0, t0, a), 2.0));
+				adjustment = 0.25 * B10 / (t1 - t0) * sigma * sigma / a * (B10 * (1.0 - Math.Exp(-2.0 * a * t0)) + 2.0 * a * Math.Pow(B(0, t0, a), 2.0));
 			}
 
 			return futures - adjustment;
