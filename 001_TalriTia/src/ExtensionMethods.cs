@@ -29,9 +29,11 @@ namespace TalriTia
         /// </remarks>
         public static int UpperBound<T>(this T[] a, T x)
         {
-            // With repeated values, BinarySearch may land on any of the equal items, so the result
-            // is one past that item and not necessarily past the last one.
+            // With repeated values, BinarySearch may land on any of the equal items, so the index
+            // is moved to the last equal item before stepping past it.
             int iPos = Array.BinarySearch(a, x);
+            while (iPos >= 0 && iPos + 1 < a.Length && Comparer<T>.Default.Compare(a[iPos + 1], x) == 0)
+                iPos++;
             return GetPosition(a.Length, iPos);
             
         }
@@ -301,6 +303,8 @@ namespace TalriTia
         public static int UpperBound<T>(this List<T> l, T x)
         {
             int iPos = l.BinarySearch(x);
+            while (iPos >= 0 && iPos + 1 < l.Count && Comparer<T>.Default.Compare(l[iPos + 1], x) == 0)
+                iPos++;
             return ArrayExtension.GetPosition(l.Count, iPos);
         }
         public static T Back<T>(this List<T> l)
