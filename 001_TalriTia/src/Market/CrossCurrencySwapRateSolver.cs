@@ -151,7 +151,7 @@ namespace TalriTia.Market
                     double fwd = cacheFwd[idx];
                     cacheLeg1 += DFFltPayDate * fwd * accFlt[idx];
                 }
-                res = (cache - cacheLeg1) / (1.0 + cacheFwd.Back() * accFlt.Back());
+                res = (Bootstrapper.PickDiscountFactor(fxSpotDate, fltDiscCurve, pillarDF, isFxSpotDatePillar, idxFxSpotDate) * cache - cacheLeg1) / (1.0 + cacheFwd.Back() * accFlt.Back());
             }
             return res;
         }
