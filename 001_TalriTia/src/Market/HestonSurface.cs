@@ -44,10 +44,15 @@ namespace TalriTia.Market {
             // Strip negative strikes
             double[][] positiveStrikes, positiveQuotes;
             StripNegativeStrikes(strikes, impliedVols, out positiveStrikes, out positiveQuotes);
+            // The ATM index moves down by the strikes stripped before it
+            int[] positiveAtmIdx = atmIdx.Copy();
+            for (int k = 0; k < atmIdx.Length; k++)
+                for (int j = 0; j < atmIdx[k]; j++)
+                    if (strikes[k][j] <= 0.00000001) positiveAtmIdx[k]--;
 
             // Calibrator
             HestonObjective hestonObjective = new HestonObjective(times, forwards, 
-                strikes, impliedVols, atmIdx, isTimeDependent);
+                positiveStrikes, positiveQuotes, positiveAtmIdx, isTimeDependent);
 
             // Constraints
             Constraint constraint;
