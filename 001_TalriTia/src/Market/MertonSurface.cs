@@ -24,8 +24,11 @@ namespace TalriTia.Market {
       base.Calibrate(times, forwards, strikes, impliedVols, atmIdx);
       double[][] inputStrikes, inputImpliedVols;
       StripNegativeStrikes(strikes, impliedVols, out inputStrikes, out inputImpliedVols);
+      // The ATM index moves down by the strikes stripped before it
+      int[] inputAtmIdx = atmIdx.Copy();
+      for (int k = 0; k < atmIdx.Length; k++) { for (int j = 0; j < atmIdx[k]; j++) { if (strikes[k][j] <= 0.00000001) inputAtmIdx[k]--; } }
 
-      Function objective = new MertonObjective(times, forwards, strikes, impliedVols, atmIdx, isTimeDependent);
+      Function objective = new MertonObjective(times, forwards, inputStrikes, inputImpliedVols, inputAtmIdx, isTimeDependent);
 
       // Without time dependence the vector is [sigma, L1, L2, L3]. With it the vector is [L1, L2,
       // L3], and the diffusion is bootstrapped per maturity inside the objective.
