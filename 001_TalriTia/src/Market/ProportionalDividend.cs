@@ -47,7 +47,7 @@ namespace TalriTia.Market
                 return coeff.Back();
             else
             {
-                int i = tFix.UpperBound(t) - 1;
+                int i = Math.Max(tFix.UpperBound(t) - 1, 0);
                 return coeff[i];
             }
         }
