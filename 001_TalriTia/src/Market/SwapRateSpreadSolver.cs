@@ -176,7 +176,7 @@ namespace TalriTia.Market
             double pvflt1 = 0.0;
             double flt;
 
-            for (int i = 0; i < this.numberFltCashFlows1; ++i)
+            for (int i = 0; i < this.numberFltCashFlows1 - 1; ++i)
             {
                 double dfs = this.cacheDF1[i];
                 double fwd;
@@ -434,7 +434,9 @@ namespace TalriTia.Market
                     // With a payment delay, the last forward is implied using the DF at the last
                     // fixed pay date, which is also the last float pay date.
                     double dFwd = (this.quote * anf - flt) / (dff * this.accFlt.Back());
-                    dfn = dfs / (1.0 + dFwd * this.accIndex.Back());
+                    double dfe = Bootstrapper.PickDiscountFactor(this.accEFlt.Back(), this.projCurve,
+                                                   pillarDF, this.isAccEFltPillar.Back(), this.idxAccEFltPillar.Back());
+                    dfn = dfs / (1.0 + dFwd * this.accIndex.Back()) * dff / dfe;
                 }
             }
 
