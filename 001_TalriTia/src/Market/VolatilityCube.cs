@@ -77,7 +77,7 @@ namespace TalriTia.Market
                             SwapTenor     = tenor,
                             GeneratorID   = SchedulerID,
                             StrikeType    = sType,
-                            StrikeValue   = sValue + 0.1    // To be overwritten when calibrating
+                            StrikeValue   = sValue    // To be overwritten when calibrating
                         };
                     }
                 }
