@@ -299,6 +299,7 @@ namespace TalriTia.Maths.Algebra
                         for (i = l; i < k + 1; ++i)
                         {
                             f = s * rv1_[i];
+                            rv1_[i] = c * rv1_[i];
                             if (Math.Abs(f) <= eps * anorm)
                                 break;
                             g = w[i];
