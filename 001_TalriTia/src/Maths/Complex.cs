@@ -124,9 +124,19 @@ namespace TalriTia.Maths
 			{
 				double p = Math.Pow(a, 2) + Math.Pow(b, 2);
 				
-				double y = Math.Sqrt(0.5 * (-a + Math.Sqrt(p)));
-				// b is nonzero here, so |A| > a and y > 0, and the division is defined.
-				double x = 0.5 * b / y;
+				double x, y;
+				if (a > 0.0)
+				{
+					// Positive a: take x from |A| + a to avoid cancellation, keeping y >= 0.
+					x = Math.Sign(b) * Math.Sqrt(0.5 * (a + Math.Sqrt(p)));
+					y = 0.5 * b / x;
+				}
+				else
+				{
+					y = Math.Sqrt(0.5 * (-a + Math.Sqrt(p)));
+					// b is nonzero here, so |A| > a and y > 0, and the division is defined.
+					x = 0.5 * b / y;
+				}
 				return new complex(x, y);
 			}
 		}
