@@ -149,9 +149,9 @@ namespace TalriTia.Maths.Distributions
             {
                 throw new Exception("Cannot calculate moment of negative order in Gamma distribution");
             }
-            // Order 1 is the mean k*theta. Order 2 returns k*theta*theta, the variance rather than
-            // the raw second moment: k = 2 and theta = 3 give 6 and 18. Every other order,
-            // including 0, returns 0.
+            // Order 1 is the mean k*theta and order 2 the raw second moment k(k+1)*theta*theta:
+            // k = 2 and theta = 3 give 6 and 54. Every other order m returns
+            // theta^m * k(k+1)...(k+m-1), so order 0 returns 1.
             if (m == 1)
             {
                 return k * theta;
@@ -159,9 +159,14 @@ namespace TalriTia.Maths.Distributions
             if (m == 2)
             {
                 double mean = Moment(1);
-                return mean * theta;
+                return mean * (k + 1) * theta;
             }
-            return 0;
+            double moment = 1.0;
+            for (int i = 0; i < m; i++)
+            {
+                moment *= (k + i) * theta;
+            }
+            return moment;
         }
     }
 }
