@@ -42,7 +42,7 @@ namespace TalriTia.Maths.Distributions
         {
             double y = Standardize(x);
             // The support is y >= 0, and the density and cumulative are 0 left of location.
-            if (y < 0)
+            if (y <= 0)
             {
                 return 0;
             }
