@@ -67,11 +67,11 @@ namespace TalriTia.Maths.Distributions
 
             if (m == 0)
             {
-                return x0;
+                return 1.0;
             }
             else if (m == 1)
             {
-                throw new Exception("Moment not implemented for LogNormal distribution");
+                return x0;
             }
             
             throw new Exception("Moment not implemented for LogNormal distribution");
