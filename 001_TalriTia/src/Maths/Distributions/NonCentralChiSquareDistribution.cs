@@ -123,6 +123,12 @@ namespace TalriTia.Maths.Distributions
                     throw new Exception("Probability > 1 in approximated non-central Chi-Square cumulative inverse");
                 }
 
+                // Probabilities up to the point mass at zero map to zero.
+                if (halfPsi1 * (1.0 - y) > 1.0)
+                {
+                    return 0.0;
+                }
+
                 // The log needs y < 1. At y = 1 the result is infinite.
                 return -coeff2 * Math.Log(halfPsi1 * (1.0 - y));
             }
