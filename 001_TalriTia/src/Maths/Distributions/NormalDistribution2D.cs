@@ -19,7 +19,7 @@ namespace TalriTia.Maths.Distributions
         /// <summary>
         /// Constructor
         /// </summary>
-        public NormalDistribution2D()
+        public NormalDistribution2D() : this(0.0)
         {}
 
         /// <summary>
