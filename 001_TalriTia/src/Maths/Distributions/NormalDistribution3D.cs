@@ -36,7 +36,7 @@ namespace TalriTia.Maths.Distributions
         /// <param name="rho12">Correlation between X and Y</param>
         /// <param name="rho13">Correlation between X and Z</param>
         /// <param name="rho23">Correlation between Y and Z</param>
-        public NormalDistribution3D(double rho12 = 1.0, double rho13 = 1.0, double rho23 = 1.0)
+        public NormalDistribution3D(double rho12 = 0.0, double rho13 = 0.0, double rho23 = 0.0)
         {
             standard = true;
 
