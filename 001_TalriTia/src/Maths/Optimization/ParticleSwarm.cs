@@ -117,7 +117,7 @@ namespace TalriTia.Maths.Optimization
             // At termination, update the f function evaluation counter
             FunctionEvals = f.Evals;
 
-            return best;
+            return bestEver;
         }
         /// <summary>
         /// Override base function
