@@ -139,8 +139,8 @@ namespace TalriTia.Maths.Optimization
             // At termination, update the f function evaluation counter
             FunctionEvals = f.Evals;
 
-            // This returns the current point. The best ever seen is what the record list tracks.
-            return best.Copy();
+            // This returns the best point ever seen, which is also what the record list tracks.
+            return bestEver.Copy();
         }
     }
 }
