@@ -126,7 +126,7 @@ namespace TalriTia.Processes
                 double t1 = tGrid[idx];
                 double t2 = tGrid[idx + 1];
                 double r = r1 + (r2 - r1) / (t2 - t1) * (t - t1);
-                num = System.Math.Exp(-r * t);
+                num = System.Math.Exp(-r * (this.tMax - t));
             }
             return num;
         }
@@ -155,6 +155,9 @@ namespace TalriTia.Processes
                 // reset the memory of the curve
                 bgmCurves[idxTime].Reset();
             }
+
+            // The first curve holds the initial forwards
+            bgmCurves[0].SetForwardRates(fwd0, this.firstAlives[0]);
 
             // Build brownian motions
             bm.BuildPath(uniform);
