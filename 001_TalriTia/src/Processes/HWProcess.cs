@@ -276,7 +276,7 @@ namespace TalriTia.Processes
                 double z = (u - 1.0) / (u + 1.0);
                 double w = (1.0 - z) / EE;
                 double U = NormalFunction.Cumulative(dW / Math.Sqrt(dt));
-                prevReducedRate = -Math.Log((1.0 - U) / (1.0 - z)) / w;
+                prevReducedRate = U <= z ? 0.0 : -Math.Log((1.0 - U) / (1.0 - z)) / w;
             }
             xe = prevReducedRate - f[timeIdx];
             if (isQuanto)   // Include the quanto correction
