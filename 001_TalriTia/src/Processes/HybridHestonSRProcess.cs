@@ -247,7 +247,7 @@ namespace TalriTia.Processes
                     case HestonSpotDiscretization.Euler:
                         double nut = nuOld;
                         double itoT = 0.5 * s3sq * System.Math.Max(nut, 0.0) * dt;
-                        double sqrtnut = System.Math.Sqrt(nut);
+                        double sqrtnut = System.Math.Sqrt(System.Math.Max(nut, 0.0));
                         double logIncrement = -itoT + sigma3 * sqrtnut * Wd1;
                         if (domSto)
                         {
@@ -346,7 +346,7 @@ namespace TalriTia.Processes
             }
             if (this.volDisc == HestonVolDiscretization.Euler)
             {
-                nu = nu + System.Math.Abs((theta - kappa * nu) * dt + gamma * System.Math.Sqrt(System.Math.Abs(nu)) * g * sqrtdt);
+                nu = System.Math.Abs(nu + (theta - kappa * nu) * dt + gamma * System.Math.Sqrt(System.Math.Abs(nu)) * g * sqrtdt);
                 return;
             }
             if (this.volDisc == HestonVolDiscretization.RescaledEuler)
