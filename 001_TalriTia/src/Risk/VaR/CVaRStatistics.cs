@@ -108,15 +108,15 @@ namespace TalriTia.Risk.VaR {
 			} else {
 				ES = 0.0;
 				double esNorm = 0.0;
-				// ES is the plain, unweighted mean of the values that come before the first one
+				// ES is the weighted mean of the values that come before the first one
 				// equal to VaR.
 				for (int i = 0; i < nCases; i++) {
 					double pvCurrent = sortedPV[i].Return;
 					if (pvCurrent.EqualTo(VaR, CVaREpsilon)) {
 						break;
 					}
-					ES += pvCurrent;
-					esNorm++;
+					ES += pvCurrent * sortedPV[i].Weight;
+					esNorm += sortedPV[i].Weight;
 				}
 				ES /= esNorm;
 			}
