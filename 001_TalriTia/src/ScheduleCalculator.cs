@@ -121,7 +121,10 @@ namespace TalriTia
                     {
                         accSV[i] = Date.endOfMonth(accSV[i]);
                     }
-                    accEV[i] = Date.endOfMonth(accEV[i]);
+                    if (bckwd || i != nacc - 1)
+                    {
+                        accEV[i] = Date.endOfMonth(accEV[i]);
+                    }
                 }
             }
 
