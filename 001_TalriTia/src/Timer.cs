@@ -114,6 +114,7 @@ namespace TalriTia
         {
             this.stopWatch.Stop();
             this.elapsedMilliseconds += stopWatch.ElapsedMilliseconds;
+            this.stopWatch.Reset();
         }
 
         public double TimeSeconds()
