@@ -44,7 +44,10 @@ namespace TalriTia.Trades
         {
             base.SetMarketData(date, db);
 
-            fxIndex.SetMarketData(date, db);
+            if (fxIndex != null)
+            {
+                fxIndex.SetMarketData(date, db);
+            }
         }
 
         #endregion
@@ -64,7 +67,10 @@ namespace TalriTia.Trades
         protected override void Calibrate(Date date)
         {
             base.Calibrate(date);
-            fxIndex.Calibrate(date);
+            if (fxIndex != null)
+            {
+                fxIndex.Calibrate(date);
+            }
         }
 
         private FXForwardCalculator SetCalculator()
