@@ -37,13 +37,15 @@ namespace TalriTia.Trades
         public override void SetMarketData(Date date, DataBase db)
         {
             base.SetMarketData(date, db);
-            fxIndex.SetMarketData(date, db);
+            if (fxIndex != null)
+                fxIndex.SetMarketData(date, db);
         }
 
         protected override void Calibrate(Date date)
         {
             base.Calibrate(date);
-            fxIndex.Calibrate(date);
+            if (fxIndex != null)
+                fxIndex.Calibrate(date);
         }
 
         private OptionCalculator SetCalculator()
