@@ -104,8 +104,8 @@ namespace TalriTia.Trades
             CMSIndex index = ((Swaption)option).Index();
 
             double fwdPrice = ((ISwaptionModel)option.Model()).SwaptionForwardPrice(index, valDate, settleDate, strike, isCall);
-            // The forward price is discounted to Maturity on the trade's curve, not to Expiry.
-            double price = option.DiscountCurve().P(option.Maturity) * fwdPrice;
+            // The forward price is discounted to Expiry on the trade's curve.
+            double price = option.DiscountCurve().P(settleDate) * fwdPrice;
             double Notional = option.Notional;
 
             SwaptionPricingReport report = new SwaptionPricingReport();
