@@ -240,7 +240,7 @@ namespace TalriTia.Valuation.CDS
             double dt = t_d2 - t_d1;
             // Limit form for a near-zero combined rate, avoiding division by a.
             if (Math.Abs(a) < 1e-6)
-                C = dt * (0.25 * (t_d2 + t_d1) - t_s + etaStart);
+                C = dt * (0.5 * (t_d2 + t_d1) - t_s + etaStart);
             else
             {
                 double An = Math.Exp(-a * dt);
