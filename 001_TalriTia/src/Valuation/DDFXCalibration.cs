@@ -113,7 +113,7 @@ namespace TalriTia.Valuation
                 double beta;
 
                 //If the forward variance becomes negative (or close to 0), floor sigma at 0 and fix beta at 1
-                if (subFourthT < 1.0e-6 || subVarT < 1.0e-12)
+                if (subFourthT <= 0.0 || subVarT < 1.0e-12)
                 {
                     // Zeroed so this piece adds nothing to prevEB; prevVarT and prevFourthT still
                     // move to the market values below.
