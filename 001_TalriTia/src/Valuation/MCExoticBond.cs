@@ -252,7 +252,7 @@ namespace TalriTia.Valuation
                         {
                             // Adds to the coupons already discounted to call k-1, namely those
                             // fixing between calls k-1 and k.
-                            cashFlowAtCall[k - 1][mcPath] += callerSign * exerciseValue;
+                            cashFlowAtCall[k - 1][mcPath] += callerSign * exerciseValue * inBarrier;
 
                         }
                         else
