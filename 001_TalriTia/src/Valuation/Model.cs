@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TalriTia.Trades;
 using TalriTia.Maths.BrownianPaths;
 
@@ -222,9 +223,9 @@ namespace TalriTia.Valuation
                 ModelPayoff payoff = null;
                 double coupon;
                 // A numeric Type takes precedence over FixCashFlow and is read as a percentage, so
-                // "2.5" gives 0.025. Parsing uses the current culture's decimal separator.
+                // "2.5" gives 0.025. Parsing uses the invariant culture's decimal separator.
                 // NumericalCoupon is used as is, without dividing by 100.
-                if (double.TryParse(cf.Type, out coupon))  payoff = new ConstantPayoff(coupon/ 100.0);
+                if (double.TryParse(cf.Type, NumberStyles.Float, CultureInfo.InvariantCulture, out coupon))  payoff = new ConstantPayoff(coupon/ 100.0);
                 else if (cf is FixCashFlow)
                     payoff = new ConstantPayoff(((FixCashFlow)cf).NumericalCoupon());
                 else
