@@ -53,7 +53,7 @@ namespace TalriTia.Valuation
             double[] rhs = new double[nx - 1];
             for (int j = 0; j < nx - 1; j++)
             {
-                TrinomialCoefficients(out p, out q, out r, ito[j], drift, disc);
+                TrinomialCoefficients(out p, out q, out r, ito[j + 1], drift, disc);
 
                 // Each row reads (1 - q) V_j - p V_j-1 - r V_j+1 = old V_j.
                 diagonal[j] = 1.0 - q;
@@ -93,7 +93,7 @@ namespace TalriTia.Valuation
             double[] rhs = new double[nx - 1];
             for (int j = 0; j < nx - 1; j++)
             {
-                TrinomialCoefficients(out p, out q, out r, ito[j], drift[j], disc[j]);
+                TrinomialCoefficients(out p, out q, out r, ito[j + 1], drift[j + 1], disc[j + 1]);
                 diagonal[j] = 1.0 - q;
                 if (j == 0)
                 {
