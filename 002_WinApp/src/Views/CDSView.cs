@@ -76,7 +76,7 @@ namespace WinApp.Views
             }
             catch (Exception y)
             {
-                throw y;
+                Prompt.Error(y);
             }
             finally
             {
