@@ -80,6 +80,8 @@ namespace WinApp.Views
 				// Reporting is on only while calibrating and is switched off before the result is
 				// displayed.
 				volSurface.SetOutputReport(true);
+				try
+				{
 				volSurface.SetMarketData(date, db);
 
 				int nrows = quotes.Length;
@@ -110,15 +112,20 @@ namespace WinApp.Views
 
 				volSurface.SetOutputReport(false);
 				this.DisplayCalibration(date);
+				}
+				finally
+				{
+				volSurface.SetOutputReport(false);
 
 				// Re-assign quotes even though neither market data nor resources are modified, 
 				// because quote may contain its own data (ignoring db) that must be set back
-				for (int irow = 0; irow < nrows; ++irow)
+				for (int irow = 0; irow < quotes.Length; ++irow)
 				{
-					for (int icol = 0; icol < ncols; ++icol)
+					for (int icol = 0; icol < quotes[irow].Length; ++icol)
 					{
 						quotes[irow][icol].Revert();
 					}
+				}
 				}
 			}
 			catch (Exception msg)
