@@ -77,7 +77,7 @@ namespace WinApp.Views
                 // maturity.
                 legView.Schedule();
             }
-            catch (Exception ex) { throw ex; }
+            catch (Exception ex) { Prompt.Error(ex); }
             finally { Mouse.OverrideCursor = null; }
         }
 
