@@ -216,7 +216,7 @@ namespace TalriTia.Processes
                 if (forSto)
                 {
                     double varF = this.etafsq * intNufOld;
-                    double dwf = System.Math.Sqrt(nufOld) * Wd3 / sqrtdt;
+                    double dwf = System.Math.Sqrt(System.Math.Max(nufOld, 0.0)) * Wd3 / sqrtdt;
                     // yf0 holds the state scaled by exp(lambdaf·t), and xf0 recovers it below. The
                     // rate terms use the start-of-step integral and variance.
                     yf0 += System.Math.Exp(-lambdaf * oldTime) * varF * dt + System.Math.Exp(lambdaf * oldTime) * this.etaf * (-sigma1 * nufOld * dt + dwf * sqrtdt);
@@ -229,13 +229,13 @@ namespace TalriTia.Processes
                 if (domSto)
                 {
                     double varD = this.etad2sq * intNudOld;
-                    double dwd = this.etad2 * System.Math.Sqrt(nudOld) * Wd2 / sqrtdt;
+                    double dwd = this.etad2 * System.Math.Sqrt(System.Math.Max(nudOld, 0.0)) * Wd2 / sqrtdt;
                     if (forSto)
                     {
                         varD += this.etad1sq * intNufDOld;
                         // The domestic rate also loads on the foreign variance factor Wd3 through
                         // etad1.
-                        dwd += this.etad1 * System.Math.Sqrt(nufOld) * Wd3 / sqrtdt;
+                        dwd += this.etad1 * System.Math.Sqrt(System.Math.Max(nufOld, 0.0)) * Wd3 / sqrtdt;
                     }
                     yd0 += System.Math.Exp(-lambdad * oldTime) * varD * dt + System.Math.Exp(lambdad * oldTime) * dwd * sqrtdt;
                     xd0 = System.Math.Exp(-lambdad * time) * yd0;
@@ -253,14 +253,14 @@ namespace TalriTia.Processes
                         {
                             double nudt = nudOld;
                             double itoD = 0.5 * s2sq * System.Math.Max(nudt, 0.0) * dt;
-                            double sqrtnudt = System.Math.Sqrt(nudt);
+                            double sqrtnudt = System.Math.Sqrt(System.Math.Max(nudt, 0.0));
                             logIncrement += -itoD + sigma2 * sqrtnudt * Wd2;
                         }
                         if (forSto)
                         {
                             double nuft = nufOld;
                             double itoF = 0.5 * s1sq * System.Math.Max(nuft, 0.0) * dt;
-                            double sqrtnuft = System.Math.Sqrt(nuft);
+                            double sqrtnuft = System.Math.Sqrt(System.Math.Max(nuft, 0.0));
                             logIncrement += -itoF + sigma1 * sqrtnuft * Wd3;
                         }
                         // Spot multiplies by exp of the domestic rate integral minus the foreign
