@@ -105,14 +105,14 @@ namespace TalriTia.Risk.VaR {
 			} else {
 				ES = 0.0;
 				double esNorm = 0.0;
-				// ES averages, unweighted, the values before the first one equal to VaR.
+				// ES is the weighted mean of the values before the first one equal to VaR.
 				for (int i = 0; i < nCases; i++) {
 					double pvCurrent = sortedPV[i].Return;
 					if (pvCurrent.EqualTo(VaR, VaREpsilon)) {
 						break;
 					}
-					ES += pvCurrent;
-					esNorm++;
+					ES += pvCurrent * sortedPV[i].Weight;
+					esNorm += sortedPV[i].Weight;
 				}
 				ES /= esNorm;
 			}
