@@ -487,7 +487,6 @@ namespace TalriTia.Valuation
                     Date[] accrualStart = swapSchedule.AccrualStart;
                     Date[] payFlt = swapSchedule.Pay;
                     LegSchedule swapFixSchedule = generator.Schedule(2, fixing, maturity);
-                    Date[] payFix = swapFixSchedule.Pay;
                     double lambda = MeanReversion;
 
                     // Numerator of 'alpha'
@@ -503,7 +502,7 @@ namespace TalriTia.Valuation
                     double[] alpha = FloatLegDecomposer.AdjustmentToFlt(swapDiscCurve, swapProjCurve, swapFixSchedule);
                     Date[] accrualStartFix = swapFixSchedule.AccrualStart;
                     double dNum2Beta = 0.0;
-                    for (int i = 0; i < alpha.Length; i++) dNum2Beta += swapDiscCurve.P(accrualStartFix[i]) * alpha[i] * B(lambda, fixing, payFix[i]);
+                    for (int i = 0; i < alpha.Length; i++) dNum2Beta += swapDiscCurve.P(accrualStartFix[i]) * alpha[i] * B(lambda, fixing, accrualStartFix[i]);
 
                     //Full representation under the hypothesis that only the piece-wise constant term is included
                     double aNum = swapDiscPay * (alphaRatio - B(lambda, fixing, pay));
