@@ -112,7 +112,7 @@ namespace TalriTia.ClosedForms
                     double t = dayCounter.YearFraction(pricingDate, fixing);
                     // The strike enters as -strike, alongside weight1 and weight2.
                     optionValue = BlackSpread.ForwardOption(t, cfwd1, vol1, cfwd2, vol2,
-                       spreadIndex.NumericalCorrelation(), weight1, weight2, -strike, 1, -7.0, 7.0, 64);
+                       spreadIndex.NumericalCorrelation(), weight1, weight2, -strike, isCall ? 1 : -1, -7.0, 7.0, 64);
                 }
             }
             return optionValue;
