@@ -33,8 +33,8 @@ namespace TalriTia.Valuation
 
             for (int j = 0; j < nx - 1; j++)
             {
-                // ito is indexed by row j, which is grid node j + 1.
-                TrinomialCoefficients(out alpha, out beta, out gamma, ito[j], drift, disc);
+                // Row j is grid node j + 1, so ito is read at node j + 1.
+                TrinomialCoefficients(out alpha, out beta, out gamma, ito[j + 1], drift, disc);
                 
                 b[j] = 1.0 - oneMinusTheta * beta;
 
@@ -85,9 +85,9 @@ namespace TalriTia.Valuation
 
             for (int j = 0; j < nx - 1; j++)
             {
-                // Same system as the scalar overload, but drift and disc vary per row and are
+                // Same system as the scalar overload, but drift and disc vary per node and are
                 // indexed like ito.
-                TrinomialCoefficients(out alpha, out beta, out gamma, ito[j], drift[j], disc[j]);
+                TrinomialCoefficients(out alpha, out beta, out gamma, ito[j + 1], drift[j + 1], disc[j + 1]);
 
                 b[j] = 1.0 - oneMinusTheta * beta;
 
