@@ -297,7 +297,7 @@ namespace TalriTia.Valuation
 
                         if (exerciseValue > callerSign * value)
                         {
-                            cashFlowAtCall[k - 1][mcPath] += callerSign * exerciseValue;
+                            cashFlowAtCall[k - 1][mcPath] += callerSign * exerciseValue * inBarrier;
                         }
                         else
                         {
