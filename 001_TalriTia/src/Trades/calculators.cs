@@ -35,7 +35,7 @@ namespace TalriTia.Trades
             #endregion
 
             double buySell = buy ? 1.0 : -1.0;
-            double forward = fxIndex.Forward(valDate);
+            double forward = fxIndex == null ? 1.0 : fxIndex.Forward(valDate);
             // The ratio of discount factors moves value from maturity back to settlement, not to
             // the curve's origin.
             double df = fxCurve.P(valDate) / fxCurve.P(settlDate);
