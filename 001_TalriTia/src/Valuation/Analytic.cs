@@ -153,7 +153,7 @@ namespace TalriTia.Valuation
             // date.
             if (cf.Pay <= pricingDate)
                 flow = 0.0;
-            else if (double.TryParse(cf.Type, out flow))
+            else if (double.TryParse(cf.Type, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out flow))
                 flow /= 100.0;
             else if (cf is FixCashFlow)
                 flow = cf.Payoff(null);
