@@ -270,7 +270,8 @@ namespace TalriTia.Tests
         }
 
         // The premium of a European payer swaption is the Black price of the forward
-        // swap rate on the annuity, both read off the curve along the fixed leg's schedule.
+        // swap rate on the annuity, both read off the curve along the fixed leg's schedule; the
+        // trade matures with its 5Y swap, but the forward premium is discounted from expiry.
         [Fact]
         public void EuropeanSwaptionPremiumIsBlackOnTheAnnuity()
         {
@@ -278,7 +279,7 @@ namespace TalriTia.Tests
             TradeFactory.Create(new Swaption
             {
                 ID = "T3SWPN", Type = "Swaption", CounterParty = "CCP", Currency = "AUD", Notional = 1e6, TradeDate = m.Today,
-                Maturity = expiry, Expiry = expiry, Side = "Buy", OptionType = "Payer", Strike = 2.5, IndexID = "T3CMS5Y",
+                Maturity = new Date("01/03/2027"), Expiry = expiry, Side = "Buy", OptionType = "Payer", Strike = 2.5, IndexID = "T3CMS5Y",
                 SettlementType = "Physical", ModelID = "T3BLACK", MethodID = "ANALYTIC"
             }, m.Db);
             Trade swaption = TradeFactory.Get("T3SWPN", m.Db, false);
@@ -326,6 +327,69 @@ namespace TalriTia.Tests
             // Least squares Monte Carlo exercises a little below the optimum.
             double mc = Bermudan("T3BERMMC", exercises[2], "T3MCHW", exercises[0], exercises[1]);
             Assert.InRange(mc / bermudan, 0.97, 1.01);
+        }
+
+        // A flat 10% volatility and 0.5 skew from one month on bootstrap to the same flat local
+        // volatility and skew: the short piece's variance is small but not negative.
+        [Fact]
+        public void DDCalibrationKeepsAFlatShortDatedSmile()
+        {
+            ParametricVolatilityFXCalibration.InstantaneousDD1F(new[] { 1 / 12.0, 1.0 }, new[] { 0.1, 0.1 }, new[] { 0.5, 0.5 },
+                out double[] tGrid, out double[] sGrid, out double[] bGrid, new DDFXCalibrationReport());
+            Assert.Equal(new[] { 0, 1 / 12.0, 1 }, tGrid);
+            Assert.All(sGrid, s => Assert.Equal(0.1, s, 12));
+            Assert.All(bGrid, b => Assert.Equal(0.5, b, 12));
+        }
+
+        // A unit paid in five years, rolled back month by month on the calibrated Hull-White
+        // PDE grid, is worth the curve's discount factor.
+        [Theory]
+        [InlineData("Implicit")]
+        [InlineData("Crank-Nicholson")]
+        public void HullWhitePDEDiscountsAUnitOnTheCurve(string scheme)
+        {
+            var hw = CalibratedHullWhite("T3HWUNIT" + scheme, ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 }));
+            YieldCurve curve = YieldCurveFactory.Get("AUD3M", m.Db);
+            curve.SetMarketData(m.Today, m.Db);
+            curve.Calibrate(m.Today);
+            var dc = new ModelDayCounter();
+            PDEScheme1F pde = new PDE1F { SchemeType = scheme }.Scheme();
+            int nx = 100;
+            double[] x = hw.SpotGrid(5, nx, 0.00001, 0.99999, out double dx);
+            pde.SetSize(nx, dx);
+            double[] v = new double[nx + 1].Set(1.0);
+            for (int k = 60; k >= 1; k--)
+            {
+                Date ds = m.Today + new Period((k - 1) + "M"), de = m.Today + new Period(k + "M");
+                double df = curve.P(de) / curve.P(ds);
+                double[] old = v.Copy();
+                v[0] = old[0] * df;
+                v[nx] = old[nx] * df;
+                hw.ReducePDE1F(ref v, old, x, dc.YearFraction(m.Today, ds), dc.YearFraction(m.Today, de), -Math.Log(df), pde, 60 - k);
+            }
+            // x = 0 is the middle node.
+            Assert.InRange(v[nx / 2] / curve.P(m.Today + new Period("60M")) - 1, -1e-3, 1e-3);
+        }
+
+        // A cash flow whose type is a number pays that coupon in percent, read with a decimal
+        // point whatever the culture.
+        [Fact]
+        public void NumericCashFlowTypeIsAPercentCouponInAnyCulture()
+        {
+            var leg = new FixLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", Coupon = 3.0 };
+            leg.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(new Date("01/03/2022"), new Date("01/09/2022")));
+            CashFlow cf = leg.CashFlowList.Single();
+            cf.Type = "2.5";
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(0.025, ModelFactory.Get("T3BLACK", m.Db, false).SetPayoffs(leg, new[] { cf }, m.Today)[0].MCCoupon(0.0), 12);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         // A power CMS coupon paying the 5Y swap rate above 1bp, fixed in a year and paid

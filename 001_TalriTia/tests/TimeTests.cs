@@ -119,6 +119,33 @@ namespace TalriTia.Tests
             Assert.Equal(2, sorted.UpperPeriod(new Period("2M")));
         }
 
+        // Rolling forward from a month end, the periods end on month ends but the last one still
+        // ends on the maturity.
+        [Fact]
+        public void EndOfMonthForwardRollKeepsTheMaturity()
+        {
+            Date[] starts, ends;
+            ScheduleCalculator.AccrualSchedule(new Date("31/01/2012"), new Date("15/06/2012"), new Period("3M"), "Forward(EndOfMonth)",
+                new Calendar("AU"), new BusinessDayConvention("Unadjusted"), out starts, out ends);
+            Assert.Equal(new[] { "31/01/2012", "30/04/2012" }, starts.Select(d => d.ToString()));
+            Assert.Equal(new[] { "30/04/2012", "15/06/2012" }, ends.Select(d => d.ToString()));
+        }
+
+        // A timer started and stopped twice reports the sum of its two runs.
+        [Fact]
+        public void TimerAddsEachRunOnce()
+        {
+            string id = "TimeTests" + Guid.NewGuid().ToString("N");
+            Timer.Start(id);
+            System.Threading.Thread.Sleep(200);
+            Timer.Stop(id);
+            double first = Timer.Records().Single(r => r.ID == id).Time;
+            Timer.Start(id);
+            Timer.Stop(id);
+            Assert.InRange(Timer.Records().Single(r => r.ID == id).Time - first, 0.0, 0.1);
+            Timer.Remove(id);
+        }
+
         private static string NewRoot()
         {
             var root = Path.Combine(Path.GetTempPath(), "talritia-time-" + Guid.NewGuid().ToString("N"));
