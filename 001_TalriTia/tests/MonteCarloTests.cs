@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using TalriTia.ClosedForms;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
+using TalriTia.Maths.BrownianPaths;
+using TalriTia.Processes;
 using TalriTia.Trades;
 using TalriTia.Valuation;
 using Xunit;
@@ -205,6 +208,44 @@ namespace TalriTia.Tests
 
             double pde = m.Swap("H4LECPDE", "H4PDE", true).PV(m.Today);
             Assert.Equal(pde, m.Swap("H4LECMC", "H4MCLEC", true).PV(m.Today), 0.1);
+        }
+
+        // Four 6M Libors from today with zero volatility keep their t=0 forwards on the flat
+        // curve, so the numeraire is exp(-r (T - t)) to the last accrual end T, on and between
+        // grid times.
+        [Fact]
+        public void LiborMarketNumeraireDiscountsToTheLastAccrualEnd()
+        {
+            YieldCurve curve = YieldCurveFactory.Get("H4USD", m.Db);
+            curve.SetMarketData(m.Today, m.Db);
+            curve.Calibrate(m.Today);
+            Date[] dates = Enumerable.Range(0, 5).Select(i => m.Today + new Period(6 * i + "M")).ToArray();
+            var schedule = new IndexSchedule { Fixing = dates.Take(4).ToArray(), AccrualStart = dates.Take(4).ToArray(),
+                AccrualEnd = dates.Skip(1).ToArray(), Accrual = new double[4].Select(_ => 0.5).ToArray() };
+            double[][] identity = Enumerable.Range(0, 4).Select(i => Enumerable.Range(0, 4).Select(j => i == j ? 1.0 : 0.0).ToArray()).ToArray();
+            var process = new BGMProcess(m.Today, schedule, curve, Enumerable.Range(0, 4).Select(i => new double[4]).ToArray(), identity);
+            double[] grid = dates.Take(4).Select(d => new ModelDayCounter().YearFraction(m.Today, d)).ToArray();
+            process.SetDiscretizationGrid(grid);
+            var bm = new MultipleBrownianPath("Incremental", 4);
+            bm.SetTimeGrid(grid);
+            process.BuildMonteCarloPath(new double[12].Select(_ => 0.5).ToArray(), bm);
+
+            double tMax = process.TMax(), r = -Math.Log(curve.P(dates[4])) / tMax;
+            foreach (double t in new[] { 0.0, 0.25, grid[1], 1.2 })
+                Assert.Equal(Math.Exp(-r * (tMax - t)), process.Numeraire(t), 9);
+        }
+
+        // A CIR step from zero with sigma^2 / (2 a theta) = 6.25 samples the exponential branch,
+        // which puts its mass z = 0.72 at zero: a shock with N(dW / sqrt(dt)) = 0.16 leaves the
+        // state at zero.
+        [Fact]
+        public void CIRStepBelowTheMassAtZeroStaysAtZero()
+        {
+            var process = new CIR1FProcess("QuadraticExponential", new CIRVolatility(new CIRParameters { A = 0.5, Theta = 0.04, Sigma = 0.5, X0 = 0.0 }));
+            process.SetDiscretizationGrid(new[] { 0.0, 0.25 });
+            double xe = 0.0, incDrift = 0.0;
+            process.Increment(0.25, -0.5, 0.0, false, 0.0, 0.0, 1, ref xe, ref incDrift);
+            Assert.Equal(0.0, xe + CIRppFormulas.F(0.25, 0.5, 0.04, 0.5, 0.0), 12);
         }
 
         private SwapPricingReport Price(Trade trade)

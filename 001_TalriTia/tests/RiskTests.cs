@@ -104,6 +104,14 @@ namespace TalriTia.Tests
             Assert.Equal(-2.0, var);
             Assert.Equal(-5.0, es);
 
+            // At 60% the tail holds -5 and -2, weighing 1/15 and 4/15: ES is their weighted mean.
+            VaRStatistics.VaRAndES(pl, 0.6, false, 0.5, out idx, out var, out es);
+            Assert.Equal(1.0, var);
+            Assert.Equal(-2.6, es, 12);
+            CVaRStatistics.CVaRAndES(pl, 0.6, false, 0.5, new[] { "A", "", "B", "" }, new[] { 1, 0, 1, 0 }, out idx, out var, out es);
+            Assert.Equal(1.0, var);
+            Assert.Equal(-2.6, es, 12);
+
             VaRStatistics.VaRAndES(pl, 0.9, false, 1.0, out idx, out var, out es);
             Assert.Equal(0, idx);
             Assert.Equal(-5.0, var);
