@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using TalriTia.Maths;
 using TalriTia.Maths.Algebra;
 using TalriTia.Maths.Distributions;
 using TalriTia.Maths.Functions;
@@ -38,6 +39,34 @@ namespace TalriTia.Tests
             Assert.Equal(0.3989422804014327, normal.Density(0.0), 12);
             Assert.Equal(0.75, DistributionFactory.Get("Cauchy", new[] { 0.0, 1.0 }).Cumulative(1.0), 9);
             Assert.Throws<Exception>(() => DistributionFactory.Get("Unknown", new double[0]));
+            // At its location the Levy density is 0, the limit from the right; LogNormal(x0, sigma)
+            // has mean x0; Gamma(k = 2, theta = 3) has E[X^m] = 3^m (m + 1)!: 1, 6, 54, 648.
+            Assert.Equal(0.0, DistributionFactory.Get("Levy", new[] { 1.0, 2.0 }).Density(1.0));
+            Assert.Equal(100.0, DistributionFactory.Get("LogNormal", new[] { 100.0, 0.2 }).Moment(1));
+            Assert.Equal(new[] { 1.0, 6, 54, 648 }, Enumerable.Range(0, 4).Select(m => new GammaDistribution(2.0, 3.0).Moment(m)));
+        }
+
+        [Fact]
+        public void NonCentralChiSquareQuadraticExponentialInverse()
+        {
+            // dof 1, nc 0: psi = 2, so the exponential form with a point mass 1/3 at zero applies.
+            var qe = new NonCentralChiSquareDistribution(1.0, 0.0, true);
+            Assert.Equal(0.0, qe.CumulativeInverse(0.1));
+            Assert.Equal(-1.5 * Math.Log(0.75), qe.CumulativeInverse(0.5), 12);
+        }
+
+        [Fact]
+        public void MultivariateNormalDensities()
+        {
+            // The default bivariate and trivariate are standard with zero correlations.
+            Assert.Equal(0.25, new NormalDistribution2D().Cumulative(0.0, 0.0), 12);
+            Assert.Equal(Math.Pow(2.0 * Math.PI, -1.5), new NormalDistribution3D().Density(0.0, 0.0, 0.0), 12);
+            // In 4 dimensions a block-diagonal covariance factors into the 3D density times the 1D one.
+            double[][] vcv3 = { new[] { 2.0, 0.5, 0.3 }, new[] { 0.5, 1.0, -0.2 }, new[] { 0.3, -0.2, 1.5 } };
+            double[][] vcv4 = vcv3.Select(r => r.Concat(new[] { 0.0 }).ToArray()).Concat(new[] { new[] { 0.0, 0, 0, 2 } }).ToArray();
+            double[] x = { 0.5, -0.3, 1.2, 0.4 };
+            Assert.Equal(new NormalMultiVariate(new double[3], vcv3).Density(x) * new NormalDistribution(0.0, Math.Sqrt(2.0)).Density(0.4),
+                new NormalMultiVariate(new double[4], vcv4).Density(x), 15);
         }
 
         [Fact]
@@ -102,6 +131,26 @@ namespace TalriTia.Tests
             double[] best = optimizer.Minimize(new Fitness(objective, new RangeConstraint(low, up), false)).Coordinate;
             Assert.Equal(1.0, best[0], 4);
             Assert.Equal(-2.0, best[1], 4);
+        }
+
+        // Metropolis moves and moving particles leave the current point worse than the best
+        // ever found, which the record list tracks and Minimize must return.
+        [Fact]
+        public void AnnealingAndSwarmReturnBestEverPoint()
+        {
+            Function objective = new Lambda(p => (p[0] - 1.0) * (p[0] - 1.0) + (p[1] + 2.0) * (p[1] + 2.0));
+            double[] low = { -5.0, -5.0 }, up = { 5.0, 5.0 };
+            Optimizer[] optimizers = {
+                new SimulatedAnnealing(100000, 50, new[] { 1.0, 1.0 }, new[] { 0.0, 0.0 }, true, 1.0),
+                new ParticleSwarm(100000, 20, 10, new[] { 1.0, 1.0 }, 0.7, 1.5, 1.5) };
+            foreach (Optimizer optimizer in optimizers)
+            {
+                optimizer.SetInitializationRange(low, up);
+                optimizer.SetInitialPoint(new[] { 0.0, 0.0 });
+                Point best = optimizer.Minimize(new Fitness(objective, new RangeConstraint(low, up), false));
+                Assert.Equal(optimizer.GetRecord().Last().Fitness, best.Fitness);
+                Assert.Equal(best.Fitness, objective.Value(best.Coordinate));
+            }
         }
 
         [Fact]
@@ -181,6 +230,21 @@ namespace TalriTia.Tests
             Assert.Equal(1.0 / 12.0, BetaFunction.Function(2.0, 3.0), 9);
             Assert.Equal(1.2660658777520084, BesselFunction.ModifiedBesselI(1.0, 0.0), 9);
             Assert.Equal(1.9599639845400536, NormalFunction.CumulativeInverse(0.975), 7);
+            // sqrt(1 + 1e-9 i) = 1 + 5e-10 i: |A| - a cancels to 0 in double.
+            complex root = complex.Sqrt(new complex(1.0, 1e-9));
+            Assert.Equal(1.0, root.R(), 15);
+            Assert.Equal(0.5, root.I() * 1e9, 12);
+        }
+
+        [Fact]
+        public void SingularValuesOfSingularMatrix()
+        {
+            // A zero first column leaves a zero on the bidiagonal; the nonzero 2x2 block
+            // [[-2, 0], [-2, 2]] has singular values sqrt(5) + 1 and sqrt(5) - 1.
+            var svd = new SVDecomposition(new[] { new[] { 0.0, -2, 0 }, new[] { 0.0, 0, 0 }, new[] { 0.0, -2, 2 } });
+            double[] expected = { Math.Sqrt(5.0) + 1.0, Math.Sqrt(5.0) - 1.0, 0.0 };
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(expected[i], svd.GetSV(i), 12);
         }
 
         // Gauss-Hermite sums f at its nodes, the weight exp(-x^2) left out: tabled (3) and
