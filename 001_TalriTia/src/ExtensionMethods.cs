@@ -145,13 +145,19 @@ namespace TalriTia
         /// </summary>
         public static int UpperBound(this List<double> l, double x, double epsilon)
         {
-            int iPos = l.BinarySearch(x, new DoubleComparer(epsilon));
+            IComparer<double> c = new DoubleComparer(epsilon);
+            int iPos = l.BinarySearch(x, c);
+            while (iPos >= 0 && iPos + 1 < l.Count && c.Compare(l[iPos + 1], x) == 0)
+                iPos++;
             return ArrayExtension.GetPosition(l.Count, iPos);
         }
 
         public static int UpperBound(this double[] a, double x, double epsilon)
         {
-            int iPos = Array.BinarySearch(a, x, new DoubleComparer(epsilon));
+            IComparer<double> c = new DoubleComparer(epsilon);
+            int iPos = Array.BinarySearch(a, x, c);
+            while (iPos >= 0 && iPos + 1 < a.Length && c.Compare(a[iPos + 1], x) == 0)
+                iPos++;
             return ArrayExtension.GetPosition(a.Length, iPos);
         }
 
