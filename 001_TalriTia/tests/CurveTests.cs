@@ -61,11 +61,11 @@ namespace TalriTia.Tests
             Quote(new SwapRate { ID = id, Type = "SwapRate", Currency = "AUD", Term = new Period(term), SchedulerID = scheduler }, pct);
         }
 
-        void Leg(string id, string tenor, string dayCount = "Act/365")
+        void Leg(string id, string tenor, string dayCount = "Act/365", string payDelay = "0D")
         {
             SchedulerFactory.Create(new StandardLegScheduler { ID = id, Type = "Standard", Tenor = new Period(tenor),
                 EffShift = new Period("0D"), Roll = "Backward", BSD = MF(), DayCount = new DayCounter(dayCount), Calendars = AU(),
-                PayDelay = new Period("0D"), FixingTerm = new Period("0D") }, db);
+                PayDelay = new Period(payDelay), FixingTerm = new Period("0D") }, db);
         }
 
         void ZeroCurve(string id, string ccy, double shortPct, double longPct)
@@ -77,12 +77,12 @@ namespace TalriTia.Tests
         }
 
         // AUD overnight curve AUDOIS: 1D cash at 1%, annual OIS swaps 1Y, 2Y, 5Y on the overnight index
-        void OIS()
+        void OIS(string payDelay = "0D")
         {
             SchedulerFactory.Create(new IndexScheduler { ID = "AUDAONIA", Type = "Overnight", EffShift = new Period("0D"),
                 BSD = MF(), DayCount = Act365(), Calendars = AU() }, db);
             Cash("AUDAONIA", "1D", "AUDAONIA", 1.0);
-            Leg("AUDOIS12M", "12M");
+            Leg("AUDOIS12M", "12M", "Act/365", payDelay);
             SchedulerFactory.Create(new IRSScheduler { ID = "AUDOISSWAP", Type = "FixFloat",
                 Leg1GeneratorID = "AUDOIS12M", Leg2GeneratorID = "AUDOIS12M", IndexID = "AUDAONIA" }, db);
             Swap("AUDOIS1Y", "1Y", "AUDOISSWAP", 1.1);
@@ -143,12 +143,15 @@ namespace TalriTia.Tests
             AssertPar(curve, curve, curve.GetQuotes());
         }
 
-        // Overnight pillar 1 / (1 + 1% / 365); OIS par rate = (1 - P(T)) / annuity, since the
-        // compounded overnight leg telescopes.
-        [Fact]
-        public void OISCurveRepricesOvernightCashAndOISSwaps()
+        // Overnight pillar 1 / (1 + 1% / 365); OIS par rate = sum P(pay) (P(start) / P(end) - 1)
+        // / annuity, the compounded overnight leg, which telescopes to (1 - P(T)) / annuity when
+        // paid at period end; with a 2-day payment delay the pillar is the last payment date.
+        [Theory]
+        [InlineData("0D")]
+        [InlineData("2D")]
+        public void OISCurveRepricesOvernightCashAndOISSwaps(string payDelay)
         {
-            OIS();
+            OIS(payDelay);
 
             YieldCurve curve = Curve("AUDOIS");
 
@@ -156,9 +159,10 @@ namespace TalriTia.Tests
             foreach (SwapRate s in curve.GetQuotes().OfType<SwapRate>())
             {
                 IRSScheduler scheduler = s.Scheduler();
-                Date end = scheduler.Schedule(2, today, s.Term).Pay.Last();
-                double par = (1.0 - curve.P(end)) / scheduler.Annuity(today, s.Term, curve);
-                Assert.Equal(s.GetCurrentValue(), par, 12);
+                LegSchedule leg = scheduler.Schedule(2, today, s.Term);
+                double flt = 0;
+                for (int i = 0; i < leg.Pay.Length; i++) flt += curve.P(leg.Pay[i]) * (curve.P(leg.AccrualStart[i]) / curve.P(leg.AccrualEnd[i]) - 1.0);
+                Assert.Equal(s.GetCurrentValue(), flt / scheduler.Annuity(today, s.Term, curve), 12);
             }
         }
 
@@ -188,7 +192,8 @@ namespace TalriTia.Tests
         }
 
         // 6M curve: 6M cash pillar in closed form; each 3s6s basis (on the 3M leg, in bp) equates
-        // the two floating legs discounted on AUDOIS, 3M projected on AUD3MOIS and 6M on this curve.
+        // the two floating legs discounted on AUDOIS, 3M projected on AUD3MOIS and 6M on this curve,
+        // and the 3Y 6M-swap less 3M-swap rate spread (%) is the spread of the two par rates.
         [Fact]
         public void TenorCurveRepricesSixMonthCashAndBasisSwaps()
         {
@@ -203,8 +208,12 @@ namespace TalriTia.Tests
                 Quote(new TenorBasis { ID = "AUD3S6S" + b.Item1, Type = "TenorBasis", Currency = "AUD", Term = new Period(b.Item1),
                     SchedulerID = "AUD3S6S", BasisAddedToRef = true }, b.Item2);
             }
+            SchedulerFactory.Create(new IRSScheduler { ID = "AUDIRS6M", Type = "FixFloat", Leg1GeneratorID = "AUDFIX6M",
+                Leg2GeneratorID = "AUDFLT6M", IndexID = "AUDBBSW6M" }, db);
+            Quote(new SwapRateSpread { ID = "AUD6S3S3Y", Type = "SwapRateSpread", Currency = "AUD", Term = new Period("3Y"),
+                Swap1SchedulerID = "AUDIRS6M", Swap2SchedulerID = "AUDIRS" }, 0.13);
             YieldCurveFactory.Create(new TenorCurve { ID = "AUD6M", Type = "Tenor", Currency = "AUD", InterpolationType = "LinearZeroRate",
-                MarketRateList = Rates("AUDBBSW6M", "AUD3S6S1Y", "AUD3S6S2Y", "AUD3S6S5Y"), MaxIter = 50, Accuracy = 1e-10,
+                MarketRateList = Rates("AUDBBSW6M", "AUD3S6S1Y", "AUD3S6S2Y", "AUD3S6S5Y", "AUD6S3S3Y"), MaxIter = 50, Accuracy = 1e-10,
                 DiscCurveID = "AUDOIS", RefCurveID = "AUD3MOIS", ConvexityModel = new ConvexityModel { Type = "None" } }, db);
 
             YieldCurve ois = Curve("AUDOIS"), ref3M = Curve("AUD3MOIS");
@@ -219,13 +228,19 @@ namespace TalriTia.Tests
                     / FixedLeg(leg3M, ois);
                 Assert.Equal(q.GetCurrentValue(), basis, 12);
             }
+            SwapRateSpread spread = curve.GetQuotes().OfType<SwapRateSpread>().Single();
+            LegSchedule fix = spread.Swap1Scheduler().Schedule(1, today, spread.Term);
+            double legs = FloatLeg(spread.Swap1Scheduler().Schedule(2, today, spread.Term), spread.Index1(), ois, curve)
+                - FloatLeg(spread.Swap2Scheduler().Schedule(2, today, spread.Term), spread.Index2(), ois, ref3M);
+            Assert.Equal(spread.GetCurrentValue(), legs / FixedLeg(fix, ois), 12);
         }
 
         // ---------------------------------------------------------------------------------------
         // Cross-currency, bond, credit and zero-rate curves
 
-        // USD curve under AUD collateral: AUD/USD forwards at 6M and 1Y, and AUD 3M flat against
-        // USD 3M + basis (bp) at 2Y and 5Y, notionals exchanged at spot and at maturity.
+        // USD curve under AUD collateral: AUD/USD forwards at 6M and 1Y, AUD 3M flat against
+        // USD 3M + basis (bp) at 2Y and 5Y, and AUD 6M fixed (%) against USD 3M flat at 3Y,
+        // notionals exchanged at spot and at maturity.
         [Fact]
         public void CrossCurrencyCurveRepricesFXForwardsAndBasisSwaps()
         {
@@ -243,9 +258,13 @@ namespace TalriTia.Tests
                 SchedulerID = "AUDUSDXCS", CurrencyRef = "AUD", CurrencyAdj = "USD" }, 5.0);
             Quote(new CrossCurrencyBasis { ID = "AUDUSDXCS5Y", Type = "CrossCurrencyBasis", Currency = "USD", Term = new Period("5Y"),
                 SchedulerID = "AUDUSDXCS", CurrencyRef = "AUD", CurrencyAdj = "USD" }, 8.0);
+            SchedulerFactory.Create(new IRSScheduler { ID = "AUDUSDCCS", Type = "FixFloat", Leg1GeneratorID = "AUDFIX6M",
+                Leg2GeneratorID = "USDFLT3M", IndexID = "USDL3M" }, db);
+            Quote(new CrossCurrencySwapRate { ID = "AUDUSDCCS3Y", Type = "CrossCurrencySwapRate", Currency = "USD", Term = new Period("3Y"),
+                SchedulerID = "AUDUSDCCS", CurrencyFix = "AUD", CurrencyFlt = "USD" }, 1.8);
             YieldCurveFactory.Create(new CrossCurrencyCurve { ID = "USDAUDXCCY", Type = "CrossCurrency", Currency = "USD", BaseCurrency = "AUD",
                 DomDiscCurveID = "AUD3M", DomProjCurveID = "AUD3M", ForProjCurveID = "USDZERO", InterpolationType = "LinearZeroRate",
-                MarketRateList = Rates("AUDUSD6M", "AUDUSD1Y", "AUDUSDXCS2Y", "AUDUSDXCS5Y"), MaxIter = 50, Accuracy = 1e-10 }, db);
+                MarketRateList = Rates("AUDUSD6M", "AUDUSD1Y", "AUDUSDXCS2Y", "AUDUSDXCS5Y", "AUDUSDCCS3Y"), MaxIter = 50, Accuracy = 1e-10 }, db);
 
             YieldCurve aud = Curve("AUD3M"), usd = Curve("USDZERO");
             YieldCurve curve = Curve("USDAUDXCCY");
@@ -267,6 +286,10 @@ namespace TalriTia.Tests
                     / FixedLeg(usdLeg, curve);
                 Assert.Equal(q.GetCurrentValue(), basis, 12);
             }
+            CrossCurrencySwapRate ccs = curve.GetQuotes().OfType<CrossCurrencySwapRate>().Single();
+            LegSchedule fixLeg = ccs.Scheduler().Schedule(1, today, ccs.Term), fltLeg = ccs.Scheduler().Schedule(2, today, ccs.Term);
+            double usdAtSpot = (FloatLeg(fltLeg, ccs.Index(), curve, usd) + curve.P(fltLeg.Pay.Last())) / curve.P(spotDate);
+            Assert.Equal(ccs.GetCurrentValue(), (usdAtSpot * aud.P(spotDate) - aud.P(fixLeg.Pay.Last())) / FixedLeg(fixLeg, aud), 12);
         }
 
         // 6M bill at 99.2, 1Y bill at a 1% simple yield from its T+2 settlement, and a 2% 3Y

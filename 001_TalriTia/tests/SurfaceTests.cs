@@ -123,6 +123,25 @@ namespace TalriTia.Tests
             }
         }
 
+        // A smile with a strike at or below zero, as strikes relative to a low rate forward give, is
+        // fitted on its positive strikes; the time-dependent models still match each ATM quote.
+        [Theory]
+        [InlineData("Heston", 0.015)]
+        [InlineData("Heston++", 0.015)]
+        [InlineData("Merton++", 1e-4)]
+        public void StochasticAndJumpSurfacesFitThePositiveStrikesOnly(string type, double atmTolerance)
+        {
+            var surface = ZeroSurfaceFactory.Get(type);
+            double[] times = { 0.5, 1.0 };
+            double[][] strikes = { new[] { -0.1, 0.85, 0.93, 1.0, 1.07, 1.15 }, new[] { -0.1, 0.8, 0.9, 1.0, 1.1, 1.2 } };
+            double[][] vols = { new[] { 0.2, 0.105, 0.095, 0.09, 0.092, 0.098 }, new[] { 0.2, 0.11, 0.098, 0.092, 0.095, 0.102 } };
+            surface.Calibrate(times, new[] { 1.0, 1.0 }, strikes, vols, new[] { 3, 3 });
+
+            for (int e = 0; e < times.Length; e++)
+                for (int j = 1; j < strikes[e].Length; j++)
+                    Assert.InRange(surface.Volatility(times[e], strikes[e][j]) - vols[e][j], j == 3 ? -atmTolerance : -0.015, j == 3 ? atmTolerance : 0.015);
+        }
+
         // Between expiries an interpolated surface is linear in total variance (V2T)
         [Fact]
         public void InterpolatedSurfaceIsLinearInTotalVarianceBetweenExpiries()
