@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using TalriTia.ClosedForms;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
 using TalriTia.Trades;
@@ -230,6 +231,80 @@ namespace TalriTia.Tests
             Assert.Equal(8, leg.CashFlowList.Length);
             Assert.True(expected > 1000.0);
             Assert.Equal(expected, pv, 6);
+        }
+
+        // A coupon on 100 paying a CMS rate, the 5Y swap rate or the 5Y less the 2Y, fixed in a year,
+        // on a flat 30% swaption cube: capped at c it is c less a put at c, floored at c it is c plus
+        // a call, so the two together pay c plus the CMS forward, and half a percent more on c is
+        // half a percent more on their sum.
+        [Fact]
+        public void CappedAndFlooredCMSCouponsPayTheStrikePlusTheRate()
+        {
+            foreach (string e in new[] { "1Y", "2Y" })
+                foreach (string t in new[] { "1Y", "5Y" })
+                    foreach (string k in new[] { "M50", "ATM", "P50" })
+                        m.Db.AddQuote("AUDSWPN" + e + t + k, today, 30.0);
+            ImpliedVolatilityFactory.Create(new SwaptionCube { ID = "AUDSWPNVOL", Type = "Swaption", ZeroSurfaceType = "FlatLinear", Currency = "AUD",
+                SchedulerID = "AUDIRS", SwapDiscCurveID = "AUD3M", SwapProjCurveID = "AUD3M", ExpiryList = new[] { "1Y", "2Y" }, TenorList = new[] { "1Y", "5Y" },
+                StrikeList = new[] { new SwaptionStrike { ID = "M50", Type = "Relative", Value = -0.5 }, new SwaptionStrike { ID = "ATM", Type = "ATM" },
+                    new SwaptionStrike { ID = "P50", Type = "Relative", Value = 0.5 } } }, m.Db);
+            ModelFactory.Create(new BlackSwaption { ID = "BLACKSWPN", Type = "BlackSwaption", CalibrateModel = true, VolatilityCubeID = "AUDSWPNVOL" }, m.Db);
+            foreach (string tenor in new[] { "2Y", "5Y" })
+                IndexFactory.Create(new CMSIndex { ID = "CMS" + tenor, Type = "CMS", QuoteID = "AUDSWAP" + tenor, DiscCurveID = "AUD3M", ProjCurveID = "AUD3M" }, m.Db);
+            IndexFactory.Create(new CMSSpreadIndex { ID = "CMS5YONLY", Type = "CMSSpread", CMS1ID = "CMS5Y", CMS2ID = "CMS2Y", Coeff1 = 1, Coeff2 = 0 }, m.Db);
+            IndexFactory.Create(new CMSSpreadIndex { ID = "CMS5Y2Y", Type = "CMSSpread", CMS1ID = "CMS5Y", CMS2ID = "CMS2Y", Coeff1 = 1, Coeff2 = -1, Correlation = 80 }, m.Db);
+
+            Date start = new Date("01/03/2022"), end = new Date("01/09/2022");
+            Func<string, string, string, double> coupon = (index, floor, cap) =>
+            {
+                var leg = new PowerLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { index },
+                    Gearing = 1, Strike = 0, Floor = floor, Cap = cap };
+                leg.GenerateCashFlows(m.Schedule("AUDFIX6M", start, end));
+                Trade bond = m.Load(new PowerCMSBond { ID = index + "F" + floor + "C" + cap, Type = "PowerCMSBond", Currency = "AUD", Notional = 100, TradeDate = today,
+                    Maturity = end, ModelID = "BLACKSWPN", BondLeg = leg, BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] },
+                    TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
+                    DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] } });
+                return bond.PV(today) / (100 * leg.CashFlowList.Single().Acc * bond.DiscountCurve().P(end));
+            };
+            foreach (var c in new[] { Tuple.Create("CMS5YONLY", "2", "2.5"), Tuple.Create("CMS5Y2Y", "0.25", "0.75") })
+            {
+                double low = coupon(c.Item1, c.Item2, "") + coupon(c.Item1, "", c.Item2);
+                double high = coupon(c.Item1, c.Item3, "") + coupon(c.Item1, "", c.Item3);
+                Assert.Equal(0.005, high - low, 6);
+            }
+        }
+
+        // A down-and-out call struck below its barrier pays S - K on every path that survives, and
+        // all of those end above the barrier: it is the call struck at the barrier plus B - K times
+        // the discounted survival, one less the first-touch digital paid at expiry. Likewise an
+        // up-and-out put struck above its barrier.
+        [Fact]
+        public void KnockOutStruckBeyondItsBarrierIsTheBarrierStrikeOnePlusADigital()
+        {
+            double T = 1.3, S0 = 100, r = 0.04, q = 0.01, sigma = 0.25;
+            foreach (var c in new[] { Tuple.Create(90.0, 80.0, false), Tuple.Create(110.0, 120.0, true) })
+            {
+                double B = c.Item1, K = c.Item2;
+                bool isUp = c.Item3, isCall = !isUp;
+                double survival = Math.Exp(-r * T) - Black1AssetBarrier.FirstTouch(T, S0, B, 1, r, q, sigma, isUp, false);
+                Assert.Equal(Black1AssetBarrier.Continuous(T, S0, B, B, r, q, sigma, isUp, false, isCall) + Math.Abs(B - K) * survival,
+                    Black1AssetBarrier.Continuous(T, S0, B, K, r, q, sigma, isUp, false, isCall), 10);
+            }
+        }
+
+        // Hull-White convexity of a 3M future a year out, with a 1% volatility: with no mean
+        // reversion it is the Ho-Lee 0.5 sigma^2 t0 t1, a small mean reversion barely changes it and
+        // 5% lowers it by a few percent.
+        [Fact]
+        public void HullWhiteFuturesConvexityFallsFromItsHoLeeLimit()
+        {
+            Date start = new Date("01/03/2022"), end = new Date("01/06/2022");
+            var dayCounter = new DayCounter("Act/365");
+            Func<double, double> convexity = a => 0.02 - FuturesConvexityFactory.Get("HullWhite", a, 0.01).EquivalentForward(0.02, start, end, 0.25, today, dayCounter);
+            double hoLee = 0.5 * 0.01 * 0.01 * dayCounter.YearFraction(today, start) * dayCounter.YearFraction(today, end);
+            Assert.Equal(hoLee, convexity(0.0), 15);
+            Assert.InRange(hoLee - convexity(2e-4), 0.0, 1e-7);
+            Assert.InRange(convexity(0.05), 0.9 * hoLee, hoLee);
         }
 
         // A convertible priced Analytic with Null is its straight bond; on the PDE with the
