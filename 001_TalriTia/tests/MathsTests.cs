@@ -46,6 +46,15 @@ namespace TalriTia.Tests
             Assert.Equal(new[] { 1.0, 6, 54, 648 }, Enumerable.Range(0, 4).Select(m => new GammaDistribution(2.0, 3.0).Moment(m)));
         }
 
+        // UpperBound is the position of the first item greater than x, past every repeated one.
+        [Fact]
+        public void UpperBoundStepsPastRepeatedValues()
+        {
+            Assert.Equal(4, new[] { 1.0, 2.0, 2.0, 2.0, 3.0 }.UpperBound(2.0));
+            Assert.Equal(2, new[] { 0.5, 0.5 }.UpperBound(0.5));
+            Assert.Equal(4, new[] { 1.0, 2.0, 2.0, 2.0, 3.0 }.UpperBound(2.0, 1e-8));
+        }
+
         [Fact]
         public void NonCentralChiSquareQuadraticExponentialInverse()
         {

@@ -341,6 +341,22 @@ namespace TalriTia.Tests
             Assert.All(bGrid, b => Assert.Equal(0.5, b, 12));
         }
 
+        // A 1% proportional dividend steps the spot from 100 to 99 at its fixing, from just before it
+        // within the time tolerance; two on the same date step it to 98.
+        [Theory]
+        [InlineData("01/09/2021", 99.0)]
+        [InlineData("01/06/2021", 98.0)]
+        public void ProportionalDividendsScaleTheSpotAtTheirFixing(string second, double spot)
+        {
+            var flows = new[] { new Date("01/06/2021"), new Date(second) }.Select(d => new DividendFlow { Announcement = d, Payment = d, Value = 1.0 }).ToArray();
+            var dividend = new ProportionalDividend(flows, 0.0, 100.0);
+            dividend.SetDiscountCurve(PillarZeroCurveFactory.Get(new[] { new Date("01/03/2022") }, new[] { 1.0 }, m.Today, "LinearZeroRate"));
+            dividend.SetTimes(m.Today, out double[] tFix, out _);
+            double[] S = { 100.0 };
+            dividend.ScaleSpot(ref S, tFix[0] - 1e-9);
+            Assert.Equal(spot, S[0], 12);
+        }
+
         // A unit paid in five years, rolled back month by month on the calibrated Hull-White
         // PDE grid, is worth the curve's discount factor.
         [Theory]

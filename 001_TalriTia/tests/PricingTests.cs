@@ -366,6 +366,11 @@ namespace TalriTia.Tests
             Assert.InRange(forward, 1.08, 1.09);
             Assert.Equal(Nzd(end, today) * (1e6 - 1.1e6 / forward), pv, 6);
             Assert.Equal(pv, ((FXForwardPricingReport)fwd.PricingReport()).TradeCurrencyLegPV + ((FXForwardPricingReport)fwd.PricingReport()).StrikeCurrencyLegPV, 6);
+
+            // With both amounts in NZD there is no FX index: the two amounts net at 1, discounted in NZD.
+            Trade nzdFwd = m.Load(new FXForward { ID = "FXFWDNZD", Type = "FXForward", Currency = "NZD", StrikeCurrency = "NZD", Notional = 1e6,
+                StrikeCurrencyAmount = 1.1e6, Side = "Buy", TradeDate = today, Maturity = end });
+            Assert.Equal(Nzd(end, today) * (1e6 - 1.1e6), nzdFwd.PV(today), 6);
         }
 
         // An FX call on a flat 10% surface is the Black price on the forward, in NZD per
