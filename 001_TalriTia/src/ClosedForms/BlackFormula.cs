@@ -23,9 +23,6 @@ namespace TalriTia.ClosedForms
             double sqrtExpiry = Math.Sqrt(t);
             double stdDev = sigma * sqrtExpiry;
 
-            // The constant is sqrt(2 pi), the normal density's normaliser.
-            double sqrtPi = 2.50662827459518;
-
             // stDev = 0.0 handled by the limiting case Vega at ATM = 0.0
             if (Math.Abs(stdDev) < stDevThreshold)
             {
@@ -37,7 +34,7 @@ namespace TalriTia.ClosedForms
             {
                 // F * sqrt(t) * phi(d1). Example: F = K = 100, sigma = 0.2, t = 1 gives d1 = 0.1
                 // and vega about 39.70.
-                return F * sqrtExpiry * Math.Exp(-0.5*Math.Pow(d(logRatio,stdDev,1),2) ) / sqrtPi;
+                return F * sqrtExpiry * Math.Exp(-0.5*Math.Pow(d(logRatio,stdDev,1),2) ) / Maths.Constant.C_SQRT2PI;
             }
         }
 

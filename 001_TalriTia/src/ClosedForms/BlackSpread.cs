@@ -240,7 +240,7 @@ namespace TalriTia.ClosedForms
             var commonIntegrand = new CommonIntegrand(expiry, fwd1, vol1, fwd2, vol2, rho, strike, w);
 
             // We have a division by sqrt(2pi) to convert the double integrals into integrals of standard normal variables for use with numerical quadrature.
-            integralValue = integ.Integrate(commonIntegrand, lowerIntegralLimit, upperIntegralLimit) / 2.50662827459518;
+            integralValue = integ.Integrate(commonIntegrand, lowerIntegralLimit, upperIntegralLimit) / Maths.Constant.C_SQRT2PI;
 
             double extraDblIntegral;
 
@@ -280,7 +280,7 @@ namespace TalriTia.ClosedForms
                     }
                     else
                     {
-                        extraDblIntegral = integ.Integrate(extraIntegrand, lowerIntegralLimit, upperIntegralLimit) / 2.50662827459518;
+                        extraDblIntegral = integ.Integrate(extraIntegrand, lowerIntegralLimit, upperIntegralLimit) / Maths.Constant.C_SQRT2PI;
                     }
                 }
             }
@@ -369,7 +369,7 @@ namespace TalriTia.ClosedForms
             double intermediateSum = cumDMin1 - cumDMin2;
 
             // Multiplied by the normal kernel without 1/sqrt(2 pi); the caller divides by
-            // 2.50662827459518.
+            // C_SQRT2PI.
             double integrand = Math.Exp(-0.5 * Math.Pow(x, 2.0)) * intermediateSum;
 
             return integrand;

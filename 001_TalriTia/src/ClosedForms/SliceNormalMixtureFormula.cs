@@ -150,7 +150,7 @@ namespace TalriTia.ClosedForms
 				double nuSqrtT = vol[i] * s;
 				double d2 = Math.Log(F * (1.0 + mu[i]) / K) / nuSqrtT - 0.5 * nuSqrtT;
 				// The constant is sqrt(2*pi); each term is a lognormal density at K.
-				p += w[i] * Math.Exp(-0.5 * d2 * d2) / (K * nuSqrtT) / 2.50662827459518;
+				p += w[i] * Math.Exp(-0.5 * d2 * d2) / (K * nuSqrtT) / Constant.C_SQRT2PI;
 			}
 
 			return p;

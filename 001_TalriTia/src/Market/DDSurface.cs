@@ -261,7 +261,7 @@ namespace TalriTia.Market {
 
             // Derivatives
             double d1  = -NormalFunction.Cumulative(-0.5*sig); // Black d1
-            double dsigda = 2.50662827459518;
+            double dsigda = Maths.Constant.C_SQRT2PI;
             double sum = d1 + tSqT / dsigda * lssqParams[1]*Math.Exp(-lsig2/8.0);          // d(Black)/da
             double atm = (1.0 + 2.0 * sum)/atmPrice;       // d2(Black)/da2
             double nu;

@@ -535,7 +535,7 @@ namespace TalriTia.Market
         public override double Value(double x)
         {
             return FuncExt.NormalFunction.Cumulative(x)
-                    - Math.Exp(-0.5 * Math.Pow(x, 2.0)) / 2.50662827459518 / stDev;
+                    - Math.Exp(-0.5 * Math.Pow(x, 2.0)) / Constant.C_SQRT2PI / stDev;
         }
 
         double stDev;

@@ -191,7 +191,7 @@ namespace TalriTia.Valuation
                     double stoCorrD2 = -Math.Log(x) / sigSqrT - 0.5 * sigSqrT;
 
                     // Taylor expansion to first order
-                    stoCorrAdj = 2.0 * sigSqrT * 2.50662827459518 * Math.Exp(0.5 * stoCorrD2 * stoCorrD2) * stoCorrec;
+                    stoCorrAdj = 2.0 * sigSqrT * Constant.C_SQRT2PI * Math.Exp(0.5 * stoCorrD2 * stoCorrD2) * stoCorrec;
 
                     // Check for reasonable results
                     double sclLimit = 1.0;
@@ -222,7 +222,7 @@ namespace TalriTia.Valuation
                     return 0.0;
 
                 double d2 = -Math.Log(x) / sigSqrT - 0.5 * sigSqrT;
-                double cumDensity = Math.Exp(-0.5 * d2 * d2) / 2.50662827459518;
+                double cumDensity = Math.Exp(-0.5 * d2 * d2) / Constant.C_SQRT2PI;
                 double density = zeroSurface.Density(ts, 1.0, x);
 
                 denS = sigSqrT * x * density / cumDensity;

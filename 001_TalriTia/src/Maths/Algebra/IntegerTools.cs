@@ -131,7 +131,7 @@ namespace TalriTia.Maths.Algebra
 
 
             double x = n;
-            double m = 2.50662827459518 * System.Math.Sqrt(x) * System.Math.Exp(x * System.Math.Log(x) - x);
+            double m = Constant.C_SQRT2PI * System.Math.Sqrt(x) * System.Math.Exp(x * System.Math.Log(x) - x);
 
             var RLOG2 = 0.0833333333333333;
             var RLOG3 = 0.0034722222222222;
@@ -163,7 +163,7 @@ namespace TalriTia.Maths.Algebra
             // For n > 12 this computes the reciprocal, n! * e^mean / mean^n, with Stirling's
             // series. It works in log form, so n! and mean^n are never formed separately and
             // cannot overflow on their own.
-            double d = 2.50662827459518 * System.Math.Sqrt(x) * System.Math.Exp(x * System.Math.Log(x / mean) - x + mean);
+            double d = Constant.C_SQRT2PI * System.Math.Sqrt(x) * System.Math.Exp(x * System.Math.Log(x / mean) - x + mean);
 
             var RLOG2 = 0.0833333333333333;
             var RLOG3 = 0.0034722222222222;

@@ -53,9 +53,9 @@ namespace TalriTia.Maths.Distributions
             lambdaMinusHalf = lambda - 0.5;
             double numerator = Math.Pow(deltaAlpha, lambda) / Math.Pow(alpha, lambdaMinusHalf);
             double denominator = BesselFunction.ModifiedBesselK(deltaAlpha, lambda);
-            // 2.50662827459518 is sqrt(2*pi). Dividing by scale turns the standardized density
+            // C_SQRT2PI is sqrt(2*pi). Dividing by scale turns the standardized density
             // into a density in x.
-            coeff = numerator / denominator / 2.50662827459518 / scale;
+            coeff = numerator / denominator / Constant.C_SQRT2PI / scale;
 
             // There is no closed-form cumulative, so it comes from integrating Density on the base
             // adaptive grid. The inverse uses Newton starting from location.

@@ -28,7 +28,7 @@ namespace TalriTia.Maths.Distributions
 
             location = x0;
             scale = x0 * sigma;
-            coeff = 2.50662827459518 * sigma;
+            coeff = Constant.C_SQRT2PI * sigma;
         }
 
         public override double Density(double x)

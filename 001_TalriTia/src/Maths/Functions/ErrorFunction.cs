@@ -173,7 +173,7 @@ namespace TalriTia.Maths.Functions
         {
             // Uses inverse erf(y) = inverse Phi((1 + y)/2) times 1/sqrt(2). y at plus or minus 1
             // therefore gives the scaled sentinels of CumulativeInverse.
-            return 0.7071067811865475244008443621048490392848359376887 * NormalFunction.CumulativeInverse(0.5 * (1.0 + y));
+            return Constant.C_SQRT1_2 * NormalFunction.CumulativeInverse(0.5 * (1.0 + y));
         } 
     }
 }

@@ -18,7 +18,7 @@ namespace TalriTia.Maths.Functions
         public static double Cumulative(double z)
         {
             // Phi(z) = (1 + erf(z/sqrt 2))/2.
-            double x = 0.5 * (1.0 + ErrorFunction.Get(z * 0.7071067811865475244008443621048490392848359376887));
+            double x = 0.5 * (1.0 + ErrorFunction.Get(z * Constant.C_SQRT1_2));
 
             double tol = 1.0e-15;
 
