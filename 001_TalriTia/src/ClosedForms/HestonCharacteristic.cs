@@ -161,8 +161,7 @@ namespace TalriTia.ClosedForms
             {
                 // Without the substitution x is u itself, and the value at 0 is replaced by its
                 // limit f0.
-                double u = 1e-13;
-                if (x.EqualTo(0.0, u))
+                if (x.EqualTo(0.0, tol))
                     return f0;
                 complex value = psi.Log(new complex(a, b * x));
                 return Math.Exp(value.R()) * Math.Sin(value.I() - x * logMoneyness) / x;

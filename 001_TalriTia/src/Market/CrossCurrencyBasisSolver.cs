@@ -134,8 +134,7 @@ namespace TalriTia.Market
             double resTmp = Bootstrapper.PickDiscountFactor(fxSpotDate, discCurveAdj, pillarDF, isFxSpotDatePillar, idxFxSpotDate) * (cachePVFLTRef + cacheDFRef) - cacheLegAdj;
 
             double coef = 1 + (cacheFwdAdj.Back() + basisAdj) * accAdj.Back();
-            double res = resTmp / coef;
-            return res;
+            return resTmp / coef;
         }
         /// <summary>
         /// Valuation of resettign notional cross currency swap.

@@ -17,15 +17,15 @@ namespace TalriTia.Market
             // Future's specifications
             string currentID = instrument.CurrentID();
             int nthWeek = futures.WeekOfMonth;
-            string dayOfWeeek = futures.DayOfWeek;
+            string dayOfWeek = futures.DayOfWeek;
             Period tenor = futures.Tenor;
 
             // Find the underlying date range based on the current/spot contract's id
-            this.Pillar = FuturesDateNew(currentID, nthWeek, dayOfWeeek, tenor,
+            this.Pillar = FuturesDateNew(currentID, nthWeek, dayOfWeek, tenor,
                                          calendar, bsd, true);
             // The fixing date is the nth weekday of the contract month. The maturity applies the
             // same rule tenor months later.
-            this.fixDate = FuturesDateNew(currentID, nthWeek, dayOfWeeek, tenor,
+            this.fixDate = FuturesDateNew(currentID, nthWeek, dayOfWeek, tenor,
                                           calendar, bsd, false);
 
             this.accrual = dayCounter.YearFraction(this.fixDate, this.Pillar);

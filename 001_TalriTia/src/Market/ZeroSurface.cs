@@ -634,8 +634,7 @@ namespace TalriTia.Market
 			}
 
 			// With a unit forward, the strike argument is the moneyness itself.
-			double ret = surface.Cumulative(t, 1.0, x);
-			return ret;
+			return surface.Cumulative(t, 1.0, x);
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace TalriTia.Valuation
 
             // The surface is queried by moneyness, not by absolute strike. Example: strike 110 on
             // forward 100 gives k = 1.1.
-            var k = (double)strike / fwd;
+            var k = strike / fwd;
             // Black takes the total standard deviation. Example: volatility 0.2 over t = 0.25
             // years gives 0.1.
             double vol = surface.Volatility(t, k) * Math.Sqrt(t);

@@ -52,8 +52,7 @@ namespace TalriTia.Market.Quotes {
             return q / baseCurve.P(settlementDate) * currencyCurve.P(settlementDate);
         }
         public Date SettlementDate(Date mktDate) {
-            Date settlementDate = calendar.Advance(mktDate, SettlementTime, BSD, false);
-            return settlementDate;
+            return calendar.Advance(mktDate, SettlementTime, BSD, false);
         }
         public Calendar GetCalendar() {
             return calendar;

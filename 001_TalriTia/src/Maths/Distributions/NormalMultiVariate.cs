@@ -93,30 +93,30 @@ namespace TalriTia.Maths.Distributions
             else if (n == 1) ans[0][0] = 1.0 / vcv[0][0];
             else if (n == 2)
             {
-                double temp = this.CalculateDetVCV();
+                double det = this.CalculateDetVCV();
                 // Adjugate divided by determinant. Example: vcv {{4,1},{1,2}} has determinant 7
                 // and inverse {{2/7,-1/7},{-1/7,4/7}}.
-                ans[0][0] = vcv[1][1] / temp;
-                ans[0][1] = -vcv[1][0] / temp;
-                ans[1][0] = -vcv[0][1] / temp;
-                ans[1][1] = vcv[0][0] / temp;
+                ans[0][0] = vcv[1][1] / det;
+                ans[0][1] = -vcv[1][0] / det;
+                ans[1][0] = -vcv[0][1] / det;
+                ans[1][1] = vcv[0][0] / det;
             }
             else if (n == 3)
             {
-                double temp = this.CalculateDetVCV();
+                double det = this.CalculateDetVCV();
                 // Each entry is an adjugate element divided by the determinant, so a zero
                 // determinant gives infinities or NaN.
-                ans[0][0] = (vcv[1][1] * vcv[2][2] - vcv[1][2] * vcv[2][1]) / temp;
-                ans[0][1] = (vcv[0][2] * vcv[2][1] - vcv[0][1] * vcv[2][2]) / temp;
-                ans[0][2] = (vcv[0][1] * vcv[1][2] - vcv[0][2] * vcv[1][1]) / temp;
+                ans[0][0] = (vcv[1][1] * vcv[2][2] - vcv[1][2] * vcv[2][1]) / det;
+                ans[0][1] = (vcv[0][2] * vcv[2][1] - vcv[0][1] * vcv[2][2]) / det;
+                ans[0][2] = (vcv[0][1] * vcv[1][2] - vcv[0][2] * vcv[1][1]) / det;
 
-                ans[1][0] = (vcv[1][2] * vcv[2][0] - vcv[1][0] * vcv[2][2]) / temp;
-                ans[1][1] = (vcv[0][0] * vcv[2][2] - vcv[0][2] * vcv[2][0]) / temp;
-                ans[1][2] = (vcv[0][2] * vcv[1][0] - vcv[0][0] * vcv[1][2]) / temp;
+                ans[1][0] = (vcv[1][2] * vcv[2][0] - vcv[1][0] * vcv[2][2]) / det;
+                ans[1][1] = (vcv[0][0] * vcv[2][2] - vcv[0][2] * vcv[2][0]) / det;
+                ans[1][2] = (vcv[0][2] * vcv[1][0] - vcv[0][0] * vcv[1][2]) / det;
 
-                ans[2][0] = (vcv[1][0] * vcv[2][1] - vcv[1][1] * vcv[2][0]) / temp;
-                ans[2][1] = (vcv[0][1] * vcv[2][0] - vcv[0][0] * vcv[2][1]) / temp;
-                ans[2][2] = (vcv[0][0] * vcv[1][1] - vcv[0][1] * vcv[1][0]) / temp;
+                ans[2][0] = (vcv[1][0] * vcv[2][1] - vcv[1][1] * vcv[2][0]) / det;
+                ans[2][1] = (vcv[0][1] * vcv[2][0] - vcv[0][0] * vcv[2][1]) / det;
+                ans[2][2] = (vcv[0][0] * vcv[1][1] - vcv[0][1] * vcv[1][0]) / det;
             }
             else InvertByElimination(ans);
 

@@ -393,9 +393,7 @@ namespace TalriTia.Maths.Interpolations
                 return yVec.Back();
 
             int i = xVec.UpperBound(x) - 1;
-            double y = yVec[i];
-            
-            return y;
+            return yVec[i];
         }
     }
 }
