@@ -74,9 +74,9 @@ namespace WinApp.Views
                 // Runs after the maturity update, so the leg schedule uses the new maturity.
                 legView.Schedule();
             }
-            catch (Exception y)
+            catch (Exception ex)
             {
-                Prompt.Error(y);
+                Prompt.Error(ex);
             }
             finally
             {

@@ -40,9 +40,9 @@ namespace WinApp.Views
         {
             try
             {
-                bool isConfired = Prompt.OKCancel("Remove CSA", "Are you sure you want to remove the selected CSA?");
+                bool isConfirmed = Prompt.OKCancel("Remove CSA", "Are you sure you want to remove the selected CSA?");
 
-                if (isConfired)
+                if (isConfirmed)
                 {
                     Int32 curIndex = DataGridHelper.SelectedRowIndex(ccyGrid);
                     // RemoveItem returns a new array, which must be stored back in the model or
@@ -63,9 +63,9 @@ namespace WinApp.Views
                 // The button Tag supplies the type string passed on to AddItem.
                 String type = ((Control)sender).Tag.ToString();
                 AddCSAView newCSAView = new AddCSAView();
-                bool isConfired = Prompt.OKCancel("Add CSA", newCSAView);
+                bool isConfirmed = Prompt.OKCancel("Add CSA", newCSAView);
 
-                if (isConfired)
+                if (isConfirmed)
                 {
                     Int32 curIndex = DataGridHelper.SelectedRowIndex(ccyGrid);
                     String csa = newCSAView.CSA;
@@ -87,9 +87,9 @@ namespace WinApp.Views
         {
             try
             {
-                bool isConfired = Prompt.OKCancel("Remove curve", "Are you sure you want to remove the selected curve?");
+                bool isConfirmed = Prompt.OKCancel("Remove curve", "Are you sure you want to remove the selected curve?");
 
-                if (isConfired)
+                if (isConfirmed)
                 {
                     model.Map = ccyGrid.RemoveItem<CurrencyCSACurveMap>(model.Map);
                     // Select the last remaining currency; when none remain, Length - 1 is -1,
@@ -109,9 +109,9 @@ namespace WinApp.Views
             {
                 String type = ((Control)sender).Tag.ToString();
                 AddCurrencyView newCurrencyView = new AddCurrencyView();
-                bool isConfired = Prompt.OKCancel("Add currency", newCurrencyView);
+                bool isConfirmed = Prompt.OKCancel("Add currency", newCurrencyView);
 
-                if (isConfired)
+                if (isConfirmed)
                 {
                     String currency = newCurrencyView.Text;
                     // A new currency always starts with one CSA/curve row in its map.

@@ -96,17 +96,17 @@ namespace WinApp.Views
 
                 // Each expiry gets four separate strips that share term, date and forward, so each
                 // display keeps its own values.
-                FXStrip step1 = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
-                FXStrip step2 = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
-                strikeMatrix[e] = step1;
-                mktVolMatrix[e] = step2;
-                step1.SetStrip(strikes[e], false);
-                step2.SetStrip(volatilities[e], true);
+                FXStrip strikeStrip = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
+                FXStrip marketVolStrip = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
+                strikeMatrix[e] = strikeStrip;
+                mktVolMatrix[e] = marketVolStrip;
+                strikeStrip.SetStrip(strikes[e], false);
+                marketVolStrip.SetStrip(volatilities[e], true);
 
-                FXStrip step3 = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
-                FXStrip step4 = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
-                modVolMatrix[e] = step3;
-                diffMatrix[e] = step4;
+                FXStrip modelVolStrip = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
+                FXStrip diffStrip = new FXStrip() { Term = expiry, Expiry = settle, Forward = forward };
+                modVolMatrix[e] = modelVolStrip;
+                diffMatrix[e] = diffStrip;
 
                 double[] model = new double[nK];
                 double[] diff = new double[nK];
@@ -123,8 +123,8 @@ namespace WinApp.Views
                     diff[i] = modVol - mktVol;
                 }
 
-                step3.SetStrip(model, true);
-                step4.SetStrip(diff, true);
+                modelVolStrip.SetStrip(model, true);
+                diffStrip.SetStrip(diff, true);
             }
 
             SetDisplayMatrix();

@@ -127,14 +127,14 @@ namespace WinApp.Views
             Cursor = Cursors.Arrow;
             if (ex == null)
             {
-                TalriTia.Trades.PricingReport pricecReport = thisModel.PricingReport();
+                TalriTia.Trades.PricingReport pricingReport = thisModel.PricingReport();
                 
                 // Null first, then the report, so pricingView rebinds even if the report instance
                 // is unchanged.
                 pricingView.DataContext = null;
-                pricingView.DataContext = pricecReport;
+                pricingView.DataContext = pricingReport;
 
-                pricingLayout.DataContext = pricecReport;
+                pricingLayout.DataContext = pricingReport;
 
                 // Net and cash-flow sections stay hidden until a pricing has succeeded.
                 netLayout.Visibility = Visibility.Visible;

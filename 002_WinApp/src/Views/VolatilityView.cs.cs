@@ -128,9 +128,9 @@ namespace WinApp.Views
 				}
 				}
 			}
-			catch (Exception msg)
+			catch (Exception ex)
 			{
-				Prompt.Error(msg);
+				Prompt.Error(ex);
 			}
 			finally
 			{
@@ -145,9 +145,9 @@ namespace WinApp.Views
 			{
 				this.UploadData();
 			}
-			catch (Exception msg)
+			catch (Exception ex)
 			{
-				Prompt.Error(msg);
+				Prompt.Error(ex);
 			}
 			finally
 			{
@@ -162,9 +162,9 @@ namespace WinApp.Views
 			{
 				this.DownloadData();
 			}
-			catch (Exception msg)
+			catch (Exception ex)
 			{
-				Prompt.Error(msg);
+				Prompt.Error(ex);
 			}
 			finally
 			{
