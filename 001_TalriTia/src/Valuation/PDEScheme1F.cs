@@ -1,123 +1,84 @@
-using TalriTia.Maths.Solvers;
-
 namespace TalriTia.Valuation
 {
     /// <summary>
-    /// Each interior node is set from three old neighbours. Nodes 0 and nx are left untouched, so
-    /// the caller must set them.
+    /// Base for one-factor finite-difference steps on a uniform grid of spacing h.
     /// </summary>
-    public class ExplicitScheme : PDEScheme1F
+    public abstract class PDEScheme1F
     {
-        public ExplicitScheme(bool backward_ = true) : base(backward_)
+        protected int nx;
+        protected double h;
+        protected double h2;
+        protected bool backward;
+
+        // Abstract virtual methods until they will be overridden by the derived clases
+
+        // One factor explicit. Ornstein-Uhlenbeck version
+        public abstract void Evolve(ref double[] newV, double[] oldV, double[] ito, double drift, double disc, int k);
+
+        // One factor explicit. Ornstein-Uhlenbeck - Piecewise linear version.
+        public abstract void Evolve(ref double[] newV, double[] oldV, double[] ito, double[] drift, double[] disc, int k);
+        
+        // Class consturctor
+        public PDEScheme1F(bool backward_ = true)
         {
+            backward = backward_;
         }
+        
+        // Set the grid size
+        public virtual void SetSize(int nx_, double h_)
+        {
+            // Must run before any Evolve, because h2 feeds every coefficient.
+            nx = nx_;
+            h = h_;
+            h2 = h * h;
+        }
+        
+        // Trinomial tree coefficients
+        protected void TrinomialCoefficients(out double alpha, out double beta, out double gamma, 
+            double ito, double drift, double disc)
+        {
+            // Travel in time
+            double a = ito / h2;
+            // Example with h = 0.1, ito = 0.02, drift = 0, backward: a = 2, b = 0.1, alpha = 2.1,
+            // gamma = 1.9, beta = -4 - disc. alpha + beta + gamma always equals -disc, so a flat
+            // profile changes only by discounting.
+            double b = 0.5 * (ito - drift) / h;
+            
+            // The direction swaps the first-order term between the lower and upper neighbours.
+            if (backward)
+            {
+                alpha = a + b;
+                gamma = a - b;
+            }
+            else
+            {
+                alpha = a - b;
+                gamma = a + b;
+            }
+            beta = -2.0 * a - disc;
+        }
+
         /// <summary>
-        /// This overload uses the same drift and discount at every node.
+        /// Needs 1 &lt;= j &lt;= length - 2, since coefficients are read at j - 1 and j + 1.
         /// </summary>
-        public override void Evolve(ref double[] newV, double[] oldV, double[] ito, double drift, double disc, int k)
+        protected void TrinomialCoefficients(out double alpha, out double beta, out double gamma, double[] ito, double[] drift, double[] disc, int j)
         {
-            double p, q, r;
-            for (int j = 1; j < nx; j++)
+            if (backward)
             {
-                TrinomialCoefficients(out p, out q, out r, ito[j], drift, disc);
-                newV[j] = p * oldV[j - 1] + (1.0 + q) * oldV[j] + r * oldV[j + 1];
+                alpha = ito[j - 1] / h2 + 0.5 * (ito[j - 1] - drift[j - 1]) / h;
+                gamma = ito[j + 1] / h2 - 0.5 * (ito[j + 1] - drift[j + 1]) / h;
             }
-        }
-        public override void Evolve(ref double[] newV, double[] oldV, double[] ito, double[] drift, double[] disc, int k)
-        {
-            double p, q, r;
-            for (int j = 1; j < nx; j++)
+            else
             {
-                TrinomialCoefficients(out p, out q, out r, ito[j], drift[j], disc[j]);
-                newV[j] = p * oldV[j - 1] + (1.0 + q) * oldV[j] + r * oldV[j + 1];
+                alpha = ito[j - 1] / h2 - 0.5 * (ito[j - 1] - drift[j - 1]) / h;
+                gamma = ito[j + 1] / h2 + 0.5 * (ito[j + 1] - drift[j + 1]) / h;
             }
+            beta = -2.0 * ito[j] / h2 - disc[j];
         }
-    }
 
-
-    /// <summary>
-    /// Solves for the nx - 1 interior nodes together. newV[0] and newV[nx] must be set before the
-    /// call, because they enter the right-hand side.
-    /// </summary>
-    public class ImplicitScheme : PDEScheme1F
-    {
-        public ImplicitScheme(bool backward_ = true) : base(backward_)
+        public int Size()
         {
-        }
-        public override void Evolve(ref double[] newV, double[] oldV, double[] ito, double drift, double disc, int k)
-        {
-            double p, q, r;
-            double[] lowerDiagonal = new double[nx - 1];
-            double[] diagonal = new double[nx - 1];
-            double[] upperDiagonal = new double[nx - 1];
-            double[] rhs = new double[nx - 1];
-            for (int j = 0; j < nx - 1; j++)
-            {
-                TrinomialCoefficients(out p, out q, out r, ito[j + 1], drift, disc);
-
-                // Each row reads (1 - q) V_j - p V_j-1 - r V_j+1 = old V_j.
-                diagonal[j] = 1.0 - q;
-                if (j == 0)
-                {
-                    // The known left edge moves to the right-hand side, so this row has no lower
-                    // term.
-                    rhs[j] = oldV[j + 1] + p * newV[j];
-                    lowerDiagonal[j] = 0.0;
-                    upperDiagonal[j] = -r;
-                }
-                else if (j == nx - 2)
-                {
-                    // Likewise, the known right edge moves to the right-hand side.
-                    rhs[j] = oldV[j + 1] + r * newV[j + 2];
-                    lowerDiagonal[j] = -p;
-                    upperDiagonal[j] = 0.0;
-                }
-                else
-                {
-                    rhs[j] = oldV[j + 1];
-                    lowerDiagonal[j] = -p;
-                    upperDiagonal[j] = -r;
-                }
-            }
-            TriDiagonal system = new TriDiagonal();
-            double[] tmp = new double[nx - 1];
-            system.Solve(lowerDiagonal, diagonal, upperDiagonal, rhs, out tmp);
-            for (int j = 0; j < nx - 1; j++) newV[j + 1] = tmp[j];
-        }
-        public override void Evolve(ref double[] newV, double[] oldV, double[] ito, double[] drift, double[] disc, int k)
-        {
-            double p, q, r;
-            double[] lowerDiagonal = new double[nx - 1];
-            double[] diagonal = new double[nx - 1];
-            double[] upperDiagonal = new double[nx - 1];
-            double[] rhs = new double[nx - 1];
-            for (int j = 0; j < nx - 1; j++)
-            {
-                TrinomialCoefficients(out p, out q, out r, ito[j + 1], drift[j + 1], disc[j + 1]);
-                diagonal[j] = 1.0 - q;
-                if (j == 0)
-                {
-                    rhs[j] = oldV[j + 1] + p * newV[j];
-                    lowerDiagonal[j] = 0.0;
-                    upperDiagonal[j] = -r;
-                }
-                else if (j == nx - 2)
-                {
-                    rhs[j] = oldV[j + 1] + r * newV[j + 2];
-                    lowerDiagonal[j] = -p;
-                    upperDiagonal[j] = 0.0;
-                }
-                else
-                {
-                    rhs[j] = oldV[j + 1];
-                    lowerDiagonal[j] = -p;
-                    upperDiagonal[j] = -r;
-                }
-            }
-            TriDiagonal system = new TriDiagonal();
-            double[] tmp = new double[nx - 1];
-            system.Solve(lowerDiagonal, diagonal, upperDiagonal, rhs, out tmp);
-            for (int j = 0; j < nx - 1; j++) newV[j + 1] = tmp[j];
+            return nx;
         }
     }
 }
