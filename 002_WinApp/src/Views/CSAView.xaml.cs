@@ -1,56 +1,54 @@
-using System;
+using TalriTia.Market;
+using TalriTia;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 
 namespace WinApp.Views
 {
-    public class CSAViewFactory : ObjectViewFactory
+    /// <summary>
+    /// Interaction logic for CSAView.xaml
+    /// </summary>
+    public partial class CSAView : ObjectView
     {
-        public CSAViewFactory()
+        CSA thisModel;
+
+        /// <summary>
+        /// Tag "Standard" and ObjectCategory.CSAs tie this view to CSAViewFactory and the CSA
+        /// category.
+        /// </summary>
+        public CSAView()
         {
-            category = "CSAs";
-            categoryName = "CSA";
+            InitializeComponent();
+
+            this.factory = new CSAViewFactory();
+            this.tag = "Standard";
+            this.modelType = "CSA";
+            this.objectCategory = ObjectCategory.CSAs;
+            this.title = "CSA";
+            this.displayType = "CSA";
         }
 
         /// <summary>
-        /// Returns false with a null view when the tag has no object ID. Otherwise only "Standard"
-        /// is accepted, and any other tag throws.
+        /// The ObjectFactory entry is removed only after Create returns without throwing.
         /// </summary>
-        public override bool GetView(string tag, out ObjectView view)
+        protected override void SaveObject(string id)
         {
-            var exists = GetObjectID(tag, out string id);
-
-            view = null;
-            if (exists)
-            {
-                if (tag == "Standard")
-                    view = (tag == "Standard" ? new CSAView() : null);
-                else
-                    throw new Exception("Unknown " + categoryName + ": " + tag);
-
-                // Opens the object whose ID the tag resolved to.
-                view.Open(id);
-            }
-
-            return exists;
+            CSAFactory.Create(this.thisModel, WinDb.ConfigDb);
+            ObjectFactory<CSA>.Remove(id);
         }
 
-        /// <summary>
-        /// "Standard" accepts only itself. Unknown tags throw instead of returning an empty array.
-        /// </summary>
-        protected override string[] AcceptableTypes(string tag)
+        protected override void OpenObject(string id)
         {
-            List<string> result = new List<string>();
+            // thisModel must be set alongside model, because SaveObject reads it.
+            model = CSAFactory.Get(id, WinDb.ConfigDb, true);
+            thisModel = (CSA)model;
+            this.definitionLayout.DataContext = this.model;
+        }
 
-            if (tag == "Standard")
-                result.Add("Standard");
-            else
-                throw new Exception("Unknown " + categoryName + ": " + tag);
-
-            return result.ToArray();
+        protected override void RemoveObject(string id)
+        {
+            ObjectFactory<CSA>.Remove(id);
         }
     }
 }

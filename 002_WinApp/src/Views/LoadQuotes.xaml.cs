@@ -1,19 +1,21 @@
-using System.Windows;
+using System;
 using System.Windows.Controls;
-
-using FirstFloor.ModernUI.Windows.Controls;
-
 using TalriTia;
 
 namespace WinApp.Views
 {
     /// <summary>
-    /// One quote: the value recorded for an identifier on one date.
+    /// Entry of one quote to upload: ID, date (the system date at first) and value.
     /// </summary>
-    public class QuoteLoader
+    public partial class LoadQuotesView : UserControl
     {
-        public string ID { get; set; }
-        public Date Date { get; set; }
-        public double Value { get; set; }
+        public LoadQuotesView()
+        {
+            InitializeComponent();
+            Quote = new QuoteLoader() { Date = new Date((DateTime)App.SystemDate) };
+            DataContext = Quote;
+        }
+
+        public QuoteLoader Quote { get; private set; }
     }
 }
