@@ -23,7 +23,7 @@ namespace TalriTia.Tests
         public class SampleCopy : IDisposable
         {
             public static readonly Date Today = new Date("01/03/2021");
-            public readonly string Root = Path.Combine(Path.GetTempPath(), "t1-db-" + Guid.NewGuid().ToString("N"));
+            public readonly string Root = Path.Combine(Path.GetTempPath(), "talritia-db-" + Guid.NewGuid().ToString("N"));
             public readonly DataBaseXml Db;
 
             public SampleCopy()

@@ -40,18 +40,18 @@ namespace TalriTia.Tests
                         Db.AddQuote("AUDSWPN" + Expiries[e] + t + k.ID, Today, Vols[e]);
             ImpliedVolatilityFactory.Create(new SwaptionCube
             {
-                ID = "T3CUBE", Type = "Swaption", ZeroSurfaceType = "FlatLinear", Currency = "AUD", SchedulerID = "AUDIRS",
+                ID = "CUBE", Type = "Swaption", ZeroSurfaceType = "FlatLinear", Currency = "AUD", SchedulerID = "AUDIRS",
                 SwapDiscCurveID = "AUD3M", SwapProjCurveID = "AUD3M", ExpiryList = Expiries, TenorList = tenors, StrikeList = strikes
             }, Db);
 
             // 5Y swap rate index on the sample's 5Y swap quote, and the same rate as a one-leg
             // CMS spread for the power legs.
-            IndexFactory.Create(new CMSIndex { ID = "T3CMS5Y", Type = "CMS", QuoteID = "AUDSWAP5Y", DiscCurveID = "AUD3M", ProjCurveID = "AUD3M" }, Db);
-            IndexFactory.Create(new CMSSpreadIndex { ID = "T3CMS5YONLY", Type = "CMSSpread", CMS1ID = "T3CMS5Y", CMS2ID = "T3CMS5Y", Coeff1 = 1, Coeff2 = 0 }, Db);
-            ModelFactory.Create(new BlackSwaption { ID = "T3BLACK", Type = "BlackSwaption", CalibrateModel = true, VolatilityCubeID = "T3CUBE" }, Db);
+            IndexFactory.Create(new CMSIndex { ID = "AUDCMS5Y", Type = "CMS", QuoteID = "AUDSWAP5Y", DiscCurveID = "AUD3M", ProjCurveID = "AUD3M" }, Db);
+            IndexFactory.Create(new CMSSpreadIndex { ID = "AUDCMS5YONLY", Type = "CMSSpread", CMS1ID = "AUDCMS5Y", CMS2ID = "AUDCMS5Y", Coeff1 = 1, Coeff2 = 0 }, Db);
+            ModelFactory.Create(new BlackSwaption { ID = "BLACK", Type = "BlackSwaption", CalibrateModel = true, VolatilityCubeID = "CUBE" }, Db);
             MethodFactory.Create(new PDE1F
             {
-                ID = "T3PDE", Type = "PDE1F", SpotMesh = 300, SchemeType = "Crank-Nicholson", UpPercentile = 0.99999, DownPercentile = 0.00001,
+                ID = "PDE300", Type = "PDE1F", SpotMesh = 300, SchemeType = "Crank-Nicholson", UpPercentile = 0.99999, DownPercentile = 0.00001,
                 TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 150 }
             }, Db);
 
@@ -61,17 +61,17 @@ namespace TalriTia.Tests
             var au = new Calendars { "AU" };
             foreach (string y in new[] { "1", "10" })
             {
-                QuoteFactory.Create(new ZeroRate { ID = "T3USDZ" + y + "Y", Type = "ZeroRate", Currency = "USD", Maturity = new Date("01/03/" + (2021 + int.Parse(y))) }, Db);
-                Db.AddQuote("T3USDZ" + y + "Y", Today, 0.5);
+                QuoteFactory.Create(new ZeroRate { ID = "USDZ" + y + "Y", Type = "ZeroRate", Currency = "USD", Maturity = new Date("01/03/" + (2021 + int.Parse(y))) }, Db);
+                Db.AddQuote("USDZ" + y + "Y", Today, 0.5);
             }
             YieldCurveFactory.Create(new ZeroRateCurve
             {
-                ID = "T3USD", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
-                MarketRateList = new[] { new MarketRate { ID = "T3USDZ1Y", Include = true }, new MarketRate { ID = "T3USDZ10Y", Include = true } }
+                ID = "USDZ", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
+                MarketRateList = new[] { new MarketRate { ID = "USDZ1Y", Include = true }, new MarketRate { ID = "USDZ10Y", Include = true } }
             }, Db);
-            QuoteFactory.Create(new SpotFXQuote { ID = "T3USDAUDSPOT", Type = "SpotFX", Currency = "AUD", BaseCurrency = "USD", SettlementTime = new Period("2D"), BSD = following, Calendars = au }, Db);
-            Db.AddQuote("T3USDAUDSPOT", Today, 1.30);
-            IndexFactory.Create(new SpotFXIndex { ID = "T3USDAUD", Type = "SpotFX", QuoteID = "T3USDAUDSPOT", CurrencyCurveID = "AUD3M", BaseCurrencyCurveID = "T3USD" }, Db);
+            QuoteFactory.Create(new SpotFXQuote { ID = "USDAUDQUOTE", Type = "SpotFX", Currency = "AUD", BaseCurrency = "USD", SettlementTime = new Period("2D"), BSD = following, Calendars = au }, Db);
+            Db.AddQuote("USDAUDQUOTE", Today, 1.30);
+            IndexFactory.Create(new SpotFXIndex { ID = "USDAUD", Type = "SpotFX", QuoteID = "USDAUDQUOTE", CurrencyCurveID = "AUD3M", BaseCurrencyCurveID = "USDZ" }, Db);
             for (int e = 0; e < FXTerms.Length; e++)
             {
                 Db.AddQuote("USDAUDVol" + FXTerms[e] + "ATM", Today, 10.0 + 0.5 * e);
@@ -82,19 +82,19 @@ namespace TalriTia.Tests
             }
             ImpliedVolatilityFactory.Create(new FXSurface
             {
-                ID = "T3FXVOL", Type = "FX", ZeroSurfaceType = "FlatSpline", QuoteList = FXTerms, CurrencyPair = "USD/AUD", SpotFXID = "T3USDAUD",
+                ID = "FXVOL", Type = "FX", ZeroSurfaceType = "FlatSpline", QuoteList = FXTerms, CurrencyPair = "USD/AUD", SpotFXID = "USDAUD",
                 ATMSpotThreshold = new Period("1Y"), DeltaSpotThreshold = new Period("1Y"), BSD = following, SpotCalendars = au, ValueCalendars = au,
                 SpotShift = new Period("2D"), BackwardShift1 = new Period("0D"), BackwardShift2 = new Period("0D")
             }, Db);
             MethodFactory.Create(new MCEngine
             {
-                ID = "T3MCHW", Type = "MonteCarlo", NumberSimulations = 20000, RandomNumberType = "MersenneTwister", PseudoRandomSeed = 7,
+                ID = "MCHW", Type = "MonteCarlo", NumberSimulations = 20000, RandomNumberType = "MersenneTwister", PseudoRandomSeed = 7,
                 BrownianPathType = "Incremental", LSMCSimulations = 5000, RegressionAlgorithm = "QR", PolynomialOrder = 2,
                 TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 120 }
             }, Db);
             MethodFactory.Create(new MCEngine
             {
-                ID = "T3MC", Type = "MonteCarlo", NumberSimulations = 1 << 15, RandomNumberType = "Sobol", SobolDirection = "JoeKuoD5",
+                ID = "MC", Type = "MonteCarlo", NumberSimulations = 1 << 15, RandomNumberType = "Sobol", SobolDirection = "JoeKuoD5",
                 BrownianPathType = "BrownianBridge", LSMCSimulations = 1000, RegressionAlgorithm = "QR", PolynomialOrder = 2,
                 TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
             }, Db);
@@ -117,10 +117,10 @@ namespace TalriTia.Tests
         public void Dispose() { sample.Dispose(); }
     }
 
-    [CollectionDefinition("T3Models", DisableParallelization = true)]
+    [CollectionDefinition("Models", DisableParallelization = true)]
     public class ModelCollection : ICollectionFixture<ModelMarket> { }
 
-    [Collection("T3Models")]
+    [Collection("Models")]
     public class ModelTests
     {
         readonly ModelMarket m;
@@ -137,10 +137,10 @@ namespace TalriTia.Tests
         {
             ModelFactory.Create(new HullWhite
             {
-                ID = "T3HWCAL", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                ID = "HWCAL", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "CUBE",
                 Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
             }, m.Db);
-            var hw = (HullWhite)ModelFactory.Get("T3HWCAL", m.Db, false);
+            var hw = (HullWhite)ModelFactory.Get("HWCAL", m.Db, false);
             hw.SetCalculateAll(true);
             hw.SetMarketData(m.Today, m.Db);
             hw.Calibrate(m.Today);
@@ -166,10 +166,10 @@ namespace TalriTia.Tests
         {
             ModelFactory.Create(new CIR
             {
-                ID = "T3CIRCAL", Type = "CIR", CalibrateModel = true, SwaptionCubeID = "T3CUBE", DiscretizationMethod = "Euler",
+                ID = "CIRCAL", Type = "CIR", CalibrateModel = true, SwaptionCubeID = "CUBE", DiscretizationMethod = "Euler",
                 Calibrator = ModelMarket.Target(new CIRCalibrationConfiguration { Optimizer = "DE", NumberIterations = 100, ChiSquareApproximation = true })
             }, m.Db);
-            var cir = (CIR)ModelFactory.Get("T3CIRCAL", m.Db, false);
+            var cir = (CIR)ModelFactory.Get("CIRCAL", m.Db, false);
             cir.SetCalculateAll(true);
             cir.SetMarketData(m.Today, m.Db);
             cir.Calibrate(m.Today);
@@ -201,13 +201,13 @@ namespace TalriTia.Tests
         public void FXModelRepricesTheAtTheMoneyOption(string type, double tolerance)
         {
             Model model = FXModel(type);
-            model.ID = "T3" + type;
+            model.ID = type;
             model.Type = type;
             model.CalibrateModel = true;
-            ((AssetModel)model).VolatilitySurfaceID = "T3FXVOL";
+            ((AssetModel)model).VolatilitySurfaceID = "FXVOL";
             ModelFactory.Create(model, m.Db);
 
-            var surface = (FXSurface)ImpliedVolatilityFactory.Get("T3FXVOL", m.Db, false);
+            var surface = (FXSurface)ImpliedVolatilityFactory.Get("FXVOL", m.Db, false);
             surface.SetMarketData(m.Today, m.Db);
             surface.Calibrate(m.Today);
             surface.RetrieveCalibrationTarget(out _, out Date[] dates, out _, out _, out _);
@@ -215,10 +215,10 @@ namespace TalriTia.Tests
             double t = new ModelDayCounter().YearFraction(m.Today, fixing);
             double atm = BlackFormula.Price(1, 1, surface.Volatility(t, 1.0) * Math.Sqrt(t), true);
 
-            var index = (SpotFXIndex)IndexFactory.Get("T3USDAUD", m.Db, false);
+            var index = (SpotFXIndex)IndexFactory.Get("USDAUD", m.Db, false);
             index.SetMarketData(m.Today, m.Db);
             index.Calibrate(m.Today);
-            var prdc = new PRDCLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "T3USDAUD" }, S0 = index.Forward(fixing), Cf = 100, Cd = 100, Floor = "0" };
+            var prdc = new PRDCLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "USDAUD" }, S0 = index.Forward(fixing), Cf = 100, Cd = 100, Floor = "0" };
             prdc.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(new Date("01/03/2022"), pay));
             PRDCCashFlow flow = prdc.CashFlowList.Single();
             flow.Fixing = fixing;
@@ -226,13 +226,13 @@ namespace TalriTia.Tests
             funding.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFLT3M", m.Db)).Schedule(new Date("01/03/2022"), pay));
             TradeFactory.Create(new PRDCSwap
             {
-                ID = "T3PRDC" + type, Type = "PRDCSwap", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today, Maturity = pay,
-                ModelID = model.ID, MethodID = "T3MC", StructuringLeg = prdc, FundingLeg = funding,
+                ID = "PRDC" + type, Type = "PRDCSwap", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today, Maturity = pay,
+                ModelID = model.ID, MethodID = "MC", StructuringLeg = prdc, FundingLeg = funding,
                 BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] },
                 TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
                 DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
             }, m.Db);
-            Trade swap = TradeFactory.Get("T3PRDC" + type, m.Db, false);
+            Trade swap = TradeFactory.Get("PRDC" + type, m.Db, false);
             swap.SetMarketData(m.Today, m.Db);
             double pv = swap.PV(m.Today);
 
@@ -278,11 +278,11 @@ namespace TalriTia.Tests
             Date expiry = new Date("01/03/2022");
             TradeFactory.Create(new Swaption
             {
-                ID = "T3SWPN", Type = "Swaption", CounterParty = "CCP", Currency = "AUD", Notional = 1e6, TradeDate = m.Today,
-                Maturity = new Date("01/03/2027"), Expiry = expiry, Side = "Buy", OptionType = "Payer", Strike = 2.5, IndexID = "T3CMS5Y",
-                SettlementType = "Physical", ModelID = "T3BLACK", MethodID = "ANALYTIC"
+                ID = "SWPN", Type = "Swaption", CounterParty = "CCP", Currency = "AUD", Notional = 1e6, TradeDate = m.Today,
+                Maturity = new Date("01/03/2027"), Expiry = expiry, Side = "Buy", OptionType = "Payer", Strike = 2.5, IndexID = "AUDCMS5Y",
+                SettlementType = "Physical", ModelID = "BLACK", MethodID = "ANALYTIC"
             }, m.Db);
-            Trade swaption = TradeFactory.Get("T3SWPN", m.Db, false);
+            Trade swaption = TradeFactory.Get("SWPN", m.Db, false);
             swaption.SetMarketData(m.Today, m.Db);
             swaption.SetCalculateAll(true);
             swaption.Calculate(m.Today, m.Today);
@@ -309,14 +309,14 @@ namespace TalriTia.Tests
         {
             ModelFactory.Create(new HullWhite
             {
-                ID = "T3HWBERM", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                ID = "HWBERM", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "CUBE",
                 Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
             }, m.Db);
             Date[] exercises = { new Date("01/03/2022"), new Date("01/03/2023"), new Date("01/03/2024") };
             Annuity(exercises[0], out double annuity, out double forward);
 
-            double[] european = exercises.Select((d, i) => Bermudan("T3EURO" + i, d)).ToArray();
-            double bermudan = Bermudan("T3BERM", exercises[2], exercises[0], exercises[1]);
+            double[] european = exercises.Select((d, i) => Bermudan("EURO" + i, d)).ToArray();
+            double bermudan = Bermudan("BERM", exercises[2], exercises[0], exercises[1]);
 
             double vol = 0.30 * Math.Sqrt(new ModelDayCounter().YearFraction(m.Today, exercises[0]));
             Assert.InRange(european[0] / (100 * annuity * BlackFormula.Price(forward, forward, vol, false)) - 1, -1e-3, 1e-3);
@@ -325,7 +325,7 @@ namespace TalriTia.Tests
             Assert.InRange(bermudan - european.Max(), 0.25, 0.4);
             Assert.True(bermudan < european.Sum());
             // Least squares Monte Carlo exercises a little below the optimum.
-            double mc = Bermudan("T3BERMMC", exercises[2], "T3MCHW", exercises[0], exercises[1]);
+            double mc = Bermudan("BERMMC", exercises[2], "MCHW", exercises[0], exercises[1]);
             Assert.InRange(mc / bermudan, 0.97, 1.01);
         }
 
@@ -364,7 +364,7 @@ namespace TalriTia.Tests
         [InlineData("Crank-Nicholson")]
         public void HullWhitePDEDiscountsAUnitOnTheCurve(string scheme)
         {
-            var hw = CalibratedHullWhite("T3HWUNIT" + scheme, ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 }));
+            var hw = CalibratedHullWhite("HWUNIT" + scheme, ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 }));
             YieldCurve curve = YieldCurveFactory.Get("AUD3M", m.Db);
             curve.SetMarketData(m.Today, m.Db);
             curve.Calibrate(m.Today);
@@ -400,7 +400,7 @@ namespace TalriTia.Tests
             try
             {
                 System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-                Assert.Equal(0.025, ModelFactory.Get("T3BLACK", m.Db, false).SetPayoffs(leg, new[] { cf }, m.Today)[0].MCCoupon(0.0), 12);
+                Assert.Equal(0.025, ModelFactory.Get("BLACK", m.Db, false).SetPayoffs(leg, new[] { cf }, m.Today)[0].MCCoupon(0.0), 12);
             }
             finally
             {
@@ -417,9 +417,9 @@ namespace TalriTia.Tests
         {
             m.Db.Create(new ReplicationMethod
             {
-                ID = "T3REPL", Type = "Replication", NumberStrikes = 100, Confidence = 0.9999, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
+                ID = "REPL", Type = "Replication", NumberStrikes = 100, Confidence = 0.9999, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
             }, ObjectCategory.Methods);
-            Trade swap = PowerCMS("T3PCMS", "T3BLACK", "T3REPL");
+            Trade swap = PowerCMS("PCMS", "BLACK", "REPL");
             double pv = swap.PV(m.Today);
 
             Date start = new Date("01/03/2022"), end = new Date("01/09/2022");
@@ -429,7 +429,7 @@ namespace TalriTia.Tests
             var irs = (IRSScheduler)SchedulerFactory.Get("AUDIRS", m.Db);
             LegSchedule swapFix = irs.Schedule(1, start, irs.Maturity(start, new Period("5Y")));
             Annuity(start, out double annuity, out double forward);
-            var index = (CMSIndex)IndexFactory.Get("T3CMS5Y", m.Db, false);
+            var index = (CMSIndex)IndexFactory.Get("AUDCMS5Y", m.Db, false);
             index.SetMarketData(m.Today, m.Db);
             index.Calibrate(m.Today);
             forward = index.Forward(start);
@@ -448,7 +448,7 @@ namespace TalriTia.Tests
             var config = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 });
             config.SwaptionCalibrationType = "CoTerminal";
             config.CoTerminal = new Period("4Y");
-            HWFittedExpiry[] fitted = CalibratedHullWhite("T3HWCOTERM", config).CalibrationReport().FittedExpiries;
+            HWFittedExpiry[] fitted = CalibratedHullWhite("HWCOTERM", config).CalibrationReport().FittedExpiries;
 
             Assert.Equal(new[] { "01/03/2022", "01/03/2023", "01/03/2024" }.Select(d => new Date(d)), fitted.Select(f => f.Expiry));
             Assert.Equal(new[] { "01/03/2023", "01/03/2024", "01/03/2025" }.Select(d => new Date(d)), fitted.Select(f => f.FittedOptions.Single().Maturity));
@@ -461,10 +461,10 @@ namespace TalriTia.Tests
         {
             ModelFactory.Create(new HullWhite
             {
-                ID = "T3HWAGAIN", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                ID = "HWAGAIN", Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "CUBE",
                 Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FixedAS", FixedMeanReversion = 3 })
             }, m.Db);
-            var hw = (HullWhite)ModelFactory.Get("T3HWAGAIN", m.Db);
+            var hw = (HullWhite)ModelFactory.Get("HWAGAIN", m.Db);
             hw.SetCalculateAll(true);
             hw.SetMarketData(m.Today, m.Db);
             hw.Calibrate(m.Today);
@@ -476,7 +476,7 @@ namespace TalriTia.Tests
             Assert.Same(first, hw.CalibrationReport());
 
             // The registered cube is the model's own; its 1Y x 5Y ATM quote is the first target.
-            Market.Quotes.Swaption quote = ((VolatilityCube)ImpliedVolatilityFactory.Get("T3CUBE", m.Db)).Quotes()[1][0][1];
+            Market.Quotes.Swaption quote = ((VolatilityCube)ImpliedVolatilityFactory.Get("CUBE", m.Db)).Quotes()[1][0][1];
             try
             {
                 quote.Update(0.35);
@@ -498,21 +498,21 @@ namespace TalriTia.Tests
         [Fact]
         public void BlackSwaptionRescalesOriginalSABRAlphaByTheForward()
         {
-            var index = (CMSIndex)IndexFactory.Get("T3CMS5Y", m.Db, false);
+            var index = (CMSIndex)IndexFactory.Get("AUDCMS5Y", m.Db, false);
             index.SetMarketData(m.Today, m.Db);
             index.Calibrate(m.Today);
             var cdr = new Calendar(new[] { "AU" }.ToList());
             var bsd = new BusinessDayConvention("ModifiedFollowing");
             ModelFactory.Create(new BlackSwaption
             {
-                ID = "T3SABRORIG", Type = "BlackSwaption", CalibrateModel = false, GivenParameterType = "Original",
+                ID = "SABRORIG", Type = "BlackSwaption", CalibrateModel = false, GivenParameterType = "Original",
                 SchedulerID = "AUDIRS", SwapDiscCurveID = "AUD3M", SwapProjCurveID = "AUD3M", Calendars = new Calendars { "AU" }, BSD = bsd,
                 Parameters = new[] { "1Y", "2Y" }.Select(e => new CubeParameter
                 {
                     Expiry = new Period(e), Tenor = new Period("5Y"), P1 = 0.3 * Math.Sqrt(index.Forward(cdr.Advance(m.Today, new Period(e), bsd, false))), P2 = 0.5, P3 = 0, P4 = 0
                 }).ToArray()
             }, m.Db);
-            var model = (BlackSwaption)ModelFactory.Get("T3SABRORIG", m.Db, false);
+            var model = (BlackSwaption)ModelFactory.Get("SABRORIG", m.Db, false);
             model.SetMarketData(m.Today, m.Db);
             model.Calibrate(m.Today);
 
@@ -533,13 +533,13 @@ namespace TalriTia.Tests
         [InlineData("Replication", "Invalid model for CMS replication")]
         public void UnsupportedModelUseThrows(string type, string message)
         {
-            string id = "T3NO" + type;
+            string id = "NO" + type;
             Exception e = Assert.ThrowsAny<Exception>(() =>
             {
                 switch (type)
                 {
                     case "HestonIR":
-                        ModelFactory.Create(new HestonIR { ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE" }, m.Db);
+                        ModelFactory.Create(new HestonIR { ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "CUBE" }, m.Db);
                         break;
                     case "DupireFX":
                         ModelFactory.Create(new DupireFX { ID = id, Type = type, DiscretizationScheme = "LogEuler" }, m.Db);
@@ -550,14 +550,14 @@ namespace TalriTia.Tests
                     case "HullWhite":
                         ModelFactory.Create(new HullWhite
                         {
-                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE",
+                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "CUBE",
                             Calibrator = ModelMarket.Target(new HWCalibrationConfiguration { ParameterType = "FreeAS" })
                         }, m.Db);
                         break;
                     case "CIR":
                         ModelFactory.Create(new CIR
                         {
-                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "T3CUBE", DiscretizationMethod = "Euler",
+                            ID = id, Type = type, CalibrateModel = true, SwaptionCubeID = "CUBE", DiscretizationMethod = "Euler",
                             Calibrator = ModelMarket.Target(new CIRCalibrationConfiguration { Optimizer = "DE", NumberIterations = 1, CheckPositivity = true })
                         }, m.Db);
                         break;
@@ -566,13 +566,13 @@ namespace TalriTia.Tests
                         // swaption prices from the model.
                         m.Db.Create(new ReplicationMethod
                         {
-                            ID = "T3REPLHW", Type = "Replication", NumberStrikes = 10, Confidence = 0.99, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
+                            ID = "REPLHW", Type = "Replication", NumberStrikes = 10, Confidence = 0.99, NumeraireRatioModel = "LSR", LinearType = "Pelsser"
                         }, ObjectCategory.Methods);
                         ModelFactory.Create(new HullWhite
                         {
                             ID = id, Type = "HullWhite", CalibrateModel = false, Parameters = new[] { new HWPillar { T = 0, A = 3, S = 1 } }
                         }, m.Db);
-                        Trade swap = PowerCMS("T3PCMSHW", id, "T3REPLHW");
+                        Trade swap = PowerCMS("PCMSHW", id, "REPLHW");
                         swap.PV(m.Today);
                         return;
                 }
@@ -585,7 +585,7 @@ namespace TalriTia.Tests
 
         HullWhite CalibratedHullWhite(string id, HWCalibrationConfiguration config)
         {
-            ModelFactory.Create(new HullWhite { ID = id, Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "T3CUBE", Calibrator = config }, m.Db);
+            ModelFactory.Create(new HullWhite { ID = id, Type = "HullWhite", CalibrateModel = true, SwaptionCubeID = "CUBE", Calibrator = config }, m.Db);
             var hw = (HullWhite)ModelFactory.Get(id, m.Db, false);
             hw.SetCalculateAll(true);
             hw.SetMarketData(m.Today, m.Db);
@@ -600,7 +600,7 @@ namespace TalriTia.Tests
         Trade PowerCMS(string id, string modelID, string methodID)
         {
             Date start = new Date("01/03/2022"), end = new Date("01/09/2022");
-            var power = new PowerLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "T3CMS5YONLY" }, Gearing = 1, Strike = -0.01, Floor = "0" };
+            var power = new PowerLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "AUDCMS5YONLY" }, Gearing = 1, Strike = -0.01, Floor = "0" };
             power.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(start, end));
             var funding = new FundingLeg { Currency = "AUD", Notional = 0, Side = "Pay", SchedulerID = "AUDFLT3M", IndexIDs = new[] { "AUDBBSW3M" } };
             funding.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFLT3M", m.Db)).Schedule(start, end));
@@ -623,7 +623,7 @@ namespace TalriTia.Tests
         /// </summary>
         double Bermudan(string id, Date expiry, params Date[] earlier)
         {
-            return Bermudan(id, expiry, "T3PDE", earlier);
+            return Bermudan(id, expiry, "PDE300", earlier);
         }
 
         double Bermudan(string id, Date expiry, string methodID, params Date[] earlier)
@@ -633,7 +633,7 @@ namespace TalriTia.Tests
             {
                 ID = id, Type = "BermudanSwaption", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today,
                 Maturity = expiry, Expiry = expiry, Side = "Buy", OptionType = "Receiver", Strike = forward * 100, TradeDiscCurveID = "AUD3M",
-                IndexID = "T3CMS5Y", SettlementType = "Physical", ModelID = "T3HWBERM", MethodID = methodID,
+                IndexID = "AUDCMS5Y", SettlementType = "Physical", ModelID = "HWBERM", MethodID = methodID,
                 BermudanSchedule = earlier.Select(d => new BermudanMonitoring { Include = true, Monitoring = d, Redemption = d }).ToArray()
             }, m.Db);
             Trade trade = TradeFactory.Get(id, m.Db, false);

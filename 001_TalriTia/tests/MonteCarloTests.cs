@@ -20,13 +20,13 @@ namespace TalriTia.Tests
     public class MonteCarloMarket : IDisposable
     {
         public readonly Date Today = new Date("28/09/2012");
-        public readonly DataBaseXml Db = new DataBaseXml(Path.Combine(Path.GetTempPath(), "h4mc-" + Guid.NewGuid().ToString("N")));
+        public readonly DataBaseXml Db = new DataBaseXml(Path.Combine(Path.GetTempPath(), "talritia-mc-" + Guid.NewGuid().ToString("N")));
 
         public MonteCarloMarket()
         {
             var calendars = new Calendars { "AU" };
             var bsd = new BusinessDayConvention("ModifiedFollowing");
-            foreach (var pillar in new[] { "H4Z1Y|28/09/2013", "H4Z10Y|28/09/2022" })
+            foreach (var pillar in new[] { "USDFLAT1Y|28/09/2013", "USDFLAT10Y|28/09/2022" })
             {
                 var p = pillar.Split('|');
                 QuoteFactory.Create(new ZeroRate { ID = p[0], Type = "ZeroRate", Currency = "USD", Maturity = new Date(p[1]) }, Db);
@@ -34,46 +34,46 @@ namespace TalriTia.Tests
             }
             YieldCurveFactory.Create(new ZeroRateCurve
             {
-                ID = "H4USD", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
-                MarketRateList = new[] { new MarketRate { ID = "H4Z1Y", Include = true }, new MarketRate { ID = "H4Z10Y", Include = true } }
+                ID = "USDFLAT", Type = "ZeroRate", Currency = "USD", InterpolationType = "LinearZeroRate",
+                MarketRateList = new[] { new MarketRate { ID = "USDFLAT1Y", Include = true }, new MarketRate { ID = "USDFLAT10Y", Include = true } }
             }, Db);
             Db.UploadCSAMap(new CSAMap
             {
-                Map = new[] { new CurrencyCSACurveMap { Currency = "USD", Map = new[] { new CSACurveMap { CSA = "USDCSA", CurveID = "H4USD" } } } }
+                Map = new[] { new CurrencyCSACurveMap { Currency = "USD", Map = new[] { new CSACurveMap { CSA = "USDCSA", CurveID = "USDFLAT" } } } }
             });
-            CounterpartyFactory.Create(new ClearingHouse { ID = "H4CCP", Type = "ClearingHouse", Currency = "USD" }, Db);
+            CounterpartyFactory.Create(new ClearingHouse { ID = "USDCCP", Type = "ClearingHouse", Currency = "USD" }, Db);
 
             SchedulerFactory.Create(new IndexScheduler
             {
-                ID = "H4IDX", Type = "Libor", EffShift = new Period("0D"), BSD = bsd, DayCount = new DayCounter("Act/360"), Calendars = calendars
+                ID = "USDL6MIDX", Type = "Libor", EffShift = new Period("0D"), BSD = bsd, DayCount = new DayCounter("Act/360"), Calendars = calendars
             }, Db);
-            QuoteFactory.Create(new CashRate { ID = "H4L6M", Type = "CashRate", Currency = "USD", Term = new Period("6M"), SchedulerID = "H4IDX" }, Db);
-            Db.AddQuote("H4L6M", Today, 3.0);
-            IndexFactory.Create(new LiborIndex { ID = "H4LIBOR", Type = "Libor", QuoteID = "H4L6M", ProjCurveID = "H4USD" }, Db);
+            QuoteFactory.Create(new CashRate { ID = "USDL6M", Type = "CashRate", Currency = "USD", Term = new Period("6M"), SchedulerID = "USDL6MIDX" }, Db);
+            Db.AddQuote("USDL6M", Today, 3.0);
+            IndexFactory.Create(new LiborIndex { ID = "USDLIBOR6M", Type = "Libor", QuoteID = "USDL6M", ProjCurveID = "USDFLAT" }, Db);
             SchedulerFactory.Create(new StandardLegScheduler
             {
-                ID = "H4LEG", Type = "Standard", Tenor = new Period("6M"), EffShift = new Period("0D"), Roll = "Backward", BSD = bsd,
+                ID = "USDLEG6M", Type = "Standard", Tenor = new Period("6M"), EffShift = new Period("0D"), Roll = "Backward", BSD = bsd,
                 DayCount = new DayCounter("Act/360"), Calendars = calendars, PayDelay = new Period("0D"), FixingTerm = new Period("0D")
             }, Db);
 
             // Mean reversion 3% and volatility 1%, not calibrated.
             ModelFactory.Create(new HullWhite
             {
-                ID = "H4HW", Type = "HullWhite", CalibrateModel = false,
+                ID = "HW", Type = "HullWhite", CalibrateModel = false,
                 Parameters = new[] { new HWPillar { T = 0, A = 3, S = 1 }, new HWPillar { T = 30, A = 3, S = 1 } }
             }, Db);
             for (int seed = 1; seed <= 8; seed++)
             {
                 MethodFactory.Create(new MCEngine
                 {
-                    ID = "H4MC" + seed, Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "MersenneTwister",
+                    ID = "MC" + seed, Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "MersenneTwister",
                     PseudoRandomSeed = seed, BrownianPathType = "Incremental", LSMCSimulations = 2000, RegressionAlgorithm = "QR",
                     PolynomialOrder = 2, TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
                 }, Db);
             }
             MethodFactory.Create(new PDE1F
             {
-                ID = "H4PDE", Type = "PDE1F", SpotMesh = 200, SchemeType = "Crank-Nicholson", UpPercentile = 0.9999, DownPercentile = 0.0001,
+                ID = "PDE200", Type = "PDE1F", SpotMesh = 200, SchemeType = "Crank-Nicholson", UpPercentile = 0.9999, DownPercentile = 0.0001,
                 TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 200 }
             }, Db);
         }
@@ -85,17 +85,17 @@ namespace TalriTia.Tests
         /// </summary>
         public Trade Swap(string id, string methodID, bool callable, Action<BermudanSwap> edit = null)
         {
-            var schedule = ((LegScheduler)SchedulerFactory.Get("H4LEG", Db)).Schedule(Today, new Date("28/09/2017"));
-            var fix = new FixLeg { Currency = "USD", Notional = 100, Side = "Receive", SchedulerID = "H4LEG", Coupon = 3.0 };
+            var schedule = ((LegScheduler)SchedulerFactory.Get("USDLEG6M", Db)).Schedule(Today, new Date("28/09/2017"));
+            var fix = new FixLeg { Currency = "USD", Notional = 100, Side = "Receive", SchedulerID = "USDLEG6M", Coupon = 3.0 };
             fix.GenerateCashFlows(schedule);
-            var flt = new FundingLeg { Currency = "USD", Notional = 100, Side = "Pay", SchedulerID = "H4LEG", IndexIDs = new[] { "H4LIBOR" } };
+            var flt = new FundingLeg { Currency = "USD", Notional = 100, Side = "Pay", SchedulerID = "USDLEG6M", IndexIDs = new[] { "USDLIBOR6M" } };
             flt.GenerateCashFlows(schedule);
             var calls = fix.CashFlowList.Skip(2).Where(cf => callable)
                 .Select(cf => new BermudanMonitoring { Include = true, Monitoring = cf.Fixing, Redemption = cf.AccStart });
             var swap = new BermudanSwap
             {
-                ID = id, Type = "BermudanSwap", CounterParty = "H4CCP", Currency = "USD", Notional = 100, TradeDate = Today,
-                Maturity = new Date("28/09/2017"), ModelID = "H4HW", MethodID = methodID, StructuringLeg = fix, FundingLeg = flt,
+                ID = id, Type = "BermudanSwap", CounterParty = "USDCCP", Currency = "USD", Notional = 100, TradeDate = Today,
+                Maturity = new Date("28/09/2017"), ModelID = "HW", MethodID = methodID, StructuringLeg = fix, FundingLeg = flt,
                 BermudanCall = new BermudanClause { CallerSide = "Receiver", BermudanSchedule = calls.ToArray() },
                 TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
                 DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
@@ -126,8 +126,8 @@ namespace TalriTia.Tests
         [Fact]
         public void BermudanSwapByMonteCarloAgreesWithPDE()
         {
-            double pde = m.Swap("H4BERMPDE", "H4PDE", true).PV(m.Today);
-            double[] mc = Enumerable.Range(1, 8).Select(seed => m.Swap("H4BERMMC" + seed, "H4MC" + seed, true).PV(m.Today)).ToArray();
+            double pde = m.Swap("BERMPDE", "PDE200", true).PV(m.Today);
+            double[] mc = Enumerable.Range(1, 8).Select(seed => m.Swap("BERMMC" + seed, "MC" + seed, true).PV(m.Today)).ToArray();
 
             double mean = mc.Average();
             double error = Math.Sqrt(mc.Sum(x => (x - mean) * (x - mean)) / (mc.Length - 1) / mc.Length);
@@ -140,13 +140,13 @@ namespace TalriTia.Tests
         public void KnockedOutSwapStopsPayingAndRedeemsAtTheBarrier()
         {
             Date knock = null;
-            Trade trade = m.Swap("H4KNOCK", "H4MC1", false, s =>
+            Trade trade = m.Swap("KNOCK", "MC1", false, s =>
             {
                 // Up-and-out at -100% on Libor, so every path knocks out at two years.
                 knock = s.StructuringLeg.CashFlowList[4].Fixing;
                 s.DiscreteBarrier = new DiscreteBarrierClause
                 {
-                    IndexID = "H4LIBOR", DirectionType = "Up", KnockType = "KO",
+                    IndexID = "USDLIBOR6M", DirectionType = "Up", KnockType = "KO",
                     BarrierSchedule = new[] { new DiscreteBarrierMonitoring { Include = true, Monitoring = knock, Redemption = knock, Level = -1 } }
                 };
                 s.IncludeRedemptionPrincipal = true;
@@ -163,7 +163,7 @@ namespace TalriTia.Tests
         [Fact]
         public void TargetOnFixedLegEndsBothLegs()
         {
-            Trade trade = m.Swap("H4TARN", "H4MC1", false, s =>
+            Trade trade = m.Swap("TARN", "MC1", false, s =>
             {
                 // Fixed coupons of about 1.5 on 100 reach the 4% target with the third one.
                 s.TargetRedemption = new TARNClause
@@ -179,14 +179,14 @@ namespace TalriTia.Tests
         [Fact]
         public void CallableSwapWithABarrierThatNeverTriggersPricesAsWithout()
         {
-            double plain = m.Swap("H4CALL", "H4MC1", true).PV(m.Today);
-            double barrier = m.Swap("H4CALLKO", "H4MC1", true, s =>
+            double plain = m.Swap("CALL", "MC1", true).PV(m.Today);
+            double barrier = m.Swap("CALLKO", "MC1", true, s =>
             {
                 // Up-and-out at 100% on Libor: never reached, so the call alone decides.
                 var d = s.StructuringLeg.CashFlowList[4].Fixing;
                 s.DiscreteBarrier = new DiscreteBarrierClause
                 {
-                    IndexID = "H4LIBOR", DirectionType = "Up", KnockType = "KO",
+                    IndexID = "USDLIBOR6M", DirectionType = "Up", KnockType = "KO",
                     BarrierSchedule = new[] { new DiscreteBarrierMonitoring { Include = true, Monitoring = d, Redemption = d, Level = 1 } }
                 };
             }).PV(m.Today);
@@ -201,13 +201,13 @@ namespace TalriTia.Tests
         {
             MethodFactory.Create(new MCEngine
             {
-                ID = "H4MCLEC", Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "Lecuyer", PseudoRandomSeed = 1,
+                ID = "MCLEC", Type = "MonteCarlo", NumberSimulations = 10000, RandomNumberType = "Lecuyer", PseudoRandomSeed = 1,
                 PseudoRandomSkip = 1000, BrownianPathType = "Incremental", LSMCSimulations = 2000, RegressionAlgorithm = "QR",
                 PolynomialOrder = 2, TimeGrid = new GenericTimeGridBuilder { FineGridType = "Homogeneous", HomogeneousSteps = 50 }
             }, m.Db);
 
-            double pde = m.Swap("H4LECPDE", "H4PDE", true).PV(m.Today);
-            Assert.Equal(pde, m.Swap("H4LECMC", "H4MCLEC", true).PV(m.Today), 0.1);
+            double pde = m.Swap("LECPDE", "PDE200", true).PV(m.Today);
+            Assert.Equal(pde, m.Swap("LECMC", "MCLEC", true).PV(m.Today), 0.1);
         }
 
         // Four 6M Libors from today with zero volatility keep their t=0 forwards on the flat
@@ -216,7 +216,7 @@ namespace TalriTia.Tests
         [Fact]
         public void LiborMarketNumeraireDiscountsToTheLastAccrualEnd()
         {
-            YieldCurve curve = YieldCurveFactory.Get("H4USD", m.Db);
+            YieldCurve curve = YieldCurveFactory.Get("USDFLAT", m.Db);
             curve.SetMarketData(m.Today, m.Db);
             curve.Calibrate(m.Today);
             Date[] dates = Enumerable.Range(0, 5).Select(i => m.Today + new Period(6 * i + "M")).ToArray();
