@@ -82,50 +82,50 @@ namespace WinApp.Views
 				volSurface.SetOutputReport(true);
 				try
 				{
-				volSurface.SetMarketData(date, db);
+					volSurface.SetMarketData(date, db);
 
-				int nrows = quotes.Length;
-				// An empty quote set throws here, and the catch below reports it like any other
-				// failure.
-				int ncols = quotes[0].Length;
+					int nrows = quotes.Length;
+					// An empty quote set throws here, and the catch below reports it like any other
+					// failure.
+					int ncols = quotes[0].Length;
 
-				// Only the first grid row's column count is compared with the quote width.
-				if ((this.quoteMatrix.Count != nrows) || (this.quoteMatrix[0].Properties.Count != ncols))
-					throw new Exception("Mismatch between volatility configuration and quotes");
+					// Only the first grid row's column count is compared with the quote width.
+					if ((this.quoteMatrix.Count != nrows) || (this.quoteMatrix[0].Properties.Count != ncols))
+						throw new Exception("Mismatch between volatility configuration and quotes");
 
-				for (int irow = 0; irow < nrows; ++irow)
-				{
-					for (int icol = 0; icol < ncols; ++icol)
+					for (int irow = 0; irow < nrows; ++irow)
 					{
-						double x;
-						// A cell still holding a "data not found" message from a download fails to
-						// parse and stops calibration at that cell.
-						if (Double.TryParse(quoteMatrix[irow].Properties[icol].Value.ToString(), out x))
-							quotes[irow][icol].UpdateFromDbValue(x);
-						else
-							throw new Exception("Invalid input at Row = " + (irow + 1).ToString()
-								+ ", Column = " + (icol + 1).ToString());
+						for (int icol = 0; icol < ncols; ++icol)
+						{
+							double x;
+							// A cell still holding a "data not found" message from a download fails to
+							// parse and stops calibration at that cell.
+							if (Double.TryParse(quoteMatrix[irow].Properties[icol].Value.ToString(), out x))
+								quotes[irow][icol].UpdateFromDbValue(x);
+							else
+								throw new Exception("Invalid input at Row = " + (irow + 1).ToString()
+									+ ", Column = " + (icol + 1).ToString());
+						}
 					}
-				}
 
-				volSurface.Calibrate(date); // Does not modify market data
+					volSurface.Calibrate(date); // Does not modify market data
 
-				volSurface.SetOutputReport(false);
-				this.DisplayCalibration(date);
+					volSurface.SetOutputReport(false);
+					this.DisplayCalibration(date);
 				}
 				finally
 				{
-				volSurface.SetOutputReport(false);
+					volSurface.SetOutputReport(false);
 
-				// Re-assign quotes even though neither market data nor resources are modified, 
-				// because quote may contain its own data (ignoring db) that must be set back
-				for (int irow = 0; irow < quotes.Length; ++irow)
-				{
-					for (int icol = 0; icol < quotes[irow].Length; ++icol)
+					// Re-assign quotes even though neither market data nor resources are modified, 
+					// because quote may contain its own data (ignoring db) that must be set back
+					for (int irow = 0; irow < quotes.Length; ++irow)
 					{
-						quotes[irow][icol].Revert();
+						for (int icol = 0; icol < quotes[irow].Length; ++icol)
+						{
+							quotes[irow][icol].Revert();
+						}
 					}
-				}
 				}
 			}
 			catch (Exception ex)
