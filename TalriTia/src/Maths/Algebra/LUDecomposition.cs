@@ -168,7 +168,7 @@ namespace TalriTia.Maths.Algebra
         /// Returns inverse of a square matrix
         /// </summary>
         /// <param name="ainv">Inverse of A is returned in ainv</param>
-        private void Inverse(out double[][] ainv)
+        public void Inverse(out double[][] ainv)
         {
             // Solving against the identity columns gives the inverse column by column.
             int i, j;
@@ -187,7 +187,7 @@ namespace TalriTia.Maths.Algebra
         /// Returns determinant of A
         /// </summary>
         /// <returns>Determinant of A</returns>
-        private double Det()
+        public double Det()
         {
             double dd = d;
             for (int j = 0; j < n; ++j) dd *= LU[j][j];

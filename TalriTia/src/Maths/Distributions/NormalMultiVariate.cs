@@ -118,7 +118,7 @@ namespace TalriTia.Maths.Distributions
                 ans[2][1] = (vcv[0][1] * vcv[2][0] - vcv[0][0] * vcv[2][1]) / det;
                 ans[2][2] = (vcv[0][0] * vcv[1][1] - vcv[0][1] * vcv[1][0]) / det;
             }
-            else InvertByElimination(ans);
+            else new Algebra.LUDecomposition(vcv).Inverse(out ans);
 
             return ans;
         }
@@ -136,42 +136,7 @@ namespace TalriTia.Maths.Distributions
 
             else if (n == 3) return vcv[0][0] * (vcv[1][1] * vcv[2][2] - vcv[1][2] * vcv[2][1]) + vcv[0][1] * (vcv[1][2] * vcv[2][0] - vcv[1][0] * vcv[2][2]) + vcv[0][2] * (vcv[1][0] * vcv[2][1] - vcv[1][1] * vcv[2][0]);
 
-            return InvertByElimination(new double[n][].SetSize(n));
-        }
-
-        /// <summary>
-        /// Gauss-Jordan elimination with partial pivoting: fills inv with the inverse of VCV and
-        /// returns the determinant of VCV.
-        /// </summary>
-        double InvertByElimination(double[][] inv)
-        {
-            double[][] a = new double[n][].SetSize(n);
-            for (int i = 0; i < n; ++i)
-                for (int j = 0; j < n; ++j) { a[i][j] = vcv[i][j]; inv[i][j] = i == j ? 1.0 : 0.0; }
-
-            double det = 1.0;
-            for (int c = 0; c < n; ++c)
-            {
-                int p = c;
-                for (int r = c + 1; r < n; ++r) if (Math.Abs(a[r][c]) > Math.Abs(a[p][c])) p = r;
-                if (p != c)
-                {
-                    double[] t = a[p]; a[p] = a[c]; a[c] = t;
-                    t = inv[p]; inv[p] = inv[c]; inv[c] = t;
-                    det = -det;
-                }
-                double piv = a[c][c];
-                det *= piv;
-                if (piv == 0.0) return 0.0;
-                for (int j = 0; j < n; ++j) { a[c][j] /= piv; inv[c][j] /= piv; }
-                for (int r = 0; r < n; ++r)
-                {
-                    if (r == c) continue;
-                    double f = a[r][c];
-                    for (int j = 0; j < n; ++j) { a[r][j] -= f * a[c][j]; inv[r][j] -= f * inv[c][j]; }
-                }
-            }
-            return det;
+            return new Algebra.LUDecomposition(vcv).Det();
         }
 
         /// <summary>
