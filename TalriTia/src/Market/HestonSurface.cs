@@ -43,12 +43,8 @@ namespace TalriTia.Market {
 
             // Strip negative strikes
             double[][] positiveStrikes, positiveQuotes;
-            StripNegativeStrikes(strikes, impliedVols, out positiveStrikes, out positiveQuotes);
-            // The ATM index moves down by the strikes stripped before it
-            int[] positiveAtmIdx = atmIdx.Copy();
-            for (int k = 0; k < atmIdx.Length; k++)
-                for (int j = 0; j < atmIdx[k]; j++)
-                    if (strikes[k][j] <= 0.00000001) positiveAtmIdx[k]--;
+            int[] positiveAtmIdx;
+            StripNegativeStrikes(strikes, impliedVols, atmIdx, out positiveStrikes, out positiveQuotes, out positiveAtmIdx);
 
             // Calibrator
             HestonObjective hestonObjective = new HestonObjective(times, forwards, 

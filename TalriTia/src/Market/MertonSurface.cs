@@ -23,10 +23,8 @@ namespace TalriTia.Market {
     public override void Calibrate(double[] times, double[] forwards, double[][] strikes, double[][] impliedVols, int[] atmIdx) {
       base.Calibrate(times, forwards, strikes, impliedVols, atmIdx);
       double[][] inputStrikes, inputImpliedVols;
-      StripNegativeStrikes(strikes, impliedVols, out inputStrikes, out inputImpliedVols);
-      // The ATM index moves down by the strikes stripped before it
-      int[] inputAtmIdx = atmIdx.Copy();
-      for (int k = 0; k < atmIdx.Length; k++) { for (int j = 0; j < atmIdx[k]; j++) { if (strikes[k][j] <= 0.00000001) inputAtmIdx[k]--; } }
+      int[] inputAtmIdx;
+      StripNegativeStrikes(strikes, impliedVols, atmIdx, out inputStrikes, out inputImpliedVols, out inputAtmIdx);
 
       Function objective = new MertonObjective(times, forwards, inputStrikes, inputImpliedVols, inputAtmIdx, isTimeDependent);
 

@@ -443,6 +443,16 @@ namespace TalriTia.Market
 			}
 		}
 
+		// The same, with each expiry's ATM index moved to where its strike stands after stripping
+		protected void StripNegativeStrikes(double[][] iStrikes, double[][] iVols, int[] iAtmIdx,
+			out double[][] oStrikes, out double[][] oVols, out int[] oAtmIdx)
+		{
+			StripNegativeStrikes(iStrikes, iVols, out oStrikes, out oVols);
+			oAtmIdx = new int[iAtmIdx.Length];
+			for (int i = 0; i < iAtmIdx.Length; i++)
+				oAtmIdx[i] = System.Array.IndexOf(oStrikes[i], iStrikes[i][iAtmIdx[i]]);
+		}
+
 
 		// Surface calibration report
 		////////////////////
