@@ -149,18 +149,8 @@ namespace TalriTia.Maths.Distributions
             {
                 throw new Exception("Cannot calculate moment of negative order in Gamma distribution");
             }
-            // Order 1 is the mean k*theta and order 2 the raw second moment k(k+1)*theta*theta:
-            // k = 2 and theta = 3 give 6 and 54. Every other order m returns
-            // theta^m * k(k+1)...(k+m-1), so order 0 returns 1.
-            if (m == 1)
-            {
-                return k * theta;
-            }
-            if (m == 2)
-            {
-                double mean = Moment(1);
-                return mean * (k + 1) * theta;
-            }
+            // Order m is the raw moment theta^m * k(k+1)...(k+m-1): k = 2 and theta = 3 give 1, 6
+            // and 54 for orders 0, 1 and 2.
             double moment = 1.0;
             for (int i = 0; i < m; i++)
             {
