@@ -1,3 +1,4 @@
+using System.Globalization;
 using TalriTia.Trades;
 using TalriTia.Market;
 using TalriTia.Market.Quotes;
@@ -153,7 +154,7 @@ namespace TalriTia.Valuation
             // date.
             if (cf.Pay <= pricingDate)
                 flow = 0.0;
-            else if (double.TryParse(cf.Type, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out flow))
+            else if (double.TryParse(cf.Type, NumberStyles.Float, CultureInfo.InvariantCulture, out flow))
                 flow /= 100.0;
             else if (cf is FixCashFlow)
                 flow = cf.Payoff(null);
