@@ -189,6 +189,11 @@ namespace TalriTia.Tests
             AssertPar(ois, curve, curve.GetQuotes());
             // Discounting on the lower OIS curve moves the projection curve away from the single curve
             Assert.NotEqual(Curve("AUD3M").P(new Date("01/03/2031")), curve.P(new Date("01/03/2031")), 6);
+            AssertFirstIndexFixedKeepsPillars(curve, (quotes, values, shifts) =>
+            {
+                ((LiborCurve)curve).Bootstrap(quotes, values, shifts, today, 50, 1e-10, "LinearZeroRate", null, true, true, ois.ZeroCurve(), out _, out double[] df, out _);
+                return df;
+            });
         }
 
         // 6M curve: 6M cash pillar in closed form; each 3s6s basis (on the 3M leg, in bp) equates
@@ -233,6 +238,22 @@ namespace TalriTia.Tests
             double legs = FloatLeg(spread.Swap1Scheduler().Schedule(2, today, spread.Term), spread.Index1(), ois, curve)
                 - FloatLeg(spread.Swap2Scheduler().Schedule(2, today, spread.Term), spread.Index2(), ois, ref3M);
             Assert.Equal(spread.GetCurrentValue(), legs / FixedLeg(fix, ois), 12);
+            AssertFirstIndexFixedKeepsPillars(curve, (quotes, values, shifts) =>
+            {
+                ((TenorCurve)curve).Bootstrap(quotes, values, shifts, today, 50, 1e-10, "LinearZeroRate", null, true, ois.ZeroCurve(), ref3M.ZeroCurve(), out _, out double[] df, out _);
+                return df;
+            });
+        }
+
+        // Bootstrapped again with each swap's first index fixed at its quote of the day, which the
+        // curves project for that period, the curve keeps its pillars.
+        static void AssertFirstIndexFixedKeepsPillars(YieldCurve curve, Func<InterestRateQuote[], double[], double[], double[]> bootstrapFirstIndexFixed)
+        {
+            InterestRateQuote[] quotes = curve.GetQuotes();
+            curve.Pillars(out _, out double[] projected);
+            double[] fixedFirst = bootstrapFirstIndexFixed(quotes, quotes.Select(q => q.GetCurrentValue()).ToArray(), new double[quotes.Length]);
+            for (int i = 0; i < projected.Length; i++)
+                Assert.Equal(projected[i], fixedFirst[i], 10);
         }
 
         // ---------------------------------------------------------------------------------------

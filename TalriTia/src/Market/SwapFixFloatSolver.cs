@@ -48,7 +48,7 @@ namespace TalriTia.Market
             
             IRSScheduler scheduler = instrument.Scheduler();
             payDelay = scheduler.PayDelay();
-            firstIndex = 0;
+            firstIndex = firstIndexFixed ? instrument.Index().GetCurrentValue() : 0;
 
             scheduler.FixedLegSchedule(curveDate, instrument.Term, out accSFix, out accEFix, out payFix, out accFix);
             numberFixCashFlows = accSFix.Length;

@@ -61,8 +61,8 @@ namespace TalriTia.Market
 
             TBSScheduler scheduler = instrument.Scheduler();
             payDelay = scheduler.PayDelay();
-            firstIndexRef = 0;
-            firstIndexAdj = 0;
+            firstIndexRef = firstIndexFixed ? instrument.IndexRef().GetCurrentValue() : 0;
+            firstIndexAdj = firstIndexFixed ? instrument.IndexAdj().GetCurrentValue() : 0;
 
             scheduler.ReferenceLegSchedule(curveDate, instrument.Term, out accSRef, out accERef, out payRef, out accRef);
             numberRefCashFlows = accSRef.Length;

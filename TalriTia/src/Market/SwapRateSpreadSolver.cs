@@ -70,7 +70,8 @@ namespace TalriTia.Market
                                     PillarZeroCurve projCurve2_) : base(q)
         {
             firstIndexFixed = firstIndexFixed_;
-            firstIndex1 = firstIndex2 = 0.0;
+            firstIndex1 = firstIndexFixed ? instrument.Index1().GetCurrentValue() : 0.0;
+            firstIndex2 = firstIndexFixed ? instrument.Index2().GetCurrentValue() : 0.0;
             this.discCurve = discCurve_;
             this.projCurve2 = projCurve2_;
 
