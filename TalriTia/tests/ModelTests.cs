@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TalriTia.ClosedForms;
 using TalriTia.Market;
@@ -327,6 +328,9 @@ namespace TalriTia.Tests
             // Least squares Monte Carlo exercises a little below the optimum.
             double mc = Bermudan("BERMMC", exercises[2], "MCHW", exercises[0], exercises[1]);
             Assert.InRange(mc / bermudan, 0.97, 1.01);
+            // A date monitored before today has passed, though it redeems after today.
+            var past = new BermudanMonitoring { Include = true, Monitoring = new Date("01/02/2021"), Redemption = new Date("01/04/2021") };
+            Assert.Equal(mc, Bermudan("BERMMCPAST", exercises[2], "MCHW", new[] { past }.Concat(Exercises(exercises[0], exercises[1]))));
         }
 
         // A flat 10% volatility and 0.5 skew from one month on bootstrap to the same flat local
@@ -628,13 +632,23 @@ namespace TalriTia.Tests
 
         double Bermudan(string id, Date expiry, string methodID, params Date[] earlier)
         {
+            return Bermudan(id, expiry, methodID, Exercises(earlier));
+        }
+
+        static IEnumerable<BermudanMonitoring> Exercises(params Date[] dates)
+        {
+            return dates.Select(d => new BermudanMonitoring { Include = true, Monitoring = d, Redemption = d });
+        }
+
+        double Bermudan(string id, Date expiry, string methodID, IEnumerable<BermudanMonitoring> schedule)
+        {
             Annuity(new Date("01/03/2022"), out double annuity, out double forward);
             TradeFactory.Create(new BermudanSwaption
             {
                 ID = id, Type = "BermudanSwaption", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today,
                 Maturity = expiry, Expiry = expiry, Side = "Buy", OptionType = "Receiver", Strike = forward * 100, TradeDiscCurveID = "AUD3M",
                 IndexID = "AUDCMS5Y", SettlementType = "Physical", ModelID = "HWBERM", MethodID = methodID,
-                BermudanSchedule = earlier.Select(d => new BermudanMonitoring { Include = true, Monitoring = d, Redemption = d }).ToArray()
+                BermudanSchedule = schedule.ToArray()
             }, m.Db);
             Trade trade = TradeFactory.Get(id, m.Db, false);
             trade.SetMarketData(m.Today, m.Db);

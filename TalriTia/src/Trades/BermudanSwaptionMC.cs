@@ -43,14 +43,14 @@ namespace TalriTia.Trades
             List<double> listRebate = new List<double>();
             List<ModelPayoff> listPayoff = new List<ModelPayoff>();
 
-            // Keeps only dates whose redemption falls after the pricing date and that are flagged
-            // Include. Index order is kept, and the backward pass treats index i-1 as the previous
-            // exercise date, so the schedule must be in ascending order.
+            // Keeps only dates not monitored before the pricing date, whose redemption falls after
+            // it and that are flagged Include. Index order is kept, and the backward pass treats
+            // index i-1 as the previous exercise date, so the schedule must be in ascending order.
             for (int i = 0; i < nBermudan; i++)
             {
                 BermudanMonitoring tmp = schedule[i];
 
-                if (tmp.Redemption > pricingDate && tmp.Include)
+                if (tmp.Monitoring >= pricingDate && tmp.Redemption > pricingDate && tmp.Include)
                 {
                     listTime.Add(dc.YearFraction(pricingDate, tmp.Monitoring));
                     listTimeCF.Add(dc.YearFraction(pricingDate, tmp.Redemption));
