@@ -160,6 +160,42 @@ namespace TalriTia.Tests
             AssertPaidUpTo(report, 4, 3, 100 * trade.DiscountCurve().P(knock));
         }
 
+        // Up-and-in at -100% on Libor, so every path knocks in at two years: flows fixing after
+        // the knock date are paid, the trade runs to maturity and no principal is redeemed early,
+        // for a swap as for a bond on its fixed leg.
+        [Fact]
+        public void KnockedInSwapAndBondPayFromTheBarrierToMaturity()
+        {
+            DiscreteBarrierClause knockIn = null;
+            PrincipalPayment principal = new PrincipalPayment { Amount = 100, Currency = "USD" };
+            var swap = (BermudanSwap)m.Swap("KNOCKIN", "MC1", false, s =>
+            {
+                Date knock = s.StructuringLeg.CashFlowList[4].Fixing;
+                knockIn = new DiscreteBarrierClause
+                {
+                    IndexID = "USDLIBOR6M", DirectionType = "Up", KnockType = "IN",
+                    BarrierSchedule = new[] { new DiscreteBarrierMonitoring { Include = true, Monitoring = knock, Redemption = knock, Level = -1 } }
+                };
+                s.DiscreteBarrier = knockIn;
+                s.IncludeRedemptionPrincipal = true;
+                s.RedemptionPrincipalLeg1 = principal;
+                s.RedemptionPrincipalLeg2 = principal;
+            });
+            var report = Price(swap, 0.0);
+            AssertPaidUpTo(report, 4, -1, 0.0, knockIn: true);
+
+            TradeFactory.Create(new BermudanBond
+            {
+                ID = "KNOCKINBOND", Type = "BermudanBond", CounterParty = "USDCCP", Currency = "USD", Notional = 100, TradeDate = m.Today, Maturity = swap.Maturity,
+                ModelID = "HW", MethodID = "MC1", BondLeg = swap.StructuringLeg, DiscreteBarrier = knockIn,
+                IncludeRedemptionPrincipal = true, RedemptionPrincipalLeg = principal,
+                BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] }, TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] }
+            }, m.Db);
+            Trade bond = TradeFactory.Get("KNOCKINBOND", m.Db);
+            bond.SetMarketData(m.Today, m.Db);
+            Assert.Equal(report.ExoticLeg1CashFlows.Sum(cf => (double)cf.PV), bond.PV(m.Today), 0.05);
+        }
+
         [Fact]
         public void TargetOnFixedLegEndsBothLegs()
         {
@@ -248,21 +284,21 @@ namespace TalriTia.Tests
             Assert.Equal(0.0, xe + CIRppFormulas.F(0.25, 0.5, 0.04, 0.5, 0.0), 12);
         }
 
-        private SwapPricingReport Price(Trade trade)
+        private SwapPricingReport Price(Trade trade, double earlyRedemption = 100.0)
         {
             trade.SetCalculateAll(true);
             trade.Calculate(m.Today, m.Today);
             var report = (SwapPricingReport)trade.PricingReport();
-            Assert.Equal(100.0, (double)report.EarlyRedemptionProbability);
+            Assert.Equal(earlyRedemption, (double)report.EarlyRedemptionProbability);
             return report;
         }
 
         /// <summary>
         /// Both legs share one schedule: flows up to index last keep their underlying value, later
-        /// ones are cancelled, and the flow at index redeemed also pays the principal (receiver +,
-        /// payer -).
+        /// ones are cancelled (the reverse when knocked in), and the flow at index redeemed also
+        /// pays the principal (receiver +, payer -).
         /// </summary>
-        private static void AssertPaidUpTo(SwapPricingReport report, int last, int redeemed, double principal)
+        private static void AssertPaidUpTo(SwapPricingReport report, int last, int redeemed, double principal, bool knockIn = false)
         {
             var legs = new[] { (report.UnderlyingLeg1CashFlows, report.ExoticLeg1CashFlows, 1.0), (report.UnderlyingLeg2CashFlows, report.ExoticLeg2CashFlows, -1.0) };
             foreach (var (underlying, exotic, sign) in legs)
@@ -270,7 +306,7 @@ namespace TalriTia.Tests
                 Assert.Equal(10, exotic.Length);
                 for (int i = 0; i < exotic.Length; i++)
                 {
-                    double expected = (i <= last ? (double)underlying[i].PV : 0.0) + (i == redeemed ? sign * principal : 0.0);
+                    double expected = (i <= last != knockIn ? (double)underlying[i].PV : 0.0) + (i == redeemed ? sign * principal : 0.0);
                     Assert.Equal(expected, (double)exotic[i].PV, 0.05);
                 }
             }

@@ -28,11 +28,13 @@ namespace TalriTia.Valuation
         }
 
         /// <summary>
-        /// A triggered barrier ends the bond early, so the earlier of leg maturity and trigger time
-        /// is used.
+        /// A triggered knock-out barrier ends the bond early, so the earlier of leg maturity and
+        /// trigger time is used; a knock-in one only switches the coupons on.
         /// </summary>
         public override double EffectiveMaturity()
         {
+            if (barrier is SingleBarrier single && single.IsInBarrier())
+                return base.EffectiveMaturity();
             return Math.Min(base.EffectiveMaturity(), barrier.TimeTriggered());
         }
     }

@@ -42,7 +42,10 @@ namespace TalriTia.Valuation
 
         public override double EffectiveMaturity()
         {
-            // The path ends at the earlier of the base maturity and the barrier trigger time.
+            // A knock-out ends the path at the earlier of the base maturity and the barrier trigger
+            // time; a knock-in only switches the coupons on, so the path runs on.
+            if (barrier is SingleBarrier single && single.IsInBarrier())
+                return base.EffectiveMaturity();
             return Math.Min(base.EffectiveMaturity(), barrier.TimeTriggered());
         }
     }
