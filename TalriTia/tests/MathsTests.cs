@@ -44,6 +44,11 @@ namespace TalriTia.Tests
             Assert.Equal(0.0, DistributionFactory.Get("Levy", new[] { 1.0, 2.0 }).Density(1.0));
             Assert.Equal(100.0, DistributionFactory.Get("LogNormal", new[] { 100.0, 0.2 }).Moment(1));
             Assert.Equal(new[] { 1.0, 6, 54, 648 }, Enumerable.Range(0, 4).Select(m => new GammaDistribution(2.0, 3.0).Moment(m)));
+            // With lambda < 0 the GHD admits |beta| = alpha, and up to 1e-8 above: its density
+            // there is the limit from inside.
+            Func<double, double> ghd = beta => DistributionFactory.Get("GHD", new[] { 0.0, 1.0, -1.5, 2.0, beta }).Density(0.3);
+            Assert.Equal(ghd(2.0 - 2e-8), ghd(2.0), 6);
+            Assert.Equal(ghd(2.0 - 2e-8), ghd(2.0 + 5e-9), 6);
         }
 
         // UpperBound is the position of the first item greater than x, past every repeated one.

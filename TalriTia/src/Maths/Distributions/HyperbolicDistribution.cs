@@ -49,10 +49,13 @@ namespace TalriTia.Maths.Distributions
                 throw new Exception("Invalid parameter in Hyperbolic distribution");
             }
 
-            double deltaAlpha = Math.Sqrt(alpha * alpha - beta * beta);
+            double deltaAlpha = Math.Sqrt(Math.Max(alpha * alpha - beta * beta, 0.0));
             lambdaMinusHalf = lambda - 0.5;
-            double numerator = Math.Pow(deltaAlpha, lambda) / Math.Pow(alpha, lambdaMinusHalf);
-            double denominator = BesselFunction.ModifiedBesselK(deltaAlpha, lambda);
+            // At |beta| = alpha, which only negative lambda admits, deltaAlpha^lambda / K_lambda(deltaAlpha)
+            // takes its limit 2^(1 + lambda) / Gamma(-lambda).
+            bool atEdge = deltaAlpha < threshold;
+            double numerator = (atEdge ? Math.Pow(2.0, 1.0 + lambda) : Math.Pow(deltaAlpha, lambda)) / Math.Pow(alpha, lambdaMinusHalf);
+            double denominator = atEdge ? Math.Exp(GammaFunction.Log(-lambda)) : BesselFunction.ModifiedBesselK(deltaAlpha, lambda);
             // C_SQRT2PI is sqrt(2*pi). Dividing by scale turns the standardized density
             // into a density in x.
             coeff = numerator / denominator / Constant.C_SQRT2PI / scale;
