@@ -270,6 +270,45 @@ namespace TalriTia.Tests
             }
         }
 
+        // A HybridHeston model, with a 20% Heston FX volatility and rates that do not move, prices
+        // by Monte Carlo a PRDC bond paying in AUD the USD/AUD rate fixed in a year (Cf = 100%,
+        // S0 = 1, Cd = 0): the simulated rate averages to its forward, so the coupon is worth the
+        // forward on its accrual, discounted on the AUD curve.
+        [Fact]
+        public void HybridHestonFXAveragesToItsForward()
+        {
+            foreach (string ccy in new[] { "AUD", "USD" })
+                ModelFactory.Create(new HestonIR { ID = "HIR" + ccy, Type = "HestonIR", DiscretizationMethod = "Euler", UserParameters = new HestonIRParameters() }, m.Db);
+            // FX volatility 20% times the root of a variance that starts at 1 and reverts to 1 at
+            // speed 1 with a vol of vol of 0.5, at -50% correlation with the FX; the rest is zero.
+            var heston = new HybridHestonParameters();
+            double[] p = { 20, 1, 1, 0.5, -50, 0, 0, 0 };
+            for (int i = 0; i < p.Length; i++) heston.Parameters[i].Value = p[i];
+            ModelFactory.Create(new HybridHeston
+            {
+                ID = "HYBHESTON", Type = "HybridHeston", DiscretizationScheme = "Euler", VolatilityDiscretization = "Euler", UserParameters = heston,
+                DomesticModelID = "HIRAUD", DomesticCurrency = "AUD", ForeignModelID = "HIRUSD", ForeignCurrency = "USD"
+            }, m.Db);
+            Date pay = new Date("01/09/2022");
+            var prdc = new PRDCLeg { Currency = "AUD", Notional = 100, Side = "Receive", SchedulerID = "AUDFIX6M", IndexIDs = new[] { "USDAUD" }, S0 = 1, Cf = 100, Floor = "0" };
+            prdc.GenerateCashFlows(((LegScheduler)SchedulerFactory.Get("AUDFIX6M", m.Db)).Schedule(new Date("01/03/2022"), pay));
+            TradeFactory.Create(new PRDCBond
+            {
+                ID = "PRDCHESTON", Type = "PRDCBond", CounterParty = "CCP", Currency = "AUD", Notional = 100, TradeDate = m.Today, Maturity = pay,
+                ModelID = "HYBHESTON", MethodID = "MC", BondLeg = prdc,
+                BermudanCall = new BermudanClause { BermudanSchedule = new BermudanMonitoring[0] },
+                TargetRedemption = new TARNClause { TARNSchedule = new TARNMonitoring[0] },
+                DiscreteBarrier = new DiscreteBarrierClause { DirectionType = "Up", KnockType = "KO", BarrierSchedule = new DiscreteBarrierMonitoring[0] }
+            }, m.Db);
+            var bond = (PRDCBond)TradeFactory.Get("PRDCHESTON", m.Db, false);
+            bond.SetMarketData(m.Today, m.Db);
+            double pv = bond.PV(m.Today);
+
+            CashFlow flow = bond.CashFlows().Single();
+            double forward = bond.Leg().Indexes()[0].Forward(flow.Fixing);
+            Assert.InRange(pv / (100 * flow.Acc * forward * bond.DiscountCurve().P(flow.Pay)) - 1, -0.005, 0.005);
+        }
+
         // The premium of a European payer swaption is the Black price of the forward
         // swap rate on the annuity, both read off the curve along the fixed leg's schedule; the
         // trade matures with its 5Y swap, but the forward premium is discounted from expiry.

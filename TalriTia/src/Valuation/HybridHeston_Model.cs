@@ -57,6 +57,15 @@ namespace TalriTia.Valuation
         }
 
         /// <summary>
+        /// Initializes the brownian driver; its factors stay independent, as the process
+        /// correlates the increments itself.
+        /// </summary>
+        public override void SetMonteCarloSimulation(MCEngine simulation)
+        {
+            bm = new MultipleBrownianPath(simulation.BrownianPathType, NumberFactors());
+        }
+
+        /// <summary>
         /// Number of factors that define the stochastic processes of this model
         /// </summary>
         public override int NumberFactors()
