@@ -51,8 +51,8 @@ namespace TalriTia.Maths.Distributions
 
             double deltaAlpha = Math.Sqrt(Math.Max(alpha * alpha - beta * beta, 0.0));
             lambdaMinusHalf = lambda - 0.5;
-            // At |beta| = alpha, which only negative lambda admits, deltaAlpha^lambda / K_lambda(deltaAlpha)
-            // takes its limit 2^(1 + lambda) / Gamma(-lambda).
+            // At |beta| = alpha, which only negative lambda admits, deltaAlpha^lambda /
+            // K_lambda(deltaAlpha) takes its limit 2^(1 + lambda) / Gamma(-lambda).
             bool atEdge = deltaAlpha < threshold;
             double numerator = (atEdge ? Math.Pow(2.0, 1.0 + lambda) : Math.Pow(deltaAlpha, lambda)) / Math.Pow(alpha, lambdaMinusHalf);
             double denominator = atEdge ? Math.Exp(GammaFunction.Log(-lambda)) : BesselFunction.ModifiedBesselK(deltaAlpha, lambda);
